@@ -1,0 +1,27 @@
+namespace DranoVel.Web.Common
+{
+    /// <summary>
+    /// Map point; Value defaults to 1 when built with the parameterised constructor.
+    /// </summary>
+    public class Marker
+    {
+        public double Longitude { get; set; }
+        public double Latitiude { get; set; }
+        public string Description { get; set; }
+        public int Value { get; set; }
+        public string UserId { get; set; }
+        public Marker()
+        { }
+        /// <summary>
+        /// Longitude comes before latitude here, so callers must pass (lon, lat).
+        /// </summary>
+        public Marker(double longitude, double latitude, string sname, string userId, int val = 1)
+        {
+            Latitiude = latitude;
+            Longitude = longitude;
+            Description = sname;
+            Value = val;
+            UserId = userId;
+        }
+    }
+}

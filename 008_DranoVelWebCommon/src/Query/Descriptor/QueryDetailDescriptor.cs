@@ -1,0 +1,409 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Diagnostics;
+using System.Linq;
+using Kendo.Mvc;
+using Kendo.Mvc.UI;
+using Newtonsoft.Json;
+using DranoVel.Web.Common;
+using Kendo.Mvc.UI.Fluent;
+
+namespace DranoVel.Web.Common.Query.Descriptor
+{
+    /// <summary>
+    /// Collects grid paging, sorting and filter state and turns it into a parameterised SQL Server
+    /// page query.
+    /// </summary>
+    [Serializable]
+    public class QueryDetailDescriptor<T> where T : class, new()
+    {
+        private IQueryDescriptorDetailResultProvider<T> resultProviderHandle;
+
+        public List<SortingDescriptor> SortingDescriptors { get; set; }
+
+        public List<Kendo.Mvc.FilterDescriptor> FilterDescriptors { get; set; }
+
+        public List<CustomFilterDescriptor> CustomFilterDescriptors { get; set; }
+
+        public int Page { get; set; }
+
+        public int PageSize { get; set; }
+
+        /// <summary>
+        /// CustomFilterDescriptors is not created here and may stay null; the SQL builders check
+        /// for that.
+        /// </summary>
+        public QueryDetailDescriptor()
+        {
+            this.SortingDescriptors = new List<SortingDescriptor>();
+            this.FilterDescriptors = new List<Kendo.Mvc.FilterDescriptor>();
+        }
+
+        #region Public Method
+
+        public void PopulateQueryDescriptorTables(DataSourceRequest request)
+        {
+            this.QueryDetailDescriptorFromGridCommand(request);
+        }
+
+        /// <summary>
+        /// Copies a single filter with a lower-cased value and with ']' doubled in Member so it
+        /// cannot close the [ ] quoting.
+        /// </summary>
+        private FilterDescriptor GetFilterDescriptor(IFilterDescriptor filter)
+        {
+            // The cast throws if filter is not a plain FilterDescriptor, for example a nested
+            // composite.
+            var descriptor = (FilterDescriptor)filter;
+            var result = new FilterDescriptor()
+            {
+                Operator = descriptor.Operator,
+                // Lower the search token for string
+                Value = descriptor.Value.ToString().ToLower(),
+                Member = descriptor.Member?.Replace("]", "]]")
+            };
+            return result;
+        }
+
+        /// <summary>
+        /// Nested composites are flattened into one list, so their own and/or operator is lost and
+        /// all filters are joined later by one operator.
+        /// </summary>
+        private void QueryDetailDescriptorFromGridCommand(DataSourceRequest request)
+        {
+            try
+            {
+                if (request != null)
+                {
+                    // Sorting descriptors
+                    foreach (var sv in request.Sorts.Select(sortDescriptor => new SortingDescriptor
+                     {
+                         SortMember = sortDescriptor.Member,
+                         SortDirection = sortDescriptor.SortDirection
+                     }))
+                    {
+                        this.SortingDescriptors.Add(sv);
+                    }
+
+            
+                    // Page is one-based, matching the OFFSET calculation in
+                    // ExecuteQueryOverSQLUsingQDD.
+                    this.Page = request.Page;
+                    this.PageSize = request.PageSize;
+
+                    foreach (var innerFilter in request.Filters)
+                    {
+                        if (innerFilter is CompositeFilterDescriptor)
+                        {
+                            var descriptor = (CompositeFilterDescriptor)innerFilter;
+                            foreach (
+                                var result2 in
+                                descriptor.FilterDescriptors.Select(filterInner => this.GetFilterDescriptor(filterInner)))
+                            {
+                                this.FilterDescriptors.Add(result2);
+                            }
+                        }
+                        else
+                        {
+                            this.FilterDescriptors.Add(GetFilterDescriptor(innerFilter));
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Error in Controller, InnerException {0} Message: {1}  stack Trace {2}", ex.InnerException, ex.Message, ex.StackTrace);
+            }
+        }
+
+        /// <summary>
+        /// Returns one SQL predicate for a filter and adds its parameter to command when the
+        /// operator uses one.
+        /// </summary>
+        private string DescriptorToSqlServerQuery(Kendo.Mvc.FilterDescriptor fd, SqlCommand command)
+        {
+            try
+            {
+                // Placeholder names follow the parameter count, e.g. two existing parameters give
+                // @PARAMETER2, so each filter gets a unique name.
+                var placeholderName = "@PARAMETER" + command.Parameters.Count.ToString();
+                string customQuery;
+                var value = fd.Value;
+
+                string parsedQuery = string.Empty;
+
+                // Scenario when the user has a custom Query for search property
+                if (this.resultProviderHandle != null && this.resultProviderHandle.HandleCustomQueryParsing(fd.Member, placeholderName, out parsedQuery))
+                {
+                    command.Parameters.Add(new SqlParameter(placeholderName, value));
+                    return parsedQuery;
+                }
+
+                switch (fd.Operator)
+                {
+                    case FilterOperator.IsLessThan:
+                        customQuery = "[" + fd.Member + "] < " + placeholderName;
+                        break;
+                    case FilterOperator.IsLessThanOrEqualTo:
+                        customQuery = "[" + fd.Member + "] <= " + placeholderName;
+                        break;
+                    case FilterOperator.IsEqualTo:
+                        customQuery = "[" + fd.Member + "] = " + placeholderName;
+                        break;
+                    case FilterOperator.IsNotEqualTo:
+                        customQuery = "[" + fd.Member + "] <> " + placeholderName;
+                        break;
+                    case FilterOperator.IsGreaterThanOrEqualTo:
+                        customQuery = "[" + fd.Member + "] >= " + placeholderName;
+                        break;
+                    case FilterOperator.IsGreaterThan:
+                        customQuery = "[" + fd.Member + "] > " + placeholderName;
+                        break;
+                    case FilterOperator.StartsWith:
+                        // LIKE wildcards in user input are bracket-escaped before the pattern's
+                        // own % is added, e.g. "a_b" becomes "a[_]b%".
+                        value = fd.Value.ToString().ToSqlSafeLikeData() + "%";
+                        customQuery = "[" + fd.Member + "] LIKE " + placeholderName;
+                        break;
+                    case FilterOperator.EndsWith:
+                        value = "%" + fd.Value.ToString().ToSqlSafeLikeData();
+                        customQuery = "[" + fd.Member + "] LIKE " + placeholderName;
+                        break;
+                    case FilterOperator.Contains:
+                        value = "%" + fd.Value.ToString().ToSqlSafeLikeData() + "%";
+                        customQuery = "[" + fd.Member + "] LIKE " + placeholderName;
+                        break;
+                    case FilterOperator.DoesNotContain:
+                        value = "%" + fd.Value.ToString().ToSqlSafeLikeData() + "%";
+                        customQuery = "[" + fd.Member + "] NOT LIKE " + placeholderName;
+                        break;
+                    // Operators with no placeholder still add an unused parameter at the end of
+                    // the method.
+                    case FilterOperator.IsNull:
+                        customQuery = "[" + fd.Member + "] IS NULL";
+                        break;
+                    case FilterOperator.IsNotNull:
+                        customQuery = "[" + fd.Member + "] IS NOT NULL";
+                        break;
+                    case FilterOperator.IsEmpty:
+                        customQuery = "[" + fd.Member + "] = ''";
+                        break;
+                    case FilterOperator.IsNotEmpty:
+                        customQuery = "[" + fd.Member + "] <> ''";
+                        break;
+                    case FilterOperator.IsContainedIn:
+                        // Should only be used with string-columns
+                        customQuery = "CHARINDEX([" + fd.Member + "]," + placeholderName + ") > 0";
+                        break;
+                    case FilterOperator.IsNullOrEmpty:
+                        customQuery = "([" + fd.Member + "] IS NULL OR [" + fd.Member +  "] = '')";
+                        break;
+                    case FilterOperator.IsNotNullOrEmpty:
+                        customQuery = "(COALESCE([" + fd.Member + "], '') <> '')";
+                        break;
+
+
+                    // Unknown operators throw, and the whole query build fails with them.
+                    default:
+                        throw new Exception(
+                            string.Format("There is no translator for [{0}] {1} {2}", fd.Member, fd.Operator,
+                                fd.Value));
+                }
+
+                command.Parameters.Add(new SqlParameter(placeholderName, value));
+                return customQuery;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError(string.Format(
+                    "Error in DescriptorToSqlServerQuery, FilterDescriptor: {0}, Operator: {1}, Value: {2}. Exception: {3}",
+                    fd.Member, fd.Operator, fd.Value, ex.Message));
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Joins all flattened filters with one operator, wrapping each predicate in parentheses,
+        /// e.g. ((a) and (b)).
+        /// </summary>
+        private string FiltersToParameterizedQuery(FilterCompositionLogicalOperator compositionOperator = FilterCompositionLogicalOperator.And, SqlCommand command = null)
+        {
+            try
+            {
+                // No filters gives an empty string, so no WHERE clause is added.
+                if (!this.FilterDescriptors.Any()) return "";
+                var customFilteredQuery = "(";
+                var conditionOperator = "";
+                foreach (var fd in this.FilterDescriptors)
+                {
+                    customFilteredQuery = customFilteredQuery + conditionOperator + "(" + this.DescriptorToSqlServerQuery(fd, command) + ")";
+                    conditionOperator = compositionOperator == FilterCompositionLogicalOperator.And ? " and " : " or ";
+                }
+
+                customFilteredQuery += ")";
+                return customFilteredQuery;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Error in FiltersToParameterizedQuery, Exception: " + ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Runs the paged query built from this descriptor and returns the page, the total count
+        /// and the rows as JSON.
+        /// </summary>
+        public QueryDetailDescriptorResult ExecuteQueryOverSQLUsingQDD(string sqlConnectionString, string tableName, string spQuery)
+        {
+                var sqlCmdVar = new SqlCommand();
+            try
+            {
+                // Custom filters and grid filters are concatenated directly; when both are present
+                // no AND is placed between the two parts.
+                var sqlQueryWhereCondition = this.CustomFiltersToParameterizedQuery() + this.FiltersToParameterizedQuery(command: sqlCmdVar);
+                var sqlQuerySortCondition = "";
+                // Zero-based row offset, e.g. Page 3 with PageSize 20 skips 40 rows; Page 0 gives
+                // a negative offset, which SQL Server rejects.
+                var sqlQueryOfSetAndFetchCondition = " OFFSET " + ((this.Page - 1) * this.PageSize).ToString() + " ROWS FETCH NEXT " + this.PageSize.ToString() + " ROWS ONLY";
+                var sortColumnList = new List<string>();
+                var separator = "";
+
+                if (this.SortingDescriptors != null)
+                {
+                    foreach (var sd in this.SortingDescriptors)
+                    {
+                        // Avoid similar sorted attributes
+                        if (sortColumnList.Contains(sd.SortMember))
+                        {
+                        }
+                        else
+                        {
+                            sqlQuerySortCondition = sqlQuerySortCondition + separator + "[" + (sd.SortMember ?? string.Empty).Replace("]", "]]") + "]" + (sd.SortDirection == System.ComponentModel.ListSortDirection.Ascending ? " ASC" : " DESC");
+
+                            separator = ",";
+                            sortColumnList.Add(sd.SortMember);
+                        }
+                    }
+                }
+
+                var finalSqlQuery = string.Empty;
+
+                // Adding where clause
+                    if (sqlQueryWhereCondition.Length > 0) sqlQueryWhereCondition = " WHERE " + sqlQueryWhereCondition;
+                    if (sqlQuerySortCondition.Length > 0)
+                    {
+                        finalSqlQuery = spQuery + " " + sqlQueryWhereCondition + " ORDER BY " + sqlQuerySortCondition +
+                                        " " + sqlQueryOfSetAndFetchCondition;
+                    }
+                    else
+                    {
+                        // OFFSET/FETCH needs an ORDER BY, so without sorts the results default to
+                        // ordering by [UserId], which the query must contain.
+                        sqlQuerySortCondition = " ORDER BY [UserId]";
+                        finalSqlQuery = spQuery + " " + sqlQueryWhereCondition + sqlQuerySortCondition +
+                                          sqlQueryOfSetAndFetchCondition;
+                    }
+
+                // The total counts every row of tableName; the WHERE filters are not applied to
+                // it.
+                string finalCountQuery = "select count(1) from " + tableName;
+
+                var dt = new System.Data.DataTable();
+                int totalCount = 0;
+                using (var sqlConnection1 = new SqlConnection(sqlConnectionString))
+                {
+                    sqlCmdVar.Connection = sqlConnection1;
+                    sqlCmdVar.CommandText = finalSqlQuery;
+                    // The adapter opens and closes the connection itself for the fill.
+                    using (var da = new System.Data.SqlClient.SqlDataAdapter(sqlCmdVar))
+                    {
+                        da.FillSchema(dt, System.Data.SchemaType.Mapped);
+                        // Schema constraints are cleared so a page with rows that break key or
+                        // unique rules from the schema still loads.
+                        dt.Constraints.Clear();
+                        da.Fill(dt);
+                    }
+                    // ExecuteScalar needs an open connection, unlike the adapter fill above.
+                    sqlConnection1.Open();
+
+                    sqlCmdVar.CommandText = finalCountQuery;
+                    // The command still holds the filter parameters, which the count query does
+                    // not use; a count beyond int range would fail this cast.
+                    totalCount = (int)sqlCmdVar.ExecuteScalar();
+                }
+
+                var mapper = new ModelMapper();
+                var listView = mapper.Map<T>(dt);
+
+                var result = new QueryDetailDescriptorResult
+                {
+                    Page = this.Page,
+                    Total = totalCount,
+                    SerializedData = JsonConvert.SerializeObject(listView).ToString()
+                };
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Error in ExecuteQueryOverSQLUsingQDD, Exception: " + ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Builds IN and NOT IN predicates joined by AND with the values inlined as quoted
+        /// literals, not parameters.
+        /// </summary>
+        private string CustomFiltersToParameterizedQuery()
+        {
+            string customFilteredQuery = string.Empty;
+            try
+            {
+                if(this.CustomFilterDescriptors != null)
+                {
+                    int index = 1;
+                    foreach (var fd in this.CustomFilterDescriptors)
+                    {
+                        switch (fd.PredicateCategoryType)
+                        {
+                            case CustomFilterDescriptorPredicate.PredicateType_GreaterThan:
+                                // GreaterThan and LesserThan descriptors make the whole query
+                                // fail.
+                                throw new NotSupportedException();
+
+                            case CustomFilterDescriptorPredicate.PredicateType_In:
+                                // An empty value list yields IN (), which SQL Server rejects; null
+                                // list items become ''.
+                                customFilteredQuery = customFilteredQuery + "[" + (fd.PredicatePropertyName ?? string.Empty).Replace("]", "]]") + "]" + " IN (" + string.Join(",", fd.PredicatePropertyCompareIn.Select(i => (i ?? string.Empty).ToSqlSafeString())) + ")";
+                                break;
+
+                            case CustomFilterDescriptorPredicate.PredicateType_LesserThan:
+                                throw new NotSupportedException();
+
+                            case CustomFilterDescriptorPredicate.PredicateType_NotIn:
+                                customFilteredQuery = customFilteredQuery + "[" + (fd.PredicatePropertyName ?? string.Empty).Replace("]", "]]") + "]" + " NOT IN (" + string.Join(",", fd.PredicatePropertyCompareNotIn.Select(i => (i ?? string.Empty).ToSqlSafeString())) + ")";
+                                break;
+                        }
+                        // AND is added after every descriptor except the last.
+                        if(index < this.CustomFilterDescriptors.Count)
+                        {
+                            customFilteredQuery += " AND ";
+                        }
+                        index++;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Error in CustomFiltersToParameterizedQuery, Exception: " + ex.Message);
+                throw;
+            }
+
+            return customFilteredQuery;            
+        }
+        #endregion Public Method
+    }
+}
