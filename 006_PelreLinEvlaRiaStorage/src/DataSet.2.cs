@@ -155,8 +155,7 @@ namespace PelreLin.EvlaRia.Storage
                     }
                     else if (p.PropertyType == typeof(string))
                     {
-                        var s = p.GetValue(item)?.ToString()
-                            .Replace("'", "\"");
+                        var s = SqliteService.EscapeText(p.GetValue(item)?.ToString());
                         parametersSql.Append(p.Name + " = '" + s + "',");
                     }
                     else
