@@ -330,7 +330,7 @@ namespace PelreLin.EvlaRia.Hub.Assets {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Est Remaining:.
+        ///   Looks up a localized string similar to Est Remaining: {0}.
         /// </summary>
         public static string DownloadEstimatedRemainingTimeCaption {
             get {
@@ -339,7 +339,7 @@ namespace PelreLin.EvlaRia.Hub.Assets {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Download {0} failed. Please try again by manually starting a new download..
+        ///   Looks up a localized string similar to Download failed. Please try again by manually starting a new download..
         /// </summary>
         public static string DownloadFailedErrMsg {
             get {
