@@ -13,6 +13,18 @@ namespace PelreLin.EvlaRia.Shell.Interface
         UnInstall,
         Modify,
         SelfUpgrade,
+
+        /// <summary>
+        /// Spelling the shell uses for UnInstall, which the Hub sends; both parse to one value.
+        /// </summary>
+        Uninstall = UnInstall,
+
+        /// <summary>
+        /// The shell's name for an upgrade of EvlaRia itself, which the Hub sends as SelfUpgrade.
+        /// </summary>
+        Upgrade = SelfUpgrade,
+        Reinstall,
+        CompactInstall,
     }
 
     /// <summary>
@@ -23,6 +35,8 @@ namespace PelreLin.EvlaRia.Shell.Interface
         None,
         Add,
         Remove,
+        Install = Add,
+        Uninstall = Remove,
     }
 
     /// <summary>
@@ -124,6 +138,26 @@ namespace PelreLin.EvlaRia.Shell.Interface
         /// <summary>
         /// 与原产品包不同语言的补丁包
         /// </summary>
-        FullPatch
+        FullPatch,
+
+        /// <summary>
+        /// A product package, not a patch (the shell's name for Product).
+        /// </summary>
+        FromBase = Product,
+
+        /// <summary>
+        /// A patch for a product that is installed.
+        /// </summary>
+        FromPatch,
+
+        /// <summary>
+        /// A patch whose product is not installed, so the product is installed with it.
+        /// </summary>
+        UpdateRequirePatch,
+
+        /// <summary>
+        /// A .NET Framework package.
+        /// </summary>
+        DotNetFramework
     }
 }

@@ -41,12 +41,14 @@ namespace PelreLin.EvlaRia.Package.Detector
                     return installedVersion < expectedVersion;
                 case DetectionComparisons.GreaterThan:
                     return installedVersion > expectedVersion;
-                // Undefined accepts any version; combined flag values match no case and return
-                // false.
+                // Undefined accepts any version; combined flag values are tested flag by flag
+                // below, so Equal | GreaterThan means at least the expected version.
                 case DetectionComparisons.Undefined:
                     return true;
             }
-            return false;
+            return installedVersion == expectedVersion && comparison.HasFlag(DetectionComparisons.Equal)
+                   || installedVersion > expectedVersion && comparison.HasFlag(DetectionComparisons.GreaterThan)
+                   || installedVersion < expectedVersion && comparison.HasFlag(DetectionComparisons.LessThan);
         }
 
     }
