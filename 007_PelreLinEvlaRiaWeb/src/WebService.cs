@@ -72,7 +72,7 @@ namespace PelreLin.EvlaRia.Web
         /// An existing target is replaced only after the full download succeeds, so a failed
         /// download leaves the old file in place.
         /// </summary>
-        public virtual async Task<DownloadFileResult> DownloadFile(Uri uri, string fileName, RequestOptions options)
+        public virtual async Task<DownloadFileResult> DownloadFile(Uri uri, string fileName, RequestOptions options = null)
         {
             var client = new WebClient();
             try

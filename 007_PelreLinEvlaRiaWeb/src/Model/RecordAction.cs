@@ -7,5 +7,6 @@ namespace PelreLin.EvlaRia.Web.Model
         /// </summary>
         Download = 1,
         Install = 2,
+        Update = 3,
     }
 }
