@@ -57,9 +57,8 @@ namespace PelreLin.DranoVel.Web.Wrapper
             using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView)
             .OpenSubKey(UninstallRegistryKey))
             {
-                // Throws if the Uninstall key cannot be opened, because key would then be null.
-                // The caller's catch turns that into a failed send.
-                foreach (string subkeyName in key.GetSubKeyNames())
+                // A view without the Uninstall key adds no programs.
+                foreach (string subkeyName in key?.GetSubKeyNames() ?? new string[0])
                 {
                     using (RegistryKey subkey = key.OpenSubKey(subkeyName))
                     {

@@ -16,7 +16,17 @@ namespace DranoVel.Web.Common.Helper
         SoftwareLaunch = 0,
         SoftwareDetect = 4,
         PatchDownload = 5,
-        PatchInstall = 6
+        PatchInstall = 6,
+        /// <summary>
+        /// Other names the callers use for the events above; each shares its event's number.
+        /// </summary>
+        Launch = SoftwareLaunch,
+        OPEN = SoftwareLaunch,
+        DOWNLOAD = SoftwareDownLoad,
+        INSTALL = SoftwareInstall,
+        LegacyProductsDetect = SoftwareDetect,
+        DOWNLOAD_PATCH = PatchDownload,
+        INSTALL_PATCH = PatchInstall
     }
 
     public enum ErrorNumber

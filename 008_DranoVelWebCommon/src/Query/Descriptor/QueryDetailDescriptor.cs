@@ -31,6 +31,11 @@ namespace DranoVel.Web.Common.Query.Descriptor
         public int PageSize { get; set; }
 
         /// <summary>
+        /// The filters of each OR composite; FiltersToParameterizedQuery joins a group with or.
+        /// </summary>
+        private readonly List<List<FilterDescriptor>> orFilterGroups = new List<List<FilterDescriptor>>();
+
+        /// <summary>
         /// CustomFilterDescriptors is not created here and may stay null; the SQL builders check
         /// for that.
         /// </summary>
@@ -60,15 +65,15 @@ namespace DranoVel.Web.Common.Query.Descriptor
             {
                 Operator = descriptor.Operator,
                 // Lower the search token for string
-                Value = descriptor.Value.ToString().ToLower(),
+                Value = descriptor.Value?.ToString().ToLower(),
                 Member = descriptor.Member?.Replace("]", "]]")
             };
             return result;
         }
 
         /// <summary>
-        /// Nested composites are flattened into one list, so their own and/or operator is lost and
-        /// all filters are joined later by one operator.
+        /// Nested composites are flattened into one list; the filters of an OR composite are also
+        /// kept as a group so they are joined with or.
         /// </summary>
         private void QueryDetailDescriptorFromGridCommand(DataSourceRequest request)
         {
@@ -88,7 +93,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
 
             
                     // Page is one-based, matching the OFFSET calculation in
-                    // ExecuteQueryOverSQLUsingQDD.
+                    // BuildQueryOverSQL.
                     this.Page = request.Page;
                     this.PageSize = request.PageSize;
 
@@ -97,12 +102,15 @@ namespace DranoVel.Web.Common.Query.Descriptor
                         if (innerFilter is CompositeFilterDescriptor)
                         {
                             var descriptor = (CompositeFilterDescriptor)innerFilter;
+                            var group = new List<FilterDescriptor>();
                             foreach (
                                 var result2 in
                                 descriptor.FilterDescriptors.Select(filterInner => this.GetFilterDescriptor(filterInner)))
                             {
                                 this.FilterDescriptors.Add(result2);
+                                group.Add(result2);
                             }
+                            if (descriptor.LogicalOperator == FilterCompositionLogicalOperator.Or) this.orFilterGroups.Add(group);
                         }
                         else
                         {
@@ -211,7 +219,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
                                 fd.Value));
                 }
 
-                command.Parameters.Add(new SqlParameter(placeholderName, value));
+                command.Parameters.Add(new SqlParameter(placeholderName, value ?? DBNull.Value));
                 return customQuery;
             }
             catch (Exception ex)
@@ -224,8 +232,8 @@ namespace DranoVel.Web.Common.Query.Descriptor
         }
 
         /// <summary>
-        /// Joins all flattened filters with one operator, wrapping each predicate in parentheses,
-        /// e.g. ((a) and (b)).
+        /// Joins all flattened filters with one operator, wrapping each predicate in parentheses;
+        /// the filters of an OR composite form one predicate, e.g. ((a) and ((b) or (c))).
         /// </summary>
         private string FiltersToParameterizedQuery(FilterCompositionLogicalOperator compositionOperator = FilterCompositionLogicalOperator.And, SqlCommand command = null)
         {
@@ -237,7 +245,10 @@ namespace DranoVel.Web.Common.Query.Descriptor
                 var conditionOperator = "";
                 foreach (var fd in this.FilterDescriptors)
                 {
-                    customFilteredQuery = customFilteredQuery + conditionOperator + "(" + this.DescriptorToSqlServerQuery(fd, command) + ")";
+                    var group = this.orFilterGroups.FirstOrDefault(g => g.Any(x => ReferenceEquals(x, fd)));
+                    if (group != null && !ReferenceEquals(group[0], fd)) continue;
+                    var predicate = group == null ? this.DescriptorToSqlServerQuery(fd, command) : string.Join(" or ", group.Select(g => "(" + this.DescriptorToSqlServerQuery(g, command) + ")"));
+                    customFilteredQuery = customFilteredQuery + conditionOperator + "(" + predicate + ")";
                     conditionOperator = compositionOperator == FilterCompositionLogicalOperator.And ? " and " : " or ";
                 }
 
@@ -252,17 +263,15 @@ namespace DranoVel.Web.Common.Query.Descriptor
         }
 
         /// <summary>
-        /// Runs the paged query built from this descriptor and returns the page, the total count
-        /// and the rows as JSON.
+        /// Builds the page query and the count query from this descriptor; the filter values are
+        /// added to sqlCmdVar as parameters.
         /// </summary>
-        public QueryDetailDescriptorResult ExecuteQueryOverSQLUsingQDD(string sqlConnectionString, string tableName, string spQuery)
+        internal string BuildQueryOverSQL(string tableName, string spQuery, SqlCommand sqlCmdVar, out string finalCountQuery)
         {
-                var sqlCmdVar = new SqlCommand();
             try
             {
-                // Custom filters and grid filters are concatenated directly; when both are present
-                // no AND is placed between the two parts.
-                var sqlQueryWhereCondition = this.CustomFiltersToParameterizedQuery() + this.FiltersToParameterizedQuery(command: sqlCmdVar);
+                // Custom filters and grid filters are joined with AND; either part may be empty.
+                var sqlQueryWhereCondition = string.Join(" AND ", new[] { this.CustomFiltersToParameterizedQuery(), this.FiltersToParameterizedQuery(command: sqlCmdVar) }.Where(part => part.Length > 0));
                 var sqlQuerySortCondition = "";
                 // Zero-based row offset, e.g. Page 3 with PageSize 20 skips 40 rows; Page 0 gives
                 // a negative offset, which SQL Server rejects.
@@ -306,9 +315,27 @@ namespace DranoVel.Web.Common.Query.Descriptor
                                           sqlQueryOfSetAndFetchCondition;
                     }
 
-                // The total counts every row of tableName; the WHERE filters are not applied to
-                // it.
-                string finalCountQuery = "select count(1) from " + tableName;
+                // The total counts the rows of tableName that pass the same WHERE filters.
+                finalCountQuery = "select count(1) from " + tableName + sqlQueryWhereCondition;
+                return finalSqlQuery;
+            }
+            catch (Exception ex)
+            {
+                Trace.TraceError("Error in BuildQueryOverSQL, Exception: " + ex.Message);
+                throw;
+            }
+        }
+
+        /// <summary>
+        /// Runs the paged query built from this descriptor and returns the page, the total count
+        /// and the rows as JSON.
+        /// </summary>
+        public QueryDetailDescriptorResult ExecuteQueryOverSQLUsingQDD(string sqlConnectionString, string tableName, string spQuery)
+        {
+                var sqlCmdVar = new SqlCommand();
+            try
+            {
+                var finalSqlQuery = this.BuildQueryOverSQL(tableName, spQuery, sqlCmdVar, out var finalCountQuery);
 
                 var dt = new System.Data.DataTable();
                 int totalCount = 0;
@@ -329,8 +356,8 @@ namespace DranoVel.Web.Common.Query.Descriptor
                     sqlConnection1.Open();
 
                     sqlCmdVar.CommandText = finalCountQuery;
-                    // The command still holds the filter parameters, which the count query does
-                    // not use; a count beyond int range would fail this cast.
+                    // The command still holds the filter parameters, which the count query's WHERE
+                    // uses; a count beyond int range would fail this cast.
                     totalCount = (int)sqlCmdVar.ExecuteScalar();
                 }
 

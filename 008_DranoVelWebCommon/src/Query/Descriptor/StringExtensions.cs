@@ -12,7 +12,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
         {
             // Wraps %, _ and [ in brackets so LIKE matches them literally, e.g. "50%" becomes
             // "50[%]".
-            return Regex.Replace(val, @"([%_\[])", "[$1]").Replace("'", "''");
+            return Regex.Replace(val, @"([%_\[])", "[$1]");
         }
 
         /// <summary>

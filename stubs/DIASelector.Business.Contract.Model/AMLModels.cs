@@ -1,0 +1,12 @@
+// Stand-in for the DIASelector contract models (outside code, not served). 008 ModifyAMLModel only
+// holds these as property types and reads no member of them.
+namespace DIASelector.Business.Contract.Model
+{
+    public class RootAMLModel
+    {
+    }
+
+    public class ExtendedRootAMLModel
+    {
+    }
+}
