@@ -220,7 +220,8 @@ namespace PelreLin.EvlaRia.Shell
 
         /// <summary>
         /// Order: an explicit path from Install(filePath, ...), then the redist folder when
-        /// offline, then the download location. Uses ExecuteFileName, not FileName.
+        /// offline, then the download location. Uses ExecuteFileName, or FileName (the file that was
+        /// downloaded) when the manifest names none.
         /// </summary>
         protected virtual string GetExecuteFileFullName()
         {
@@ -229,7 +230,7 @@ namespace PelreLin.EvlaRia.Shell
                 return executeFilePath;
             }
 
-            var fileName = package.Manifest.InstallInfo.InstallFile.ExecuteFileName;
+            var fileName = package.Manifest.InstallInfo.InstallFile.ExecuteFileName ?? package.Manifest.InstallInfo.InstallFile.FileName;
             if (InstallContext.IsOfflineInstall)
             {
                 return Path.Combine(InstallPathHelper.GetRedistDir(), fileName);

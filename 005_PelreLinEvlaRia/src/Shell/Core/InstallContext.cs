@@ -247,6 +247,6 @@ namespace PelreLin.EvlaRia.Shell.Core
 			InitializeConfiguration();
 		}
 
-		public PelreLin.EvlaRia.Web.Model.VersionStatus VersionStatus { get; set; }
+		public VersionStatus VersionStatus { get; set; }
 	}
 }

@@ -117,6 +117,17 @@ namespace PelreLin.EvlaRia.Shell.Core
 			return ActionResult.SuccessResult;
 		}
 
+		/// <summary>
+		/// Puts a fetched package into the package cache, extracts it into the temp directory
+		/// (where LoadPlugins and the views read its files) and fetches its own references.
+		/// </summary>
+		protected async Task<ActionResult> AddPackageAsync(IPackage package, bool checkInstallationExistence)
+		{
+			context.PackageCache.AddPackage(package);
+			package.ExtractArchiveTo(installEnv.GetTempDirectory().FullName);
+			return await FetchPackageReferencesAsync(package.Manifest, checkInstallationExistence);
+		}
+
 		protected void InitPackageStorageFolder()
 		{
 			DirectoryInfo storageFolder = new DirectoryInfo(InstallationUtility.PackageStorageFolder);
