@@ -71,8 +71,7 @@ namespace PelreLin.EvlaRia.Shell
 
             if (context.IsSilentInstallMode)
             {
-                startup.SelectProductComponents();
-                RunSilently(context);
+                silentViewModel = startup.RunSilently();
                 return;
             }
 
@@ -90,23 +89,6 @@ namespace PelreLin.EvlaRia.Shell
             (ShellServiceProvider.Instance.GetService<IPluginManager>() as PluginManager)?.OnExit();
             ShellServiceProvider.Instance.GetService<IInstallEnvironment>()?.Clear();
             base.OnExit(e);
-        }
-
-        /// <summary>
-        /// The view models run the packages from their constructors, as the pages do.
-        /// </summary>
-        private void RunSilently(InstallContext4 context)
-        {
-            if (context.InstallMode == InstallMode.Uninstall)
-            {
-                silentViewModel = new PreviewViewModel();
-            }
-
-            if (!isFinished)
-            {
-                silentViewModel = context.InstallMode == InstallMode.Uninstall ? new UninstallingViewModel()
-                    : context.IsOfflineInstall ? (object)new OfflineInstallingViewModel() : new OnlineInstallingViewModel();
-            }
         }
 
         /// <summary>

@@ -6,13 +6,13 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows.Threading;
 using PelreLin.EvlaRia.Logger;
 using PelreLin.EvlaRia.Package.Interface;
 using PelreLin.EvlaRia.Package.Model;
 using PelreLin.EvlaRia.Shell.Assets;
 using PelreLin.EvlaRia.Shell.Core;
 using PelreLin.EvlaRia.Shell.Interface;
+using PelreLin.EvlaRia.Storage;
 using PelreLin.EvlaRia.Utility;
 using PelreLin.EvlaRia.Utility.Interface;
 using PelreLin.EvlaRia.Web;
@@ -44,7 +44,7 @@ namespace PelreLin.EvlaRia.Shell
 
         protected BaseInstallingViewModel()
         {
-            Dispatcher = Dispatcher.CurrentDispatcher;
+            Dispatcher = new UiThread();
             InstallContext.InstallCanceled += InstallContext_InstallCanceled;
             InstallCompleted += BaseInstallingViewModel_OnInstallCompleted;
         }
@@ -96,7 +96,7 @@ namespace PelreLin.EvlaRia.Shell
             }
         }
 
-        protected Dispatcher Dispatcher { get; }
+        protected UiThread Dispatcher { get; }
 
         protected WebService WebService => serviceProvider.GetService(typeof(WebService)) as WebService;
 
@@ -212,7 +212,7 @@ namespace PelreLin.EvlaRia.Shell
             {
                 foreach (IInstallPackage installPackage in InstallContext.Configuration.PackagesToInstall)
                 {
-                    IResult result = await ExecuteAsync(installPackage);
+                    IResult result = IsInstallationCanceled ? null : await ExecuteAsync(installPackage);
                     if (result == null)
                     {
                         break;
@@ -240,8 +240,10 @@ namespace PelreLin.EvlaRia.Shell
                     {
                         PackageInstallResult.Success = false;
                         PackageInstallResult.Message = DownloadStatus;
+                        PackageInstallResult.ExitCode = IsInstallationCanceled ? ShellStartup.CancelExitCode : PackageInstallResult.ExitCode;
                     }
 
+                    SaveToDatabase();
                     await InvokeInstallCompletedEventAsync();
                 }
 
@@ -342,6 +344,53 @@ namespace PelreLin.EvlaRia.Shell
             return result;
         }
 
+        /// <summary>
+        /// Records the run in the storage the Hub reads: the components it installed (or found
+        /// installed) and removed; after a successful run the product as installed, or as
+        /// uninstalled by an uninstall, and the product an upgrade replaces as uninstalled.
+        /// </summary>
+        private void SaveToDatabase()
+        {
+            var installationManager = serviceProvider.GetService(typeof(InstallationManager)) as InstallationManager;
+            IPackage product = InstallContext.ProductPackage;
+            string productId = product.GetPackageId();
+            bool isUninstall = InstallContext.InstallMode == InstallMode.Uninstall;
+            var done = InstallContext.Configuration.PackagesToInstall.OfType<InstallPackage2>()
+                .Where(p => p.State == PackageInstallState.ExecuteSuccess || p.State == PackageInstallState.Skip).ToList();
+            installationManager.ProductComponentRepo.RemoveProductComponent(productId,
+                done.Where(p => isUninstall || p.Action == InstallAction.Uninstall).Select(p => p.Package.GetPackageId()).ToList());
+            installationManager.ProductComponentRepo.AddProductComponent(productId,
+                done.Where(p => !isUninstall && p.Action != InstallAction.Uninstall).Select(p => p.Package.GetPackageId()).ToList());
+            if (!PackageInstallResult.Success || InstallContext.InstallMode == InstallMode.Modify)
+            {
+                return;
+            }
+
+            if (isUninstall)
+            {
+                installationManager.ProductRepo.UpdateProductInstallStatus(productId, (int)ProductInstallState.Uninstalled);
+                return;
+            }
+
+            installationManager.ProductRepo.AddProduct(new ProductEntity
+            {
+                ProductId = productId,
+                ProductName = product.Manifest.Metadata.Name,
+                CategoryId = product.Manifest.Identity.CategoryId.ToString(),
+                Platform = product.Manifest.Identity.Platform,
+                Arch = product.Manifest.Identity.Arch,
+                Version = product.Manifest.Identity.Version,
+                InstallStatus = (int)ProductInstallState.Installed,
+                InstallPath = InstallContext.Configuration.InstallPath,
+                InstallDate = DateTime.UtcNow,
+                VersionStatus = (int)((InstallContext as IInstallContext4)?.VersionStatus ?? VersionStatus.Normal)
+            });
+            if (InstallContext.UpgradeFromProductPackage != null)
+            {
+                installationManager.ProductRepo.UpdateProductInstallStatus(InstallContext.UpgradeFromProductPackage.GetPackageId(), (int)ProductInstallState.Uninstalled);
+            }
+        }
+
         private IResult Run(InstallPackage2 item, InstallExecutor executor, Func<InstallExecutor, IResult> action)
         {
             SetState(item, PackageInstallState.Executing, 0, null);
@@ -367,6 +416,33 @@ namespace PelreLin.EvlaRia.Shell
                 item.ExitCode = exitCode;
                 item.ErrorMessage = message;
             });
+        }
+
+        /// <summary>
+        /// Runs the view model's updates on the thread that created it, through that thread's
+        /// synchronization context (the WPF dispatcher's on the UI thread); a thread without one, as
+        /// in a run without a window, runs them in place.
+        /// </summary>
+        protected sealed class UiThread
+        {
+            private readonly SynchronizationContext context = SynchronizationContext.Current;
+
+            public void Invoke(Action action)
+            {
+                if (context == null)
+                {
+                    action();
+                }
+                else
+                {
+                    context.Send(state => action(), null);
+                }
+            }
+
+            public Task InvokeAsync(Action action)
+            {
+                return Task.Run(() => Invoke(action));
+            }
         }
     }
 }

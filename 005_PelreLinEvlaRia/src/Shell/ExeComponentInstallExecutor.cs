@@ -40,6 +40,7 @@ namespace PelreLin.EvlaRia.Shell
         protected override int InstallInternal()
         {
             var startInfo = GetStartInfo();
+            startInfo.Arguments += " " + InstallArguments;
             var process = Process.Start(startInfo);
             // Handlers are attached before BeginOutputReadLine, so no line arrives before they
             // exist.

@@ -14,6 +14,12 @@ namespace PelreLin.EvlaRia.Shell
         protected abstract ProcessStartInfo GetStartInfo();
 
         /// <summary>
+        /// The arguments Install was given (a BeforeInstall plug-in may have set them); they follow
+        /// the manifest's command line.
+        /// </summary>
+        protected string InstallArguments { get; private set; } = string.Empty;
+
+        /// <summary>
         /// True only for the Delta builder, the same test the factory uses to pick
         /// ExeComponentInstallExecutor.
         /// </summary>
@@ -57,6 +63,7 @@ namespace PelreLin.EvlaRia.Shell
 
         public override IResult Install(string arguments)
         {
+            InstallArguments = arguments ?? string.Empty;
             try
             {
                 // If the product is already installed or a newer version is present, report done
@@ -102,6 +109,7 @@ namespace PelreLin.EvlaRia.Shell
         protected virtual int InstallInternal()
         {
             var startInfo = GetStartInfo();
+            startInfo.Arguments += " " + InstallArguments;
             var process = Process.Start(startInfo);
             process.WaitForExit();
             return process.ExitCode;

@@ -33,12 +33,13 @@ namespace PelreLin.EvlaRia.Shell
                 throw new ArgumentNullException(nameof(installPackage));
             }
 
-            // Only the first detection decides. An MsiComponent detection uninstalls by uninstall
-            // string; anything else, including no detections, goes through MSI.
+            // Only the first detection decides. A SoftwareCodeDetection (the key the uninstall
+            // string executor reads) uninstalls by uninstall string; anything else, including no
+            // detections, goes through MSI.
             var detection = installPackage.Package.Manifest.InstallInfo.Detections.FirstOrDefault();
             switch (detection?.Type)
             {
-                case DetectionType.MsiComponent:
+                case DetectionType.SoftwareCodeDetection:
                     return new UninstallStringExecutor(installPackage, serviceProvider);
                 default:
                     return new MsiUninstallExecutor(installPackage, serviceProvider);

@@ -14,7 +14,8 @@ namespace PelreLin.EvlaRia.Shell
     /// <summary>
     /// The shell's window: the overview on the left and the pages of this run on the right, one
     /// after another with Next. An install shows the licence and then installs; an uninstall shows
-    /// the packages it removes and then removes them; a modify runs the modify page.
+    /// the packages it removes and then removes them; a modify shows the components to add or remove
+    /// and then runs the modify page.
     /// </summary>
     public partial class MainWindow : Window, IShellViewManager, IShellNotification
     {
@@ -24,6 +25,7 @@ namespace PelreLin.EvlaRia.Shell
             { ShellConsts.ShellPreviewView, () => new PreviewView() },
             { ShellConsts.ShellInstallingView, () => new InstallingView() },
             { ShellConsts.ShellUninstallingView, () => new UninstallingView() },
+            { ShellConsts.ShellCustomizeView, () => new CustomizeView() },
             { ShellConsts.ShellModifyingView, () => new ModifyingView() },
         };
 
@@ -45,7 +47,7 @@ namespace PelreLin.EvlaRia.Shell
                     steps = new[] { ShellConsts.ShellPreviewView, ShellConsts.ShellUninstallingView };
                     break;
                 case InstallMode.Modify:
-                    steps = new[] { ShellConsts.ShellModifyingView };
+                    steps = new[] { ShellConsts.ShellCustomizeView, ShellConsts.ShellModifyingView };
                     break;
                 default:
                     steps = new[] { ShellConsts.ShellLicenseView, ShellConsts.ShellInstallingView };
@@ -134,7 +136,8 @@ namespace PelreLin.EvlaRia.Shell
 
         private string GetRunCaption()
         {
-            return context.InstallMode == InstallMode.Uninstall ? Assets.Resources.MainViewUnInstallCaption : Assets.Resources.MainViewInstallCaption;
+            return context.InstallMode == InstallMode.Uninstall ? Assets.Resources.MainViewUnInstallCaption
+                : context.InstallMode == InstallMode.Modify ? Assets.Resources.MainViewModifyCaption : Assets.Resources.MainViewInstallCaption;
         }
 
         private void View_IsValidChanged(object sender, IsValidChangedEventArgs e)

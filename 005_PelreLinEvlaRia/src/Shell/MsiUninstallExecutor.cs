@@ -9,7 +9,7 @@ namespace PelreLin.EvlaRia.Shell
 {
     /// <summary>
     /// Reuses MsiInstallExecutor for uninstall; ExecutorFactory picks it unless the first detection
-    /// is MsiComponent.
+    /// is SoftwareCodeDetection.
     /// </summary>
     public class MsiUninstallExecutor : MsiInstallExecutor
     {

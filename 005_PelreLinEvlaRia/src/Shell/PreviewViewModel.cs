@@ -315,16 +315,7 @@ namespace PelreLin.EvlaRia.Shell
 
                 if (dependency == null)
                 {
-                    // A missing dependency ends the application after the message, so the preview
-                    // never shows a partial list. Without a current application the method only
-                    // returns.
-                    MessageBox.Show(Assets.Resources.ComponentsMsgMissingPackage);
-                    LogService.Error("CreateComponentItem", string.Format("Cannot find component {0}-{1}-{2}-{3}",pkgRef.ComponentId,
-                        pkgRef.Arch,
-                        pkgRef.Platform,
-                        pkgRef.Version));
-                    
-                    Application.Current?.Shutdown(1619);
+                    ExitForMissingPackage(pkgRef);
                     return;
                 }
 
@@ -338,6 +329,22 @@ namespace PelreLin.EvlaRia.Shell
                     AddComponentItem(dependency);
                 }
             }
+        }
+
+        /// <summary>
+        /// A missing dependency ends the application after the message, so the preview never shows
+        /// a partial list. Without a current application the method only returns. (The WPF calls
+        /// stay in this method, so the preview runs where WPF is not loaded.)
+        /// </summary>
+        private static void ExitForMissingPackage(IPackageRef pkgRef)
+        {
+            MessageBox.Show(Assets.Resources.ComponentsMsgMissingPackage);
+            LogService.Error("CreateComponentItem", string.Format("Cannot find component {0}-{1}-{2}-{3}",pkgRef.ComponentId,
+                pkgRef.Arch,
+                pkgRef.Platform,
+                pkgRef.Version));
+                    
+            Application.Current?.Shutdown(1619);
         }
 
         /// <summary>

@@ -78,16 +78,26 @@ namespace PelreLin.EvlaRia.Shell
 
             if (!string.IsNullOrEmpty(uninstallStr))
             {
-                if (uninstallStr.Contains("\""))
-                {
-                    return uninstallStr.Split('"')[1];
-                }
-                else if (uninstallStr.Contains(" "))
-                {
-                    return uninstallStr.Split(' ')[0];
-                }
+                return uninstallStr.Substring(0, GetExecuteFileEnd(uninstallStr)).Trim('"');
             }
             return string.Empty;
+        }
+
+        /// <summary>
+        /// Where the uninstaller's path ends in the uninstall string: after its closing quote when
+        /// quoted, else after ".exe" (an unquoted path may hold spaces, e.g. C:\Program Files\A\unins.exe /S),
+        /// else at the first space or the end.
+        /// </summary>
+        private static int GetExecuteFileEnd(string uninstallStr)
+        {
+            if (uninstallStr.StartsWith("\""))
+            {
+                return uninstallStr.IndexOf('"', 1) + 1;
+            }
+
+            int exe = uninstallStr.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+            int space = uninstallStr.IndexOf(' ');
+            return exe >= 0 ? exe + 4 : space >= 0 ? space : uninstallStr.Length;
         }
 
         private bool ValidateExecuteFileFullName()
@@ -113,16 +123,9 @@ namespace PelreLin.EvlaRia.Shell
 
             if (!string.IsNullOrEmpty(uninstallStr))
             {
-                // For a quoted command, everything after the closing quote becomes the arguments,
-                // including the leading space.
-                if (uninstallStr.Contains("\""))
-                {
-                    return uninstallStr.Split('"')[2];
-                }
-                else if (uninstallStr.Contains(" "))
-                {
-                    return uninstallStr.Split(' ')[1];
-                }
+                // Everything after the uninstaller's path is the arguments, including the leading
+                // space.
+                return uninstallStr.Substring(GetExecuteFileEnd(uninstallStr));
             }
             return string.Empty;
         }
@@ -202,7 +205,7 @@ namespace PelreLin.EvlaRia.Shell
             if (detection != null)
             {
                 var prefix = detection.Value;
-                var regKeyPath = HKLM_UNINSTALL + "\\" + "{" + prefix + "}";
+                var regKeyPath = HKLM_UNINSTALL + "{" + prefix + "}";
                 RegistryHelper.DeleteKeyTree(regKeyPath);
             }
         }
@@ -213,7 +216,7 @@ namespace PelreLin.EvlaRia.Shell
             if (detection != null)
             {
                 var prefix = detection.Value;
-                var regKeyPath = HKLM_UNINSTALL + "\\" + "{" + prefix + "}";
+                var regKeyPath = HKLM_UNINSTALL + "{" + prefix + "}";
                 var val = Registry.GetValue(regKeyPath, valueName, null);
                 // A 32-bit process reads the redirected registry view, so on a 64-bit OS a missing
                 // value is read again from the 64-bit view.

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Reflection;
 using Microsoft.Win32;
 using PelreLin.EvlaRia.Package.Model;
 using PelreLin.EvlaRia.Shell.Core;
@@ -11,9 +12,10 @@ using Xunit;
 namespace PelreLin.EvlaRia.Tests.Shell
 {
     /// <summary>
-    /// One start of Setup.exe as App runs it, with its own service provider: the test lays out
-    /// what the Hub prepares beside the program (Data\Product.zip, Data\&lt;id&gt;.zip) and passes a
-    /// command line. Dispose removes the Data folder and the run's temp folder.
+    /// One start of Setup.exe as App runs it, with a fresh program service provider (the one the
+    /// view models read): the test lays out what the Hub prepares beside the program
+    /// (Data\Product.zip, Data\&lt;id&gt;.zip, Redist\) and passes a command line. Dispose removes the
+    /// Data and Redist folders and the run's temp folder.
     /// </summary>
     sealed class ShellRun : IDisposable
     {
@@ -27,11 +29,14 @@ namespace PelreLin.EvlaRia.Tests.Shell
         public ShellRun()
         {
             Directory.CreateDirectory(DataDir);
-            Services = (ShellServiceProvider)Activator.CreateInstance(typeof(ShellServiceProvider), true);
+            typeof(ShellServiceProvider).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Services = ShellServiceProvider.Instance;
             Startup = new ShellStartup(Services);
         }
 
         public static string DataDir => InstallPathHelper.GetPackageDataDir();
+
+        public static string RedistDir => InstallPathHelper.GetRedistDir();
 
         public ShellServiceProvider Services { get; }
 
@@ -103,6 +108,10 @@ namespace PelreLin.EvlaRia.Tests.Shell
         {
             Services.GetService<IInstallEnvironment>()?.Clear();
             Directory.Delete(DataDir, true);
+            if (Directory.Exists(RedistDir))
+            {
+                Directory.Delete(RedistDir, true);
+            }
         }
     }
 

@@ -151,6 +151,23 @@ namespace PelreLin.EvlaRia.Shell.Core
 		}
 
 		/// <summary>
+		/// A run without a window (/quiet) does what the pages would: an uninstall removes what the
+		/// preview lists (nothing when the preview finds the product uninstalled already), any other
+		/// mode installs the product's components. The view model runs from its constructor.
+		/// </summary>
+		public object RunSilently()
+		{
+			if (Context.InstallMode == InstallMode.Uninstall)
+			{
+				new PreviewViewModel();
+				return Context.Configuration.PackagesToInstall.Count == 0 ? null : new UninstallingViewModel();
+			}
+
+			SelectProductComponents();
+			return Context.IsOfflineInstall ? (object)new OfflineInstallingViewModel() : new OnlineInstallingViewModel();
+		}
+
+		/// <summary>
 		/// Sets what the switches say; the Hub's offline image sends no -Action (the init task then
 		/// resolves the mode) and no -OnlineMode (offline).
 		/// </summary>
