@@ -1346,7 +1346,7 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private void DownloadManager_DownloadingTasksChanged(object sender, DownloadTaskCollectionChangedEventArgs e)
         {
-            if (e.Action == DownloadTaskChangedAction.Add)
+            if (e.Action == DownloadTaskChangedAction.Added)
             {
                 this.LoadDownloadTask();
             }

@@ -12,6 +12,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using DownloadState = PelreLin.EvlaRia.Hub.Interface.DownloadState;
 
 namespace PelreLin.EvlaRia.Hub
 {
@@ -161,7 +162,7 @@ namespace PelreLin.EvlaRia.Hub
             }
 
             this.Tasks.Remove(task);
-            this.OnDownloadingTasksChanged(DownloadTaskChangedAction.Remove, task);
+            this.OnDownloadingTasksChanged(DownloadTaskChangedAction.Removed, task);
         }
 
         /// <summary>
@@ -388,7 +389,7 @@ namespace PelreLin.EvlaRia.Hub
             this.Tasks.Add(task);
             task.DownloadProgressChanged += this.OnDownloadProgressChanged;
             task.DownloadCompleted += this.OnDownloadProgressCompleted;
-            this.OnDownloadingTasksChanged(DownloadTaskChangedAction.Add, task);
+            this.OnDownloadingTasksChanged(DownloadTaskChangedAction.Added, task);
         }
 
         /// <summary>
@@ -465,7 +466,7 @@ namespace PelreLin.EvlaRia.Hub
                 ProductId = curTask.Package.GetPackageId(),
                 FullName = curTask.DownloadDirectory.FullName,
                 IsDownloaded = false,
-                State = (int)DownloadState.InProcess,
+                State = (int)DownloadState.Downloading,
                 StartTime = DateTime.UtcNow,
                 EndTime = DateTime.UtcNow
             };
@@ -481,7 +482,7 @@ namespace PelreLin.EvlaRia.Hub
         /// <param name="args">The <see cref="AsyncCompletedEventArgs"/> instance containing the event data.</param>
         private void UpdateDatabase(DownloadTask task, AsyncCompletedEventArgs args)
         {
-            DownloadState taskState = DownloadState.Success;
+            DownloadState taskState = DownloadState.Completed;
             var errMsg = string.Empty;
 
             if (task.IsSuccess)
@@ -496,7 +497,7 @@ namespace PelreLin.EvlaRia.Hub
 
             if (args.Cancelled)
             {
-                taskState = DownloadState.Cancelled;
+                taskState = DownloadState.Canceled;
             }
 
             if (!args.Cancelled && args.Error != null)

@@ -257,10 +257,11 @@ namespace PelreLin.EvlaRia.Hub
 
     protected virtual void OnDownloadProgressChanged(object sender, InstallerDownloadProgressChangedEventArgs e)
     {
-      Dispatcher.Invoke(() =>
+      // Invoke(priority, delegate) is Invoke(Action) with its Send priority, in the form WindowsBase 3.0 (Mono) has.
+      Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
       {
         DownloadProgressChanged?.Invoke(this, e);
-      });
+      }));
     }
 
     protected virtual void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -289,7 +290,7 @@ namespace PelreLin.EvlaRia.Hub
 
       try
       {
-        Dispatcher.Invoke(() =>
+        Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
         {
           IsCompleted = true;
           IsDownloading = false;
@@ -298,7 +299,7 @@ namespace PelreLin.EvlaRia.Hub
             IsFault = e.Error != null || Error != null;
           DeleteInstallationDirectory(IsCancelled);
           DownloadCompleted?.Invoke(this, e);
-        });
+        }));
 
         if (notificationService == null)
           return;

@@ -118,11 +118,11 @@ namespace PelreLin.EvlaRia.Hub
         {
             switch (e.Action)
             {
-                case DownloadTaskChangedAction.Add:
+                case DownloadTaskChangedAction.Added:
                     // Each added task triggers a full reload, so adding two tasks reloads twice.
                     e.ChangedTasks.ToList().ForEach(t => LoadDownloadItems());
                     break;
-                case DownloadTaskChangedAction.Remove:
+                case DownloadTaskChangedAction.Removed:
                     e.ChangedTasks.ToList().ForEach(t => RemoveDownloadTask(t));
                     break;
                 default:

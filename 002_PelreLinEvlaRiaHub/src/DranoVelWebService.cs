@@ -9,10 +9,11 @@ using System.Reflection;
 using System.Threading.Tasks;
 using DranoVel.Web.Common;
 using DranoVel.Web.Common.Helper;
-using Logger = PelreLin.EvlaRia.Logger.LogService;
 
 namespace PelreLin.EvlaRia.Hub
 {
+    using Logger = PelreLin.EvlaRia.Logger.LogService;
+
     /// <summary>
     /// Reports package and launch events through two channels: the web service queue and the app
     /// event service.

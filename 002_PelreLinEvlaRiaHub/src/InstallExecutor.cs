@@ -218,6 +218,14 @@ namespace PelreLin.EvlaRia.Hub
         public abstract InstallActionResult SelfUpgrade(string arguments);
 
         /// <summary>
+        /// The Hub's executors have no configure action.
+        /// </summary>
+        public InstallActionResult Configure(string arguments)
+        {
+            throw new NotSupportedException();
+        }
+
+        /// <summary>
         /// Does nothing when no process is held, so it can be called more than once.
         /// </summary>
         public virtual void Clear()

@@ -131,7 +131,7 @@ namespace PelreLin.EvlaRia.Hub
                 // IsInstalling and ExecutingProductId therefore go back to idle when the process
                 // ends.
                 executor.Exited += Executor_Exited;
-                return executor.Install();
+                return executor.Install("");
             });
 
             // Restores the window and refreshes the installed list before AfterInstall fires, so
@@ -275,7 +275,7 @@ namespace PelreLin.EvlaRia.Hub
             var uninstallResult = await Task.Run(() =>
             {
                 executor.Exited += Executor_Exited;
-                return executor.Modify();
+                return executor.Modify("");
             });
 
             await OnAfterUnInstallAsync(uninstallResult.ExitCode);
@@ -325,6 +325,14 @@ namespace PelreLin.EvlaRia.Hub
 
             await OnAfterInstallAsync(selfUpgradeResult.ExitCode, toProductId);
             return selfUpgradeResult;
+        }
+
+        /// <summary>
+        /// The Hub offers no configure action.
+        /// </summary>
+        public Task<ActionResult> ConfigureAsync(string productId)
+        {
+            throw new NotSupportedException();
         }
         #endregion
 

@@ -84,7 +84,7 @@ namespace PelreLin.EvlaRia.Hub
             }
             catch (Exception ex)
             {
-                LogService.Error("InstallNativeExecutor.Install()", "Uninstall error: " + ex.Message);
+                LogService.Error("InstallNativeExecutor.Install()", "Install error: " + ex.Message);
                 return new InstallActionResult()
                 {
                     Success = false,
@@ -362,7 +362,7 @@ namespace PelreLin.EvlaRia.Hub
                 Platform = package.Manifest.Identity.Platform,
                 Arch = package.Manifest.Identity.Arch,
                 Version = package.Manifest.Identity.Version,
-                InstallStatus = (int)InstallStatus.Installed,
+                InstallStatus = (int)ProductInstallState.Installed,
                 VersionStatus = (int)GetProductVersionStatus(productId)
             });
         }
@@ -452,7 +452,7 @@ namespace PelreLin.EvlaRia.Hub
             int i = 0;
             foreach (System.Text.RegularExpressions.Match mProgress in mcProgress)
             {
-                if (i > FIELD_LENGTH)
+                if (i >= FIELD_LENGTH)
                 {
                     return results;
                 }

@@ -285,7 +285,7 @@ namespace PelreLin.EvlaRia.Hub
             // Get real user region.
             builder.Append($" -Region={Settings.GetServerRegion()}");
 
-            builder.Append(" -ServerUrl=" + DranoVel.Web.Wrapper.WebService.BaseUrl);
+            builder.Append(" -ServerUrl=" + WebService.BaseUrl);
             arguments += builder?.ToString();
 
 

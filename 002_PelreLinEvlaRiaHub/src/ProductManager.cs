@@ -787,7 +787,7 @@ namespace PelreLin.EvlaRia.Hub
 
             foreach (var p in productInfoEntities)
             {
-                var productIdentity = new PackageIdentityDto()
+                var productIdentity = new Web.Model.PackageIdentityDto()
                 {
                     Arch = p.Arch,
                     CategoryId = new Guid(p.CategoryId),
@@ -947,7 +947,7 @@ namespace PelreLin.EvlaRia.Hub
             await Task.Run(() =>
             {
                 InstalledProducts?.Clear();
-                var productEntities = DbManager.ProductRepo.GetProducts().Where(p => p.InstallStatus == (int)InstallStatus.Installed);
+                var productEntities = DbManager.ProductRepo.GetProducts().Where(p => p.InstallStatus == (int)ProductInstallState.Installed);
                 if (productEntities.Any())
                 {
                     foreach (var p in productEntities)
@@ -1068,7 +1068,7 @@ namespace PelreLin.EvlaRia.Hub
                 Platform = manifest.Identity.Platform,
                 Arch = manifest.Identity.Arch,
                 Version = manifest.Identity.Version,
-                InstallStatus = (byte)InstallStatus.Installed,
+                InstallStatus = (byte)ProductInstallState.Installed,
                 VersionStatus = product.VersionStatus,
             };
 
@@ -1403,7 +1403,7 @@ namespace PelreLin.EvlaRia.Hub
                 Platform = manifest.Identity.Platform,
                 Arch = manifest.Identity.Arch,
                 Version = manifest.Identity.Version,
-                InstallStatus = (byte)InstallStatus.Installed,
+                InstallStatus = (byte)ProductInstallState.Installed,
                 IsUnOfficialProduct = isUnofficial,
                 UnOfficialProductCode = program.ProductCode,
                 UnOfficialVersion = program.Version,

@@ -454,7 +454,7 @@ namespace PelreLin.EvlaRia.Hub
         {
             // Only added tasks are rebound; any change can alter DisableSelfUpgrade, so enablement
             // is re-raised every time.
-            if (e.Action == DownloadTaskChangedAction.Add)
+            if (e.Action == DownloadTaskChangedAction.Added)
             {
                 LoadDownloadTask();
             }
@@ -477,7 +477,12 @@ namespace PelreLin.EvlaRia.Hub
         private void LoadDownloadTask()
         {
             // Uses the package field rather than the Package property, so it relies on Package
-            // having been resolved earlier.
+            // having been resolved earlier; without a local package there is no task.
+            if (package == null)
+            {
+                return;
+            }
+
             var task = this.DownloadManager.GetDownloadTask(package.GetPackageId());
 
             if (task == null)

@@ -212,7 +212,7 @@ namespace PelreLin.EvlaRia.Hub
                 // is reached, only patches for the installed major.minor are added.
                 if (version.Coerce().Build != 0 && (patchMaxDisplayNum <= 0 || patchCount < patchMaxDisplayNum))
                 {
-                    if (majorCount >= majorMaxDisplayNum)
+                    if (majorMaxDisplayNum > 0 && majorCount >= majorMaxDisplayNum)
                     {
                         patchCount = AddInstalledVersionPatch(category, item, version.Coerce(), patchCount);
                     }

@@ -10,5 +10,9 @@ namespace PelreLin.EvlaRia.Hub.Interface
         /// </summary>
         public static readonly string ExeInstallation = ".exe";
         public static readonly string MsiInstallation = ".msi";
+        /// <summary>
+        /// The offline image file the shell writes beside a downloaded Setup.exe (ShellConsts.InstallImageName).
+        /// </summary>
+        public static readonly string InstallImageName = "InstallImage.dimg";
     }
 }
