@@ -257,11 +257,10 @@ namespace PelreLin.EvlaRia.Hub
 
     protected virtual void OnDownloadProgressChanged(object sender, InstallerDownloadProgressChangedEventArgs e)
     {
-      // Invoke(priority, delegate) is Invoke(Action) with its Send priority, in the form WindowsBase 3.0 (Mono) has.
-      Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
+      Dispatcher.Invoke(() =>
       {
         DownloadProgressChanged?.Invoke(this, e);
-      }));
+      });
     }
 
     protected virtual void OnDownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
@@ -290,7 +289,7 @@ namespace PelreLin.EvlaRia.Hub
 
       try
       {
-        Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
+        Dispatcher.Invoke(() =>
         {
           IsCompleted = true;
           IsDownloading = false;
@@ -299,7 +298,7 @@ namespace PelreLin.EvlaRia.Hub
             IsFault = e.Error != null || Error != null;
           DeleteInstallationDirectory(IsCancelled);
           DownloadCompleted?.Invoke(this, e);
-        }));
+        });
 
         if (notificationService == null)
           return;

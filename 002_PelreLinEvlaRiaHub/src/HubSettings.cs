@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -104,6 +105,20 @@ namespace PelreLin.EvlaRia.Hub
             {
                 ServerRegionIndex = 0;
             }
+
+            if (!string.IsNullOrWhiteSpace(ServerProxy))
+            {
+                ApplyServerProxy(ServerProxy);
+            }
+        }
+
+        /// <summary>
+        /// Sends the web requests of the process through the proxy ("http://server:port"); without a
+        /// valid one, through the system's proxy.
+        /// </summary>
+        private static void ApplyServerProxy(string proxy)
+        {
+            WebRequest.DefaultWebProxy = Uri.TryCreate(proxy, UriKind.Absolute, out Uri address) ? new WebProxy(address) : WebRequest.GetSystemWebProxy();
         }
 
         public void UpdateSettingsValidValue(bool isValid)
@@ -375,6 +390,7 @@ namespace PelreLin.EvlaRia.Hub
                 if (this.ServerProxy != value)
                 {
                     ServerProxy_PropertySettingsFile = value;
+                    ApplyServerProxy(value);
                 }
             }
         }
@@ -600,6 +616,7 @@ namespace PelreLin.EvlaRia.Hub
         {
             if (this.isProductDisplayNumChanged || this.isBetaVersionShowChanged)
             {
+                this.isProductDisplayNumChanged = this.isBetaVersionShowChanged = false;
                 this.ProductDisplayNumChanged?.Invoke(this, EventArgs.Empty);
             }
         } 

@@ -73,7 +73,7 @@ namespace EvlaRia.StandInServer
             try
             {
                 var path = context.Request.Url.AbsolutePath.Trim('/');
-                if (TryDranoVel(context, path))
+                if (TryDranoVel(context, path) || TrySignIn(context, path))
                 {
                     return;
                 }

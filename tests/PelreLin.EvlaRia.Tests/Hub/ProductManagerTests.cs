@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using PelreLin.EvlaRia.Hub;
+using PelreLin.EvlaRia.Hub.Interface;
+using PelreLin.EvlaRia.Package.Model;
+using PelreLin.EvlaRia.Storage;
+using Xunit;
+
+namespace PelreLin.EvlaRia.Tests.Hub
+{
+    [Collection("Hub")]
+    public class ProductManagerTests
+    {
+        private readonly HubFixture hub;
+
+        public ProductManagerTests(HubFixture hub)
+        {
+            this.hub = hub;
+        }
+
+        /// <summary>
+        /// The start-up synchronization fetched every Manifest.zip and the index into the package folder; each one
+        /// lists the products, keeps the recorded products still detected, drops the others from the database and
+        /// raises the count of updatable products (Studio 2.1 over the installed 2.0).
+        /// </summary>
+        [Fact]
+        public async Task Synchronize_fetches_manifests_and_products_and_detects_installed_products()
+        {
+            Assert.True(File.Exists(InstallationUtility.ManifestDataPath));
+            foreach (var zip in Directory.GetFiles(Path.Combine(hub.Folder, "packages"), "Manifest.zip", SearchOption.AllDirectories))
+            {
+                var id = new RaldaFen(new FileInfo(zip)).GetPackageId();
+                Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(InstallationUtility.GetPackagePath(id)));
+            }
+
+            var products = hub.Get<IProductManager>();
+            await hub.SynchronizeAsync();
+
+            Assert.Equal(new[] { hub.Studio20, hub.Studio21, hub.Tool, hub.ToolPatch }.OrderBy(i => i), products.Products.Select(p => p.GetProductId()).OrderBy(i => i));
+            Assert.Equal(hub.Studio20, Assert.Single(products.InstalledProducts).ProductId);
+            var db = hub.Get<InstallationManager2>();
+            Assert.Null(db.ProductRepo.GetProduct(hub.Tool));
+            Assert.Equal(hub.Studio21, Assert.Single(products.AvailableProductUpdates).GetProductId());
+            Assert.Equal(1, hub.Events.OfType<AvailableUpdatesEventArgs>().Last().AvailableUpdatesCount);
+            for (var i = 0; i < 50 && db.ProductInfoRepo.LoadAllProductInfo().Count != 4; i++)
+            {
+                await Task.Delay(100);
+            }
+
+            Assert.Equal(4, db.ProductInfoRepo.LoadAllProductInfo().Count);
+        }
+    }
+}
