@@ -50,7 +50,11 @@ namespace PelreLin.EvlaRia.Hub
         /// <param name="e"></param>
         protected override void OnStartup(StartupEventArgs e)
         {
-            VerifySingleton();
+            // A second copy only wakes the first one and ends.
+            if (!VerifySingleton())
+            {
+                return;
+            }
 
             InitializeServices();
 
@@ -88,9 +92,11 @@ namespace PelreLin.EvlaRia.Hub
                 string filename = confException.Filename;
                 ModernMessageBox.ShowError(Assets.Resource.ApplicationUserConfigLaunchFailedCaption, Assets.Resource.ApplicationUserConfigLaunchFailedMsg);
                 // Deleting the corrupt user config lets the next launch start from defaults.
-                // Nothing is registered on this path, so settings stays null.
+                // Nothing is registered on this path, so settings stays null and the application
+                // ends instead of opening a window without services.
                 DeteleUserConfigFile(filename);
                 LogService.Error(confException);
+                Shutdown();
                 return;
             }
 
@@ -179,13 +185,15 @@ namespace PelreLin.EvlaRia.Hub
         /// Verify singleton
         /// If another instance holds the mutex, bring its window to top and exit; keep old instance instead of new one
         /// </summary>
-        void VerifySingleton()
+        /// <returns>False when another instance runs and this one shuts down.</returns>
+        bool VerifySingleton()
         {
             if (mutex.WaitOne(TimeSpan.Zero, true))
             {
                 // In the first copy, WaitOne succeeds recursively on top of the initial ownership,
                 // so this release undoes only that wait and the name stays held.
                 mutex.ReleaseMutex();
+                return true;
             }
             else
             {
@@ -194,6 +202,7 @@ namespace PelreLin.EvlaRia.Hub
                 if (current != null)
                     WindowsOperation.ShowActiveWindow(HubConsts.EvlaRiaTitle);
                 Shutdown();
+                return false;
             }
         }
 

@@ -42,6 +42,15 @@ namespace PelreLin.EvlaRia.Hub
             this.InstallManager.AfterUnInstall += this.InstallManager_AfterUnInstall;
             HubEnv.WebServiceConnectionChanged += this.HubEnv_WebServiceConnectionChanged;
             this.ProductManager.SynchronizeCompleted += this.ProductManager_SynchronizeCompleted;
+            this.Settings.ProductDisplayNumChanged += this.Settings_ProductDisplayNumChanged;
+        }
+
+        /// <summary>
+        /// Saved display limits or beta choice change which products are listed.
+        /// </summary>
+        private void Settings_ProductDisplayNumChanged(object sender, EventArgs e)
+        {
+            this.Refresh();
         }
 
         private void ProductManager_SynchronizeCompleted(object sender, EventArgs e)
@@ -406,6 +415,7 @@ namespace PelreLin.EvlaRia.Hub
             this.InstallManager.AfterUnInstall -= this.InstallManager_AfterUnInstall;
             HubEnv.WebServiceConnectionChanged -= this.HubEnv_WebServiceConnectionChanged;
             this.ProductManager.SynchronizeCompleted -= this.ProductManager_SynchronizeCompleted;
+            this.Settings.ProductDisplayNumChanged -= this.Settings_ProductDisplayNumChanged;
         }
     }
 }

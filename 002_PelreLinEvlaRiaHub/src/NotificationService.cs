@@ -24,11 +24,12 @@ namespace PelreLin.EvlaRia.Hub
 
         /// <summary>
         /// Only one balloon shows per icon, so each call overwrites the text, title and icon of the
-        /// last one. This overload leaves Tag as it was, so a tag set by an earlier call stays on
-        /// the icon.
+        /// last one. This overload clears Tag, so a click on this balloon is not taken for one on
+        /// an earlier tagged balloon.
         /// </summary>
         public void ShowBalloonTip(int timeout, string title, string text, ToolTipIcon icon)
         {
+            this.notifyIcon.Tag = null;
             this.notifyIcon.BalloonTipText = text;
             this.notifyIcon.BalloonTipTitle = title;
             this.notifyIcon.BalloonTipIcon = icon;

@@ -43,10 +43,13 @@ namespace PelreLin.EvlaRia.Hub
                 this.StartTime = DateTime.UtcNow;
                 this.IsDownloading = true;
 
-                // When the extracted shell executable already exists, the method returns without
-                // downloading or raising completion.
+                // When the extracted shell executable already exists, the download is already
+                // complete: completion is raised without downloading again, once the caller has
+                // taken the task in (as after a download).
                 if (this.ExecutionFile.Exists)
                 {
+                    await Task.Yield();
+                    this.OnDownloadCompleted(this, new AsyncCompletedEventArgs(null, false, null));
                     return;
                 }
 

@@ -82,6 +82,8 @@ namespace PelreLin.EvlaRia.Hub
             this.ProductManager.AvailableUpdatesChanged += this.ProductManager_AvailableUpdatesChanged;
 
             HubEnv.WebServiceConnectionChanged += this.HubEnv_WebServiceConnectionChanged;
+            // Saved display limits or beta choice change which updates are listed.
+            Settings.ProductDisplayNumChanged += (s, e) => this.Refresh();
         }
 
         public async Task InitializeAsync()

@@ -10,6 +10,7 @@ namespace WPF.Extension.Library.Controls
     public class ChildWindow : Window
     {
         private bool isModal;
+        private bool isClosed;
 
         /// <summary>
         /// Raised when the window has closed, however it was shown.
@@ -73,10 +74,16 @@ namespace WPF.Extension.Library.Controls
         }
 
         /// <summary>
-        /// Ends a modal window with the given result; any other just closes.
+        /// Ends a modal window with the given result; any other just closes. A closed window stays closed
+        /// (the close button may have a handler of its own as well).
         /// </summary>
         public void Close(bool dialogResult)
         {
+            if (this.isClosed)
+            {
+                return;
+            }
+
             if (this.isModal)
             {
                 this.DialogResult = dialogResult;
@@ -90,6 +97,7 @@ namespace WPF.Extension.Library.Controls
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);
+            this.isClosed = true;
             this.ChildWindowClosed?.Invoke(this, EventArgs.Empty);
         }
     }
