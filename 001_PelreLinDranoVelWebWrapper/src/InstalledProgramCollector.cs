@@ -57,8 +57,9 @@ namespace PelreLin.DranoVel.Web.Wrapper
             using (RegistryKey key = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView)
             .OpenSubKey(UninstallRegistryKey))
             {
-                // A view without the Uninstall key adds no programs.
-                foreach (string subkeyName in key?.GetSubKeyNames() ?? new string[0])
+                // Throws if the Uninstall key cannot be opened, because key would then be null.
+                // The caller's catch turns that into a failed send.
+                foreach (string subkeyName in key.GetSubKeyNames())
                 {
                     using (RegistryKey subkey = key.OpenSubKey(subkeyName))
                     {

@@ -47,13 +47,11 @@ namespace PelreLin.EvlaRia.Package.Interface
     }
 
     /// <summary>
-    /// The Metadata/Type values of a manifest, compared as strings.
+    /// Metadata/Type values of a manifest that the programs test for, compared as strings.
     /// </summary>
     public enum PackageType
     {
         Product,
-        Component,
-        Patch,
         Package,
         PatchBundle
     }

@@ -36,8 +36,6 @@ namespace PelreLin.EvlaRia.Package.Interface
         string Arch { get; }
         string Version { get; }
         bool? Visible { get; }
-        bool? Critical { get; }
-        bool? External { get; }
         string InstallType { get; }
     }
 
@@ -58,6 +56,5 @@ namespace PelreLin.EvlaRia.Package.Interface
         void AddPackage(IPackage package);
         IList<IPackage> GetPackages();
         IPackage GetPackage(IPackageIdentity identity);
-        void RemovePackage(IPackage package);
     }
 }

@@ -26,7 +26,6 @@ namespace PelreLin.EvlaRia.Package.Interface
         string InstallPath { get; set; }
         bool IsInstallPathReadonly { get; }
         string Builder { get; }
-        bool OutputExeInstallLog { get; }
     }
 
     /// <summary>
@@ -50,8 +49,6 @@ namespace PelreLin.EvlaRia.Package.Interface
 
     public interface IPackageRequiredDiskSpace : IXmlElement
     {
-        IList<IPackageRequiredLocationInfo> Locations { get; }
-
         long GetTotalSize();
     }
 
@@ -74,9 +71,6 @@ namespace PelreLin.EvlaRia.Package.Interface
     public interface IPackageApplication : IXmlElement
     {
         string ProcessName { get; }
-        string ProcessFileVersion { get; }
-
-        bool FindApplicationProcess();
     }
 
     /// <summary>

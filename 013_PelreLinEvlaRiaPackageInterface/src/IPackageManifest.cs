@@ -19,7 +19,6 @@ namespace PelreLin.EvlaRia.Package.Interface
         IPackageReleaseNotes ReleaseNotes { get; }
         IPackageInstallInfo InstallInfo { get; }
         IPackagePlugins Plugins { get; }
-        string PackageFileName { get; }
 
         bool TryParse(XElement element);
     }
@@ -40,18 +39,14 @@ namespace PelreLin.EvlaRia.Package.Interface
     public interface IPackageMetadata : IXmlElement
     {
         string PackageName { get; }
-        string Vendor { get; }
         string ProductImage { get; }
         string ComponentImage { get; }
-        string PackageDescription { get; }
         string Type { get; }
         string DefaultLang { get; }
-        string PackageCopyright { get; }
         bool UseShell { get; }
         bool MultiVersion { get; }
         bool SupportDownload { get; }
         bool IsRequireAdmin { get; }
-        string VersionInfo { get; }
         string DisplayVersion { get; }
         VersionStatus VersionStatus { get; }
         string Name { get; }
@@ -59,7 +54,6 @@ namespace PelreLin.EvlaRia.Package.Interface
 
         string GetNameByCulture(string cultureName);
         string GetDescriptionByCulture(string cultureName);
-        string GetCopyrightByCulture(string cultureName);
         string GetVersionInfoByCulture(string cultureName);
     }
 
@@ -77,7 +71,6 @@ namespace PelreLin.EvlaRia.Package.Interface
     public interface IPackageStrings : IXmlElement
     {
         string DefaultCultureName { get; set; }
-        IList<IPackageStringItem> StringItems { get; }
 
         string GetString(string name, string cultureName);
         IList<string> SupportCultureNames();
@@ -98,8 +91,6 @@ namespace PelreLin.EvlaRia.Package.Interface
     public interface IPackageLicense : IXmlElement
     {
         string Name { get; }
-        string PackageLicensePath { get; }
-        string PackageLicenseDisplayName { get; }
 
         string GetDisplayName(string cultureName);
         string GetPath(string cultureName);
@@ -114,7 +105,6 @@ namespace PelreLin.EvlaRia.Package.Interface
 
     public interface IPackagePlugins : IXmlElement, IEnumerable<IPackagePlugin>
     {
-        IList<IPackagePlugin> PluginCollection { get; }
     }
 
     public interface IPackagePlugin : IXmlElement
@@ -131,9 +121,5 @@ namespace PelreLin.EvlaRia.Package.Interface
 
     public interface IPackageLocalization : IXmlElement
     {
-        IList<ILocalizationItem> LocalizationItems { get; }
-
-        string GetLocalizedDescription(int cultureId);
-        string GetLocalizedReleaseNoteFile(int cultureId);
     }
 }

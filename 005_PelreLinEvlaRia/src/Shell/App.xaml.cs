@@ -16,7 +16,6 @@ namespace PelreLin.EvlaRia.Shell
     {
         private Dictionary<string, string> arguments = new Dictionary<string, string>();
         private ShellStartup startup;
-        private object silentViewModel;
         private bool isCanceled;
         private bool isFinished;
 
@@ -71,7 +70,7 @@ namespace PelreLin.EvlaRia.Shell
 
             if (context.IsSilentInstallMode)
             {
-                silentViewModel = startup.RunSilently();
+                startup.RunSilently();
                 return;
             }
 

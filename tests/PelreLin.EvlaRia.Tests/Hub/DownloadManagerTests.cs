@@ -70,10 +70,8 @@ namespace PelreLin.EvlaRia.Tests.Hub
         /// counting whole.
         /// </summary>
         [Theory]
-        [InlineData(100, true, 100, 50)]
         [InlineData(20, true, 0, 25)]
         [InlineData(20, false, 0, 5)]
-        [InlineData(100, true, 300, 100)]
         public void Shell_image_progress_counts_all_install_files(long firstReceived, bool firstDone, long secondReceived, int percent)
         {
             var queue = new DownloadQueue

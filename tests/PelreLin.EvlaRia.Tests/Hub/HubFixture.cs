@@ -55,7 +55,7 @@ namespace PelreLin.EvlaRia.Tests.Hub
         public StandInServer Server { get; private set; }
         public Dispatcher Dispatcher { get; private set; }
         public HubSettings Settings { get; private set; }
-        public string Studio20, Studio21, Core20, Tool, ToolPatch;
+        public string Studio20, Studio21, Tool, ToolPatch;
 
         public ServiceProvider Services => ServiceProvider.Instance;
         public T Get<T>() where T : class => Services.GetService<T>();
@@ -63,7 +63,7 @@ namespace PelreLin.EvlaRia.Tests.Hub
         public async Task InitializeAsync()
         {
             Guid studio = Guid.NewGuid(), core = Guid.NewGuid(), tool = Guid.NewGuid(), toolCore = Guid.NewGuid();
-            Core20 = Package("core20", "Core", core, "2.0.0", "Component", "<UseShell>true</UseShell>", "", "Core.msi", new byte[] { 1, 2, 3, 4 },
+            Package("core20", "Core", core, "2.0.0", "Component", "<UseShell>true</UseShell>", "", "Core.msi", new byte[] { 1, 2, 3, 4 },
                 $@"<Detection Type=""RegistryValue"" Comparison=""Equal, Greater"" Path=""{CoreKey}"" Name=""Version"" Value=""2.0"" />");
             Package("core21", "Core", core, "2.1.0", "Component", "<UseShell>true</UseShell>", "", "Core.msi", new byte[] { 5, 6, 7 },
                 $@"<Detection Type=""RegistryValue"" Comparison=""Equal, Greater"" Path=""{CoreKey}"" Name=""Version"" Value=""2.1"" />");

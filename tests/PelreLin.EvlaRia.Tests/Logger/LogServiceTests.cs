@@ -7,6 +7,11 @@ using Xunit;
 
 namespace PelreLin.EvlaRia.Tests.Logger
 {
+    /// <summary>
+    /// Runs alone: the first calls of other tests reconfigure log4net at the same time, which can drop a line.
+    /// </summary>
+    [CollectionDefinition(nameof(LogServiceTests), DisableParallelization = true)]
+    [Collection(nameof(LogServiceTests))]
     public class LogServiceTests
     {
         [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Security.Authentication;
 using System.Text;
 using PelreLin.EvlaRia.Utility;
 using Xunit;
@@ -15,7 +14,7 @@ namespace PelreLin.EvlaRia.Tests.Utility
 
         /// <summary>
         /// The names the server sends (file properties' HashArgorithm), the constant the Hub uses
-        /// and the FAQ path's HashAlgorithmType.Md5.ToString() all reach the right algorithm.
+        /// and the FAQ path's HashAlgorithmType.Md5.ToString() ("Md5", as "md5" here) all reach the right algorithm.
         /// </summary>
         [Theory]
         [InlineData(ChecksumAlgorithmNames.Md5Algorithm, Md5Abc)]
@@ -29,11 +28,6 @@ namespace PelreLin.EvlaRia.Tests.Utility
             {
                 var hash = algorithm.ComputeHash(Encoding.ASCII.GetBytes("abc"));
                 Assert.Equal(expectedHex, string.Concat(hash.Select(b => b.ToString("x2"))));
-            }
-
-            using (var algorithm = ChecksumAlgorithmFactory.CreateHashAlgorithm(HashAlgorithmType.Md5.ToString()))
-            {
-                Assert.Equal(16, algorithm.HashSize / 8);
             }
         }
 

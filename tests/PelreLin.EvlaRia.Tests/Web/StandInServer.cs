@@ -18,12 +18,12 @@ namespace PelreLin.EvlaRia.Tests.Web
 
         public StandInServer(string dataFolder)
         {
-            Port = FreePort();
-            BaseUrl = $"http://127.0.0.1:{Port}/";
+            var port = FreePort();
+            BaseUrl = $"http://127.0.0.1:{port}/";
             // CodeBase, not Location: the test runner may shadow-copy the test assembly alone.
             var exe = Path.Combine(Path.GetDirectoryName(new Uri(typeof(StandInServer).Assembly.CodeBase).LocalPath), "EvlaRia.StandInServer.exe");
             var mono = Type.GetType("Mono.Runtime") != null;
-            process = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? $"\"{exe}\" " : string.Empty) + $"{Port} \"{dataFolder}\"")
+            process = Process.Start(new ProcessStartInfo(mono ? "mono" : exe, (mono ? $"\"{exe}\" " : string.Empty) + $"{port} \"{dataFolder}\"")
             {
                 UseShellExecute = false
             });
@@ -47,8 +47,6 @@ namespace PelreLin.EvlaRia.Tests.Web
             Dispose();
             throw new InvalidOperationException("The stand-in server did not start: " + exe);
         }
-
-        public int Port { get; }
 
         /// <summary>
         /// "http://127.0.0.1:&lt;port&gt;/", ending in a slash as the clients need.
