@@ -824,6 +824,7 @@ namespace PelreLin.EvlaRia.Hub
             OnPropertyChanged("IsLogin");
             OnPropertyChanged("UserName");
             OnPropertyChanged("UserEmail");
+            OnPropertyChanged("InitialUserEmail");
         }
 
         /// <summary>

@@ -13,11 +13,15 @@
 // Routes (relative to the base URL, case ignored; API = api/v1/installer/):
 //   GET  health                                       "Healthy"
 //   GET  API component/products?userId=               envelope {Code,Message,Data:[PackageDto]} of Product packages
+//   GET  API component/references?userId=             envelope Data [{PackageId,Name,Version,Hash,HashArgorithm}] of the other packages
+//   GET  API component/{packageId}                    envelope Data {PackageId,Name,Version,Hash,HashArgorithm}; Hash is of Manifest.zip
 //   GET  API Component/component/manifest/data/all    raw {"hash","data":[{"packageId","hash"}]} of all packages
 //   GET  API storage/properties?componentId=&name=    envelope Data {Uri,Hash,HashArgorithm,Length} of a package file
 //   GET  API Component/product/{name}/{version}       200 when a package has that name and product version, else 404
 //   POST API Record, API Record/appmodel              kept in memory; GET on the same path returns them as a JSON array
 //   GET  API Faq/properties?fileName=&region=         raw {Uri,Hash,HashArgorithm,Length}, 404 when missing
+//   GET  API Faq/menus?language=                      the language's (lower case) entry of the first faq/<region>/Menus.json
+//                                                     that has it, 404 when none
 //   GET  knowledgebase?lang=                          the page, 404 when missing
 //   GET  blob/<path under dataFolder>                 the file; "Range: bytes=N-[M]" answers 206 (416 past the end)
 // A failed API call answers the envelope with Code 2; an unknown path or file answers 404.
@@ -90,6 +94,10 @@ namespace EvlaRia.StandInServer
                 {
                     Products(context);
                 }
+                else if (Is(path, Api + "component/references"))
+                {
+                    Envelope(context, 1, "Success", Packages().Where(p => !p.IsProduct).Select(Component).ToList());
+                }
                 else if (Is(path, Api + "Component/component/manifest/data/all"))
                 {
                     ManifestIndex(context);
@@ -102,6 +110,15 @@ namespace EvlaRia.StandInServer
                 {
                     OfficialProduct(context, path.Substring((Api + "Component/product/").Length));
                 }
+                else if (path.StartsWith(Api + "component/", IgnoreCase))
+                {
+                    var packageId = path.Substring((Api + "component/").Length);
+                    var package = Packages().FirstOrDefault(p => PackageId(p) == packageId);
+                    if (package == null)
+                        Envelope(context, 2, $"Component '{packageId}' not found", null);
+                    else
+                        Envelope(context, 1, "Success", Component(package));
+                }
                 else if (isRecord)
                 {
                     Record(context, path.ToLowerInvariant());
@@ -113,6 +130,13 @@ namespace EvlaRia.StandInServer
                         Send(context, 404, string.Empty, "text/plain");
                     else
                         Json(context, 200, Properties(context.Request, file));
+                }
+                else if (Is(path, Api + "Faq/menus"))
+                {
+                    var folder = Path.Combine(dataFolder, "faq");
+                    var files = Directory.Exists(folder) ? Directory.GetFiles(folder, "Menus.json", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal) : Enumerable.Empty<string>();
+                    var menus = files.Select(f => JObject.Parse(File.ReadAllText(f))[context.Request.QueryString["language"].ToLowerInvariant()]).FirstOrDefault(m => m != null);
+                    Send(context, menus == null ? 404 : 200, menus?.ToString(Formatting.None) ?? string.Empty, "application/json; charset=utf-8");
                 }
                 else if (Is(path, "knowledgebase"))
                 {
@@ -188,6 +212,18 @@ namespace EvlaRia.StandInServer
                 return;
             }
             Envelope(context, 1, "Success", Properties(context.Request, file));
+        }
+
+        private static object Component(RaldaFen package)
+        {
+            return new
+            {
+                PackageId = PackageId(package),
+                package.Manifest.Metadata.Name,
+                Version = package.Manifest.Identity.Version.ToString(),
+                Hash = Hash(package.ArchiveFile),
+                HashArgorithm = ChecksumAlgorithmNames.Md5Algorithm
+            };
         }
 
         private void OfficialProduct(HttpListenerContext context, string nameAndVersion)

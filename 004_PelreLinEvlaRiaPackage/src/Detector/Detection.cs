@@ -72,10 +72,27 @@ namespace PelreLin.EvlaRia.Package.Detector
         }
         
         /// <summary>
-        /// Always reports not installed; the stored path is never read here.
+        /// Reports whether the key the path names exists, in the default view or, on a 64-bit OS,
+        /// in the 64-bit view.
         /// </summary>
         public override bool Detect()
         {
+            var parentKey = path.Split('\\')[0];
+            var subKey = path.Replace(parentKey + "\\", "");
+            var registryHive = RegistryHelper.GetRegistryHive(parentKey);
+            var views = Environment.Is64BitOperatingSystem
+                ? new[] { RegistryView.Default, RegistryView.Registry64 }
+                : new[] { RegistryView.Default };
+            foreach (var view in views)
+            {
+                using (var baseKey = RegistryKey.OpenBaseKey(registryHive, view))
+                using (var key = baseKey.OpenSubKey(subKey))
+                {
+                    if (key != null)
+                        return true;
+                }
+            }
+
             return false;
         }
     }

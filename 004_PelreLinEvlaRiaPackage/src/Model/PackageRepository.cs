@@ -57,7 +57,7 @@ namespace PelreLin.EvlaRia.Package.Model
                 return null;
             }
             //按照版本降序，用于更新时只安装高版本的
-            return packages.OrderByDescending(p => p.Manifest.Identity.Version)
+            IPackage package = packages.OrderByDescending(p => p.Manifest.Identity.Version)
                 .FirstOrDefault(p =>
                 {
                     var packageIdentity = p.Manifest.Identity;
@@ -72,6 +72,16 @@ namespace PelreLin.EvlaRia.Package.Model
                            && architectureIsMatching
                            && packageIdentity.Version.IsCompatibleWith(packageRef.Version);
                 });
+
+            // The reference says whether the package it names is critical or external; a reference
+            // without the attribute leaves what an earlier one said.
+            if (package != null && packageRef is PackageReference reference)
+            {
+                package.IsCritical = reference.Critical ?? package.IsCritical;
+                package.IsExternal = reference.External ?? package.IsExternal;
+            }
+
+            return package;
         }
 
         public IPackage GetPackage(IPackageIdentity identity)

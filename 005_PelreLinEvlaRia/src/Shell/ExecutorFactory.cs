@@ -3,6 +3,7 @@ using PelreLin.EvlaRia.Shell.Interface;
 using System;
 using System.Linq;
 using System.IO;
+using DetectionType = PelreLin.EvlaRia.Package.Interface.DetectionType;
 
 namespace PelreLin.EvlaRia.Shell
 {

@@ -409,7 +409,12 @@ namespace PelreLin.EvlaRia.Shell
                     }
 
                     //Extract zip to downloads folder for install.
-                    archive.ExtractToDirectory(GetInstallationDownloadFolder());
+                    foreach (var entry in archive.Entries.Where(e => e.Name.Length > 0))
+                    {
+                        var entryPath = Path.Combine(GetInstallationDownloadFolder(), entry.FullName);
+                        Directory.CreateDirectory(Path.GetDirectoryName(entryPath));
+                        entry.ExtractToFile(entryPath, true);
+                    }
                 }
             }
         }
@@ -435,7 +440,7 @@ namespace PelreLin.EvlaRia.Shell
                 return;
             }
 
-            imageFileInfo.CopyTo(destinationPath);
+            imageFileInfo.CopyTo(destinationPath, true);
             imageFileInfo.Delete();
         }
 

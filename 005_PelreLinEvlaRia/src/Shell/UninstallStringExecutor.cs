@@ -10,6 +10,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using DetectionType = PelreLin.EvlaRia.Package.Interface.DetectionType;
 
 namespace PelreLin.EvlaRia.Shell
 {

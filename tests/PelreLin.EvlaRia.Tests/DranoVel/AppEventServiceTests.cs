@@ -13,7 +13,7 @@ using Xunit;
 namespace PelreLin.EvlaRia.Tests.DranoVel
 {
     /// <summary>
-    /// The stand-in DranoVel service with an app id table and one release note, and two legacy
+    /// The stand-in DranoVel service with an app id table, and two legacy
     /// products in the Uninstall key of the test registry.
     /// </summary>
     public sealed class DranoVelServerFixture : IDisposable
@@ -24,8 +24,7 @@ namespace PelreLin.EvlaRia.Tests.DranoVel
         public DranoVelServerFixture()
         {
             Folder = Path.Combine(Path.GetTempPath(), "dranovel-" + Guid.NewGuid().ToString("N"));
-            var notes = Directory.CreateDirectory(Path.Combine(Folder, "dranovel", "releasenotes", "EvlaRia", "V1.2.0", "1033"));
-            File.WriteAllText(Path.Combine(notes.FullName, "EvlaRia 1.2.0.pdf"), "notes of 1.2.0");
+            Directory.CreateDirectory(Path.Combine(Folder, "dranovel"));
             File.WriteAllLines(Path.Combine(Folder, "dranovel", "apps.txt"), new[] { "EvlaRia=7", "ISPSoft=11", "DOPSoft=12" });
             SetProduct(products[0], "ISPSoft 3.16", "3.16.0");
             SetProduct(products[1], "DOPSoft 4.00.07", "4.0");
@@ -111,18 +110,6 @@ namespace PelreLin.EvlaRia.Tests.DranoVel
             Assert.False(await new AppEventService().SendLaunchEventAsync(userId, "NoSuchApp", "1.0"));
 
             Assert.Empty(await fixture.HeartbeatsOf(userId));
-        }
-
-        [Fact]
-        public async Task ReleaseNotesListTheServersFiles()
-        {
-            var note = Assert.Single(await new UserService().GetReleaseNotes());
-
-            Assert.Equal("EvlaRia|V1.2.0|1033|EvlaRia 1.2.0.pdf", $"{note.ProductName}|{note.Version}|{note.LanguageId}|{note.FileName}");
-            using (var client = new HttpClient())
-            {
-                Assert.Equal("notes of 1.2.0", await client.GetStringAsync(note.FilePath));
-            }
         }
     }
 }

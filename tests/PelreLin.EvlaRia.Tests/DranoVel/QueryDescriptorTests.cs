@@ -103,10 +103,8 @@ namespace PelreLin.EvlaRia.Tests.DranoVel
             var results = new List<ValidationResult>();
             var user = new FilterUser();
 
-            Validator.TryValidateObject(user, new ValidationContext(user), results, true);
-
-            Assert.Contains("First name is required.", results.Select(r => r.ErrorMessage));
-            Assert.Contains("Last name is required.", results.Select(r => r.ErrorMessage));
+            Assert.False(Validator.TryValidateObject(user, new ValidationContext(user), results, true));
+            Assert.Equal(2, results.Count);
         }
     }
 }

@@ -83,17 +83,6 @@ namespace PelreLin.EvlaRia.Tests.Hub
                 writer.Write("FAQ");
             }
 
-            // The shell the Hub unpacks (Setup.exe is the 005 build's; here a stand-in file when the build has none).
-            if (!File.Exists(ShellInstallerZip))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(ShellInstallerZip));
-                using (var zip = ZipFile.Open(ShellInstallerZip, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(zip.CreateEntry("Setup.exe").Open()))
-                {
-                    writer.Write("stand-in shell");
-                }
-            }
-
             Server = new StandInServer(Folder);
             PelreLin.DranoVel.Web.WebService.BaseUrl = Server.BaseUrl;
             var started = new ManualResetEventSlim();

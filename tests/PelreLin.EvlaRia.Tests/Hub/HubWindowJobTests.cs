@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
+using PelreLin.EvlaRia.Hub.Interface;
+using PelreLin.EvlaRia.Hub.View.Guide;
 using Xunit;
 
 namespace PelreLin.EvlaRia.Tests.Hub
@@ -37,6 +40,28 @@ namespace PelreLin.EvlaRia.Tests.Hub
             }
 
             Assert.NotEqual(new Uri("http://127.0.0.1:3128/"), WebRequest.DefaultWebProxy.GetProxy(server));
+        }
+
+        /// <summary>
+        /// Help opens Manual\&lt;language&gt;\index.html and the first-run guide lists Instruction\&lt;language&gt;, for each language the Hub offers.
+        /// </summary>
+        [Fact]
+        public void Manual_and_guide_ship_for_every_language()
+        {
+            var before = hub.Settings.SelectedCulture;
+            try
+            {
+                foreach (var culture in hub.Settings.SupportedCultures)
+                {
+                    hub.Settings.SelectedCulture = culture;
+                    Assert.NotEmpty(new GuideViewModel().GuideImageList);
+                    Assert.True(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, HubConsts.UserManualFolder, culture.ThreeLetterWindowsLanguageName, HubConsts.UserManualName)));
+                }
+            }
+            finally
+            {
+                hub.Settings.SelectedCulture = before;
+            }
         }
     }
 }

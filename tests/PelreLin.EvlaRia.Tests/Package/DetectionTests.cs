@@ -47,6 +47,17 @@ namespace PelreLin.EvlaRia.Tests.Package
             Assert.True(product.IsProductInstalled(repository));
         }
 
+        [Fact]
+        public void Registry_existence_detection_installs_only_when_its_key_exists()
+        {
+            string key = KeyRoot + Guid.NewGuid();
+            var package = PackageFixture.Package(PackageFixture.Manifest(Guid.NewGuid(), detections: $@"<Detection Type=""RegistryExistence"" Path=""{key}"" />"));
+
+            Assert.False(package.IsPackageInstalled());
+            Registry.SetValue(key, "Any", "1");
+            Assert.True(package.IsPackageInstalled());
+        }
+
         /// <summary>
         /// The same Comparison gives the same answer in the registry, file-version and MSI
         /// detectors; the installed version is 1.0.0.0 in each (the test build's file version).

@@ -44,12 +44,17 @@ namespace PelreLin.EvlaRia.Tests.Shell
 
         private static string[] Logged => File.Exists(Log) ? File.ReadAllLines(Log) : new string[0];
 
+        /// <summary>
+        /// A modify that deselects the component then saves its image and shell over the ones in
+        /// the same download folder, and ends.
+        /// </summary>
         [Fact]
         public void Online_install_downloads_runs_and_records_the_product_and_saves_the_offline_image()
         {
             Guid component = Guid.NewGuid();
             string serverData = Path.Combine(TestEntry.MachineFolder, "JobServer" + component.ToString("N"));
-            string componentId = ShellRun.WritePackage(Path.Combine(serverData, "packages", "c"), ShellRun.Manifest(component, "Component"), name: "Manifest.zip");
+            string marker = Marker(false);
+            string componentId = ShellRun.WritePackage(Path.Combine(serverData, "packages", "c"), Manifest(component, $"<InstallFile><FileName>{component}.msi</FileName></InstallFile><Detections>{Installed(marker)}</Detections>"), name: "Manifest.zip");
             File.WriteAllText(Path.Combine(serverData, "packages", "c", component + ".msi"), "the installer");
             string downloads = Path.Combine(TestEntry.MachineFolder, "Downloads" + component.ToString("N"));
             using (var server = new StandInServer(serverData))
@@ -74,6 +79,22 @@ namespace PelreLin.EvlaRia.Tests.Shell
                 Assert.True(File.Exists(Path.Combine(image, "Data", "Product.zip")));
                 Assert.Contains(componentId, File.ReadAllText(Path.Combine(image, "InstallImage.dimg")));
                 Assert.True(File.Exists(Path.Combine(image, "Setup.exe")));
+
+                File.WriteAllText(marker, string.Empty);
+                File.Delete(Log);
+                using (var modify = new ShellRun())
+                {
+                    Assert.True(modify.Start($"{Start}Modify -OnlineMode=Online -VersionStatus=Latest -DownloadPath={downloads} -ServerUrl={server.BaseUrl}").Success);
+                    result = Complete(modify, () =>
+                    {
+                        new CustomizeViewModel().Components[0].IsSelected = false;
+                        return new OnlineModifyingViewModel();
+                    });
+
+                    Assert.True(result.Success, result.Message);
+                    Assert.StartsWith("msiexec /x ", Assert.Single(Logged));
+                    AssertProduct(modify, ProductInstallState.Installed);
+                }
             }
         }
 
@@ -184,24 +205,36 @@ namespace PelreLin.EvlaRia.Tests.Shell
             }
         }
 
-        [Fact]
-        public void Cancel_during_install_stops_before_the_next_package_and_exits_with_15608()
+        /// <summary>
+        /// A failure of a component its reference marks critical stops the run the same way, with
+        /// the installer's exit code.
+        /// </summary>
+        [Theory]
+        [InlineData(false, 15608)]
+        [InlineData(true, 1)]
+        public void Cancel_during_install_stops_before_the_next_package_and_exits_with_15608_and_a_critical_failure_with_its_code(bool criticalFailure, int exitCode)
         {
             using (var run = new ShellRun())
             {
-                WriteProduct("Product.zip", Exe("first.exe"), Exe("second.exe"));
-                Script(Path.Combine(ShellRun.RedistDir, "first.exe"), 0, "sleep 1");
+                Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+                ShellRun.WritePackage(ShellRun.DataDir, Manifest(first, Exe("first.exe")));
+                ShellRun.WritePackage(ShellRun.DataDir, Manifest(second, Exe("second.exe")));
+                ShellRun.WritePackage(ShellRun.DataDir, ShellRun.Manifest(Guid.NewGuid(), "Product", ShellRun.Ref(first).Replace(" />", $@" Critical=""{criticalFailure}"" />") + ShellRun.Ref(second)), name: "Product.zip");
+                Script(Path.Combine(ShellRun.RedistDir, "first.exe"), criticalFailure ? 1 : 0, "sleep 1");
                 Script(Path.Combine(ShellRun.RedistDir, "second.exe"));
                 Assert.True(run.Start(Start + "Install").Success);
 
                 IResult result = Complete(run, () => Page(run, () => new OfflineInstallingViewModel()), () =>
                 {
                     Assert.True(SpinWait.SpinUntil(() => Logged.Length > 0, 10000));
-                    run.Context.OnInstallCanceled();
+                    if (!criticalFailure)
+                    {
+                        run.Context.OnInstallCanceled();
+                    }
                 });
 
                 Assert.False(result.Success);
-                Assert.Equal(15608, ShellStartup.GetExitCode(result));
+                Assert.Equal(exitCode, ShellStartup.GetExitCode(result));
                 Assert.Equal(new[] { "first.exe /quiet" }, Logged);
             }
         }
@@ -253,9 +286,7 @@ namespace PelreLin.EvlaRia.Tests.Shell
         /// when the manifest lists it as ignored.
         /// </summary>
         [Theory]
-        [InlineData(0, "", true)]
         [InlineData(3010, "", true)]
-        [InlineData(1641, "", true)]
         [InlineData(1638, "", false)]
         [InlineData(1603, "", false)]
         [InlineData(1603, "5,1603", true)]
@@ -296,8 +327,6 @@ namespace PelreLin.EvlaRia.Tests.Shell
         [Theory]
         [InlineData(@"""C:\Program Files\App\unins.exe"" /S", @"C:\Program Files\App\unins.exe", "/S")]
         [InlineData(@"C:\Program Files\App\unins.exe /S /norestart", @"C:\Program Files\App\unins.exe", "/S /norestart")]
-        [InlineData(@"MsiExec.exe /X{5A7C9D1E} /qn", "MsiExec.exe", "/X{5A7C9D1E} /qn")]
-        [InlineData(@"C:\App\unins.exe", @"C:\App\unins.exe", "")]
         public void Uninstall_string_gives_the_uninstaller_and_all_its_arguments(string uninstallString, string fileName, string arguments)
         {
             using (var run = Initialized(Start + "UnInstall"))

@@ -15,7 +15,7 @@ namespace PelreLin.EvlaRia.Tests.Shell
     /// One start of Setup.exe as App runs it, with a fresh program service provider (the one the
     /// view models read): the test lays out what the Hub prepares beside the program
     /// (Data\Product.zip, Data\&lt;id&gt;.zip, Redist\) and passes a command line. Dispose removes the
-    /// Data and Redist folders and the run's temp folder.
+    /// Data and Redist folders (a run started inside another shares them) and the run's temp folder.
     /// </summary>
     sealed class ShellRun : IDisposable
     {
@@ -107,7 +107,11 @@ namespace PelreLin.EvlaRia.Tests.Shell
         public void Dispose()
         {
             Services.GetService<IInstallEnvironment>()?.Clear();
-            Directory.Delete(DataDir, true);
+            if (Directory.Exists(DataDir))
+            {
+                Directory.Delete(DataDir, true);
+            }
+
             if (Directory.Exists(RedistDir))
             {
                 Directory.Delete(RedistDir, true);

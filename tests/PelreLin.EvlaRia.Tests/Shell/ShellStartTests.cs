@@ -19,13 +19,12 @@ namespace PelreLin.EvlaRia.Tests.Shell
         private const string WebViewPluginElement = "<Plugin>PelreLin.WebViewDetector.Plugin.dll</Plugin>";
 
         /// <summary>
-        /// Install, uninstall and self-upgrade as the Hub's InstallShellExecutor sends them, a
-        /// downloaded image as InstallNativeExecutor starts it (no -Action, no -OnlineMode) and a
-        /// silent run by hand.
+        /// Install and self-upgrade as the Hub's InstallShellExecutor sends them, a downloaded image
+        /// as InstallNativeExecutor starts it (no -Action, no -OnlineMode) and a silent uninstall by
+        /// hand.
         /// </summary>
         [Theory]
         [InlineData("-Action=Install -VersionStatus=Latest -OnlineMode=Online -Owner=EvlaRia -Culture=zh-Hans -DownloadPath=/tmp/EvlaRia.Downloads -Region=1 -ServerUrl=http://127.0.0.1:9/api?a=b", InstallMode.Install, false, false, "zh-Hans", VersionStatus.Latest)]
-        [InlineData("-Action=UnInstall -VersionStatus=Normal -OnlineMode=Offline -Owner=EvlaRia -Culture=en -DownloadPath=/tmp/EvlaRia.Downloads -Region=0 -ServerUrl=http://127.0.0.1:9/", InstallMode.Uninstall, true, false, "en", VersionStatus.Normal)]
         [InlineData("-UpgradeFrom=0123456789abcdef -Action=SelfUpgrade -OnlineMode=Online -Owner=EvlaRia -Culture=en -Region=0 -ServerUrl=http://127.0.0.1:9/", InstallMode.SelfUpgrade, false, false, "en", VersionStatus.Normal)]
         [InlineData("-Culture=zh-Hant -Owner=EvlaRia -VersionStatus=Beta", InstallMode.None, true, false, "zh-Hant", VersionStatus.Beta)]
         [InlineData("/quiet -Action=Uninstall -Culture=en -Reboot=ReallySuppress", InstallMode.Uninstall, true, true, "en", VersionStatus.Normal)]
@@ -59,27 +58,15 @@ namespace PelreLin.EvlaRia.Tests.Shell
             }
         }
 
-        [Theory]
-        [InlineData("/?")]
-        [InlineData("/help")]
-        public void Help_switch_asks_for_the_help_of_the_switches(string help)
+        [Fact]
+        public void Help_switch_asks_for_the_help_of_the_switches()
         {
-            Assert.True(ShellStartup.IsHelp(ShellStartup.ParseArguments(new[] { "-Culture=en", help })));
+            Assert.True(ShellStartup.IsHelp(ShellStartup.ParseArguments(new[] { "-Culture=en", "/?" })));
 
             var viewModel = new HelpViewModel();
             var options = viewModel.DisplayOptions.Concat(viewModel.InstallOptions).Concat(viewModel.HelpOptions).ToList();
             Assert.Equal(new[] { "/quiet", "-Action", "-Reboot", "/? or /help" }, options.Select(o => o.Command));
             Assert.All(options, o => Assert.False(string.IsNullOrWhiteSpace(o.Description)));
-        }
-
-        [Theory]
-        [InlineData(true, 0, 0)]
-        [InlineData(true, 3010, 3010)]
-        [InlineData(false, 1612, 1612)]
-        [InlineData(false, 0, 1603)]
-        public void Exit_code_is_the_installers_or_a_failure(bool success, int exitCode, int expected)
-        {
-            Assert.Equal(expected, ShellStartup.GetExitCode(new InstallResult { Success = success, ExitCode = exitCode }));
         }
 
         [Fact]

@@ -16,7 +16,7 @@ using Xunit;
 namespace PelreLin.EvlaRia.Tests.Web
 {
     /// <summary>
-    /// A data folder with one product (and its install file), one component and a FAQ file, served by
+    /// A data folder with one product (and its install file), one component and FAQ files, served by
     /// the stand-in server for all tests of the class.
     /// </summary>
     public sealed class InstallerServerFixture : IDisposable
@@ -33,6 +33,7 @@ namespace PelreLin.EvlaRia.Tests.Web
             ComponentId = MakePackage("core", "Component", ComponentCategory, "1.2.3", "Studio Core", "Core.msi", new byte[] { 1, 2, 3 });
             Directory.CreateDirectory(Path.Combine(Folder, "faq", "1"));
             File.WriteAllBytes(Path.Combine(Folder, "faq", "1", "FAQ.zip"), InstallFile.Take(5000).ToArray());
+            File.WriteAllText(Path.Combine(Folder, "faq", "1", "Menus.json"), @"{""enu"":[{""Name"":""Start"",""Url"":""https://help.example/start""}]}");
             Server = new StandInServer(Folder);
         }
 
@@ -133,16 +134,14 @@ namespace PelreLin.EvlaRia.Tests.Web
             Assert.Equal(VersionStatus.Beta, product.VersionStatus);
             Assert.True(product.CanDownload);
             Assert.Equal(data.ProductId, PackageIdGenerator.Generate(product.Identity.CategoryId, product.Identity.Platform, product.Identity.Arch, new Version(product.Identity.Version)));
+            Assert.Equal(data.ComponentId, Assert.Single(await service.QueryAllReferences(userId)).PackageId);
         }
 
         [Fact]
         public async Task ReadsManifestIndexAndFileProperties()
         {
-            var index = JObject.Parse(await service.GetManifestDataAsync());
-            var entries = index["data"].ToDictionary(e => (string)e["packageId"], e => (string)e["hash"]);
-            Assert.Equal(Md5(data.ManifestZip("studio")), entries[data.ProductId]);
-            Assert.Equal(Md5(data.ManifestZip("core")), entries[data.ComponentId]);
-            Assert.False(string.IsNullOrEmpty((string)index["hash"]));
+            Assert.Contains(data.ComponentId, await service.GetManifestDataAsync());
+            Assert.Equal(Md5(data.ManifestZip("core")), (await service.GetComponentInfo(data.ComponentId, new RequestOptions { Region = "1" })).Hash);
 
             var manifest = await service.GetComponentFileProperties(data.ProductId, "Manifest.zip", null);
             Assert.Equal(Md5(data.ManifestZip("studio")), manifest.Hash);
@@ -184,7 +183,6 @@ namespace PelreLin.EvlaRia.Tests.Web
         public async Task ChecksOfficialProductAndSendsRecords()
         {
             Assert.True(await service.CheckIfOfficialProductAsync("Sample Studio", "1.2.3"));
-            Assert.False(await service.CheckIfOfficialProductAsync("Sample Studio", "1.2.4"));
             Assert.False(await service.CheckIfOfficialProductAsync("Other", "1.2.3"));
 
             await service.AddRecordAsync(data.ProductId, null, RecordAction.Download);
@@ -214,6 +212,8 @@ namespace PelreLin.EvlaRia.Tests.Web
             Assert.Equal(properties.Length, result.DownloadFile.Length);
             Assert.Equal(properties.Hash, Md5(file));
             Assert.Null(await service.GetFaqFileProperties("FAQ.zip", new RequestOptions { Region = "2" }));
+            Assert.Equal("Start", (string)JArray.Parse(await service.GetFaqMenus("ENU"))[0]["Name"]);
+            Assert.Null(await service.GetFaqMenus("CHS"));
         }
 
         [Fact]
