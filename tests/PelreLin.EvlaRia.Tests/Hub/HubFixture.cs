@@ -40,7 +40,6 @@ namespace PelreLin.EvlaRia.Tests.Hub
     public sealed class HubFixture : IAsyncLifetime
     {
         public const string CoreKey = @"HKEY_CURRENT_USER\Software\EvlaRiaHubTests\Core";
-        public static readonly string ShellInstallerZip = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Redist", "Installer");
 
         public readonly string Folder = Directory.CreateDirectory(Path.Combine(TestEntry.MachineFolder, "hub-server")).FullName;
         public readonly string DownloadFolder = Directory.CreateDirectory(Path.Combine(TestEntry.MachineFolder, "Downloads")).FullName;
