@@ -267,6 +267,7 @@ namespace PelreLin.EvlaRia.Hub.Library.FAQ
 
                     if (!File.Exists(filePath))
                     {
+                        CreateFolder(Path.GetDirectoryName(filePath));
                         entry.ExtractToFile(filePath, true);
                         continue;
                     }
@@ -274,7 +275,12 @@ namespace PelreLin.EvlaRia.Hub.Library.FAQ
                     // MD5 here is only used to spot changes between the archive and the disk.
                     HashAlgorithm hash = ChecksumAlgorithmFactory.CreateHashAlgorithm(HashAlgorithmType.Md5.ToString());
 
-                    byte[] entryHash = hash.ComputeHash(entry.Open());
+                    byte[] entryHash;
+                    using (var entryStream = entry.Open())
+                    {
+                        entryHash = hash.ComputeHash(entryStream);
+                    }
+
                     string fileHash;
                     using (var fileStream = File.OpenRead(filePath))
                     {
