@@ -207,7 +207,6 @@ namespace PelreLin.EvlaRia.Hub
 
         private InstallActionResult RunUpgradeShell(string arguments)
         {
-            // Unlike RunShell, a failure here leaves the temp folder on disk.
             var tempTargetFolder = CreateTempInstallDir();
             var fileInfo = PackageProvider.GetPackageFile(productId);
             // A missing -UpgradeFrom switch gives a null id, which is passed on to GetPackageFile.
@@ -225,6 +224,11 @@ namespace PelreLin.EvlaRia.Hub
             catch (Exception e)
             {
                 LogService.Error("InstallShellAgent.Install", e.Message);
+
+                if (Directory.Exists(tempTargetFolder.FullName))
+                {
+                    WindowsOperation.DeleteFolder(tempTargetFolder.FullName, 5);
+                }
 
                 return new InstallActionResult
                 {
