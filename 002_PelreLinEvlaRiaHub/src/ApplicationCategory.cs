@@ -101,10 +101,9 @@ namespace PelreLin.EvlaRia.Hub
         }
 
         /// <summary>
-        /// Throws NullReferenceException when the category has no products, since
-        /// SelectedApplication is then null.
+        /// False when the category has no products, since SelectedApplication is then null.
         /// </summary>
-        public bool IsBeta => this.selectedApplication.IsBeta;
+        public bool IsBeta => this.selectedApplication?.IsBeta == true;
 
         public string BetaCaption => Assets.Resource.BetaCaption;
 
