@@ -57,15 +57,19 @@ namespace PelreLin.EvlaRia.Hub
         public async Task ReleaseNotesInfoDataAsync()
         {
             // A call made while a refresh is running returns at once without waiting for it; the
-            // check and the set are two separate locks, so two callers can still both pass.
-            if (IsInfoUpdating)
+            // check and the set share one lock, so only one caller passes.
+            lock (updateLockObj)
             {
-                return;
+                if (isInfoUpdating)
+                {
+                    return;
+                }
+
+                isInfoUpdating = true;
             }
 
             try
             {
-                IsInfoUpdating = true;
                 // Cleared before the fetch so results from an earlier load are never mixed with
                 // the new list; readers see an empty list until the fetch completes.
                 releaseNoteInfos.Clear();
@@ -151,21 +155,23 @@ namespace PelreLin.EvlaRia.Hub
             {
                 var fileName = releaseNotes.ReleaseNoteFileName;
                 var fileFullName = Path.Combine(targetDir, fileName);
-                var responseMessage = await http.GetAsync(new Uri(releaseNotes.FilePath)).ConfigureAwait(false);
-                if (responseMessage.IsSuccessStatusCode)
+                using (var responseMessage = await http.GetAsync(new Uri(releaseNotes.FilePath)).ConfigureAwait(false))
                 {
-                    var stream = await responseMessage.Content.ReadAsStreamAsync();
-                    // Checked after the response arrives, so an existing file still costs one
-                    // request but is never overwritten.
-                    if (File.Exists(fileFullName))
+                    if (responseMessage.IsSuccessStatusCode)
                     {
-                        return;
-                    }
+                        var stream = await responseMessage.Content.ReadAsStreamAsync();
+                        // Checked after the response arrives, so an existing file still costs one
+                        // request but is never overwritten.
+                        if (File.Exists(fileFullName))
+                        {
+                            return;
+                        }
 
-                    using (var writer = File.OpenWrite(fileFullName))
-                    {
-                        stream.CopyTo(writer);
-                        stream.Flush();
+                        using (var writer = File.OpenWrite(fileFullName))
+                        {
+                            stream.CopyTo(writer);
+                            stream.Flush();
+                        }
                     }
                 }
             }
