@@ -55,6 +55,7 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private void LoadDownloadItems()
         {
+            DownloadItems.OfType<ICleanup>().ToList().ForEach(i => i.Clear());
             DownloadItems.Clear();
             
             LoadFromDatabase();
@@ -159,10 +160,12 @@ namespace PelreLin.EvlaRia.Hub
         }
 
         /// <summary>
-        /// Unsubscribes from the manager so a closed view is no longer referenced or updated.
+        /// Unsubscribes from the manager and the live tasks so a closed view is no longer
+        /// referenced or updated; the view builds a new view model when it loads again.
         /// </summary>
         public void Clear()
         {
+            DownloadItems.OfType<ICleanup>().ToList().ForEach(i => i.Clear());
             DownloadManager.DownloadingTasksChanged -= OnDownloadingTasksChanged;
             DownloadManager.OnDownloadTaskCompleted -= DownloadManager_OnDownloadTaskCompleted;
         }

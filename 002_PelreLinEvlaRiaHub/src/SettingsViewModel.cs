@@ -1083,17 +1083,19 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private void SetDownloadPathCommand()
         {
-            FolderBrowserDialog dialog = new FolderBrowserDialog();
-            if (this.isDownloadPathValid)
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog())
             {
-                dialog.SelectedPath = System.IO.Path.GetFullPath(this.DisplayDownloadLocation);
-            }
+                if (this.isDownloadPathValid)
+                {
+                    dialog.SelectedPath = System.IO.Path.GetFullPath(this.DisplayDownloadLocation);
+                }
 
-            // Show the FolderBrowserDialog.
-            DialogResult result = dialog.ShowDialog();
-            if (result == DialogResult.OK)
-            {
-                this.DisplayDownloadLocation = dialog.SelectedPath;
+                // Show the FolderBrowserDialog.
+                DialogResult result = dialog.ShowDialog();
+                if (result == DialogResult.OK)
+                {
+                    this.DisplayDownloadLocation = dialog.SelectedPath;
+                }
             }
         }
 
