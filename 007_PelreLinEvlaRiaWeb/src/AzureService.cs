@@ -60,7 +60,7 @@ namespace PelreLin.EvlaRia.Web
                 return;
             }
             var endpoints = GetAvailableEndpoints();
-            var tasks = new List<Task>();
+            var tasks = new List<Task<bool>>();
             // Shared by the probe tasks without locking, so two near-simultaneous successes could
             // both pass the check.
             var success = false;
@@ -93,9 +93,17 @@ namespace PelreLin.EvlaRia.Web
                 });
                 tasks.Add(task);
             }
-            // Waits only for the first probe to finish, whether or not it succeeded, so BaseUrl
-            // may still be empty afterwards; the other probes keep running and may set it later.
-            await Task.WhenAny(tasks);
+            // Waits for the first probe that succeeds, or for all of them to fail; probes still
+            // running after a success keep running but no longer set BaseUrl.
+            while (tasks.Count > 0)
+            {
+                var done = await Task.WhenAny(tasks);
+                if (await done)
+                {
+                    return;
+                }
+                tasks.Remove(done);
+            }
         }
 
         /// <summary>

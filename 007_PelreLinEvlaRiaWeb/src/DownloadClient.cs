@@ -89,10 +89,18 @@ namespace PelreLin.EvlaRia.Web
                         webRequest.AddRange(rangePosition);
 
                         var response = await webRequest.GetResponseAsync();
+                        // A server that ignores the range answers 200 with the whole file, which
+                        // then replaces the partial bytes instead of following them.
+                        if (((HttpWebResponse)response).StatusCode != HttpStatusCode.PartialContent)
+                        {
+                            fileStream.SetLength(0);
+                            rangePosition = 0;
+                        }
                         // ContentLength counts only the remaining range, so the bytes already held
                         // are added back to get the full size. Example: 3000 on disk plus 7000
-                        // remaining gives 10000.
-                        var totalBytesToReceive = response.ContentLength + rangePosition;
+                        // remaining gives 10000. With no length given (-1) the total stays unknown
+                        // (-1).
+                        var totalBytesToReceive = response.ContentLength < 0 ? -1 : response.ContentLength + rangePosition;
 
                         using (var stream = response.GetResponseStream())
                         {
@@ -108,8 +116,8 @@ namespace PelreLin.EvlaRia.Web
 
                                 var fileLength = fileStream.Length;
                                 // Uses the file length so resumed bytes count. Example: 4000 of
-                                // 10000 gives 40.
-                                var percent = (int)(100 * fileLength / totalBytesToReceive);
+                                // 10000 gives 40; an unknown total gives 0.
+                                var percent = totalBytesToReceive < 0 ? 0 : (int)(100 * fileLength / totalBytesToReceive);
                                 DownloadProgressChanged?.Invoke(this, new InstallerDownloadProgressChangedEventArgs(percent, null, fileStream.Length, totalBytesToReceive));
                             }
                         }
@@ -121,12 +129,19 @@ namespace PelreLin.EvlaRia.Web
                 {
                     LogService.Error("DownloadFileTaskAsync", ex);
 
-                    // A cancel must not be retried; every other WebException goes to the retry
-                    // path.
+                    // A cancel must not be retried, nor a range past the end of the file; every
+                    // other WebException goes to the retry path.
                     if (ex.Status == WebExceptionStatus.RequestCanceled)
                     {
                         OnDownloadFileCompleted(ex);
                         throw;
+                    }
+                    // The range starts at the end of the file: it already holds the whole download,
+                    // which the caller's checksum then checks.
+                    if ((ex.Response as HttpWebResponse)?.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+                    {
+                        OnDownloadFileCompleted(null);
+                        return;
                     }
                     // The retry runs inside this catch and awaits the whole new attempt, so the
                     // caller's task ends only when the last attempt does.
@@ -193,13 +208,11 @@ namespace PelreLin.EvlaRia.Web
 
         private FileStream GetFileStream(string tempFileName)
         {
-            // Append mode keeps the partial data for the range request; a new file starts from
-            // zero.
-            return new FileStream(
-                tempFileName,
-                File.Exists(tempFileName) ? FileMode.Append : FileMode.Create,
-                FileAccess.Write
-            );
+            // Opened at its end, so the partial data stays for the range request (not Append mode,
+            // which could not truncate it for a whole-file answer); a new file starts from zero.
+            var stream = new FileStream(tempFileName, FileMode.OpenOrCreate, FileAccess.Write);
+            stream.Seek(0, SeekOrigin.End);
+            return stream;
         }
     }   
 

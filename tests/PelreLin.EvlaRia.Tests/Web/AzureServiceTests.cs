@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -177,6 +178,43 @@ namespace PelreLin.EvlaRia.Tests.Web
             Assert.True(progress.First().BytesReceived > 100000);
             Assert.All(progress, p => Assert.Equal(data.InstallFile.Length, p.TotalBytesToReceive));
             Assert.Equal(100, progress.Last().ProgressPercentage);
+        }
+
+        [Fact]
+        public async Task DownloadRestartsWhenRangeIgnoredAndEndsWhenFileComplete()
+        {
+            var file = Path.Combine(data.Folder, "whole.msi.download");
+            File.WriteAllBytes(file, data.InstallFile.Take(100000).ToArray());
+            var url = $"http://127.0.0.1:{StandInServer.FreePort()}/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            // A server without range support: 200 and the whole file, whatever the Range header says.
+            var serve = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                context.Response.ContentLength64 = data.InstallFile.Length;
+                context.Response.OutputStream.Write(data.InstallFile, 0, data.InstallFile.Length);
+                context.Response.Close();
+            });
+            using (var client = new DownloadClient())
+            {
+                await client.DownloadFileTaskAsync(new Uri(url), file);
+            }
+            await serve;
+            listener.Close();
+            Assert.Equal(data.InstallFile, File.ReadAllBytes(file));
+
+            // The file is complete, so the stand-in answers the range with 416.
+            var properties = await service.GetComponentFileProperties(data.ProductId, "SampleStudio.msi", null);
+            AsyncCompletedEventArgs completed = null;
+            using (var client = new DownloadClient())
+            {
+                client.DownloadFileCompleted += (s, e) => completed = e;
+                await client.DownloadFileTaskAsync(new Uri(properties.Uri), file);
+            }
+            Assert.Null(completed.Error);
+            Assert.Equal(data.InstallFile, File.ReadAllBytes(file));
         }
 
         [Fact]
