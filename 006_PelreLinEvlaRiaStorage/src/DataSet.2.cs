@@ -333,7 +333,9 @@ namespace PelreLin.EvlaRia.Storage
         {
             if (row[column.ColumnName] == DBNull.Value)
             {
-                return GetDefaultValue(property);
+                // GetDefaultValue gives the column's SQL default (text for a date); a value-type
+                // property takes its own type's default.
+                return property.PropertyType.IsValueType ? Activator.CreateInstance(property.PropertyType) : GetDefaultValue(property);
             }
 
             return Convert.ChangeType(row[column.ColumnName], property.PropertyType);
