@@ -150,13 +150,15 @@ namespace PelreLin.EvlaRia.Package.Model
             foreach (var p in this.Manifest.Plugins)
             {
                 string relativeFilePath = "Plugins/" + p.FileName;
-                // Rooted names are rejected to keep plugin loading inside the directory.
-                if (Path.IsPathRooted(relativeFilePath))
+                // Names that resolve outside the Plugins folder (rooted, or with "..") are
+                // rejected to keep plugin loading inside it.
+                string pluginFolder = Path.GetFullPath(Path.Combine(directory, "Plugins")) + Path.DirectorySeparatorChar;
+                string filePath = Path.GetFullPath(Path.Combine(directory, relativeFilePath));
+                if (!filePath.StartsWith(pluginFolder, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new InvalidDataException();
                 }
 
-                string filePath = Path.Combine(directory, relativeFilePath);
                 if (File.Exists(filePath))
                 {
                     Assembly assembly = Assembly.LoadFile(filePath);
