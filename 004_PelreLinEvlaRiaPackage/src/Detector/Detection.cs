@@ -260,11 +260,16 @@ namespace PelreLin.EvlaRia.Package.Detector
                 return string.Equals(current, target, StringComparison.OrdinalIgnoreCase);
             }
 
-            // Numbers parse with the current culture, so "1.5" and "1,5" read differently by
-            // locale; unparsable text throws FormatException.
-            var ci = CultureInfo.CurrentCulture;
-            var cv = double.Parse(current, ci.NumberFormat);
-            var tv = double.Parse(target, ci.NumberFormat);
+            // Numbers parse with the invariant culture ("1.5" whatever the locale); text that is
+            // no number can meet only the Equal flag, compared as text.
+            var ci = CultureInfo.InvariantCulture;
+            double cv, tv;
+            if (!double.TryParse(current, NumberStyles.Float | NumberStyles.AllowThousands, ci.NumberFormat, out cv)
+                || !double.TryParse(target, NumberStyles.Float | NumberStyles.AllowThousands, ci.NumberFormat, out tv))
+            {
+                return detection.Comparison.HasFlag(DetectionComparisons.Equal) && string.Equals(current, target, StringComparison.OrdinalIgnoreCase);
+            }
+
             var v = cv.CompareTo(tv);
 
             if (v == 0 && detection.Comparison.HasFlag(DetectionComparisons.Equal))

@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Xml.Linq;
@@ -36,27 +37,46 @@ namespace PelreLin.EvlaRia.Package.Model
             // Process names are matched without the ".exe" extension, as
             // Process.GetProcessesByName expects.
             var targetProcess = Process.GetProcessesByName(ProcessName);
-            // With no version given, any running process of that name counts as a match.
-            if (string.IsNullOrWhiteSpace(ProcessFileVersion))
+            try
             {
-                return targetProcess.Any();
-            }
-
-            foreach (var process in targetProcess)
-            {
-                // MainModule can throw for processes of another bitness or with higher rights, and
-                // that exception is not caught here.
-                var versionInfo = process?.MainModule?.FileVersionInfo;
-                if (versionInfo != null)
+                // With no version given, any running process of that name counts as a match.
+                if (string.IsNullOrWhiteSpace(ProcessFileVersion))
                 {
-                    if (VersionExtension.IsCompatibleWith(versionInfo, ProcessFileVersion))
+                    return targetProcess.Any();
+                }
+
+                foreach (var process in targetProcess)
+                {
+                    // MainModule throws for processes of another bitness or with higher rights;
+                    // those are skipped and the others still checked.
+                    FileVersionInfo versionInfo;
+                    try
                     {
-                        return true;
+                        versionInfo = process?.MainModule?.FileVersionInfo;
+                    }
+                    catch (Win32Exception)
+                    {
+                        continue;
+                    }
+
+                    if (versionInfo != null)
+                    {
+                        if (VersionExtension.IsCompatibleWith(versionInfo, ProcessFileVersion))
+                        {
+                            return true;
+                        }
                     }
                 }
-            }
 
-            return false;
+                return false;
+            }
+            finally
+            {
+                foreach (var process in targetProcess)
+                {
+                    process.Dispose();
+                }
+            }
         }
     }
 }

@@ -102,6 +102,7 @@ namespace PelreLin.EvlaRia.Package.Model
                         throw new InvalidDataException();
                     }
    
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
                     entry.ExtractToFile(path, true);
                 }
 
@@ -179,9 +180,9 @@ namespace PelreLin.EvlaRia.Package.Model
 
                 FreezeImage(image);
 
-                // The streams are disposed only if the image raises Changed; once frozen it cannot
-                // change, so in practice they stay open until collected.
-                image.Changed += ImageChangedHandler(fileStream, archive, entryStream);
+                // OnLoad has decoded the image, so the streams are closed now: a frozen image
+                // never raises Changed and takes no handler.
+                ImageChangedHandler(fileStream, archive, entryStream)(image, EventArgs.Empty);
 
                 return image;
             }
@@ -498,7 +499,7 @@ namespace PelreLin.EvlaRia.Package.Model
                 return productCode;
             }
 
-            IPackageDetection prodCode = package.Manifest.InstallInfo.Detections.FirstOrDefault(i => i.Type == DetectionType.MsiProductCode);
+            IPackageDetection prodCode = package.Manifest.InstallInfo.Detections?.FirstOrDefault(i => i.Type == DetectionType.MsiProductCode);
             if (prodCode != null)
             {
                 return prodCode.Value;

@@ -49,10 +49,10 @@ namespace PelreLin.EvlaRia.Package.Model
 
         public override int GetHashCode()
         {
-            // This throws NullReferenceException when Platform, Arch or Version was never set.
-            return CategoryId.GetHashCode() ^ Platform.GetHashCode()
-                ^ Arch.GetHashCode()
-                ^ Version.GetHashCode();
+            // Platform, Arch or Version may be unset (null), as Equals allows.
+            return CategoryId.GetHashCode() ^ (Platform?.GetHashCode() ?? 0)
+                ^ (Arch?.GetHashCode() ?? 0)
+                ^ (Version?.GetHashCode() ?? 0);
         }
 
         /// <summary>

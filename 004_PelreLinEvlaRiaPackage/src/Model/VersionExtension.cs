@@ -63,7 +63,8 @@ namespace PelreLin.EvlaRia.Package.Model
                 throw new ArgumentNullException(nameof(version));
             }
 
-            return new Version(version.Major, version.Minor, version.Build);
+            // An unset build (-1) counts as 0, as in Coerce, e.g. 1.2 gives 1.2.0.
+            return new Version(version.Major, version.Minor, version.Build >= 0 ? version.Build : 0);
         }
 
         /// <summary>

@@ -58,6 +58,18 @@ namespace PelreLin.EvlaRia.Tests.Package
             Assert.True(package.IsPackageInstalled());
         }
 
+        [Theory]
+        [InlineData("beta", "BETA", true)]
+        [InlineData("beta", "2", false)]
+        [InlineData("15", "2", true)]
+        public void Registry_value_detection_compares_text_and_numbers(string installed, string expected, bool detected)
+        {
+            string key = KeyRoot + Guid.NewGuid();
+            Registry.SetValue(key, "Version", installed);
+
+            Assert.Equal(detected, Parse(RegistryValueDetection(key, expected)).Detect());
+        }
+
         /// <summary>
         /// The same Comparison gives the same answer in the registry, file-version and MSI
         /// detectors; the installed version is 1.0.0.0 in each (the test build's file version).

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PelreLin.EvlaRia.Package.Interface;
@@ -65,6 +66,28 @@ namespace PelreLin.EvlaRia.Tests.Package
 
             Assert.Equal(new[] { DetectionType.RegistryValue, DetectionType.MsiProductCode }, info.Detections.Select(d => d.Type).ToArray());
             Assert.Equal(DetectionComparisons.Equal | DetectionComparisons.GreaterThan, info.Detections.First().Comparison);
+        }
+
+        [Fact]
+        public void Identity_without_arch_serves_as_a_set_key()
+        {
+            var m = new PackageManifestLoader().Load(PackageFixture.Manifest(Id).Replace("<Arch>x64</Arch>", ""));
+
+            Assert.Null(m.Identity.Arch);
+            Assert.Contains(m.Identity, new HashSet<IPackageIdentity> { m.Identity });
+        }
+
+        /// <summary>
+        /// GetFile extracts a root entry beside the archive under the name's subfolder.
+        /// </summary>
+        [Fact]
+        public void GetFile_extracts_into_a_new_subfolder()
+        {
+            var package = new RaldaFen(PackageFixture.Zip("Manifest.xml", PackageFixture.Manifest(Id), "Sample.msi", "x"));
+
+            var file = package.GetFile(Guid.NewGuid().ToString("N") + "/Sample.msi");
+
+            Assert.Equal("x", File.ReadAllText(file.FullName));
         }
 
         /// <summary>

@@ -23,6 +23,14 @@ namespace PelreLin.EvlaRia.Tests.Package
             Assert.Equal(compatible, new Version(version).IsCompatibleWith(target));
         }
 
+        [Theory]
+        [InlineData("1.2.3.4", "1.2.3")]
+        [InlineData("1.2", "1.2.0")]
+        public void Product_version_keeps_three_fields(string version, string expected)
+        {
+            Assert.Equal(new Version(expected), new Version(version).ProductVersion());
+        }
+
         /// <summary>
         /// The id is the lowercase hex MD5 of the GUID bytes, lowercased platform and arch, and the
         /// version coerced to four fields.
