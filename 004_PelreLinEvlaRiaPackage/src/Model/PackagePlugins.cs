@@ -17,8 +17,8 @@ namespace PelreLin.EvlaRia.Package.Model
         /// </summary>
         public PackagePlugins()
         {
-            // The list is created once and never replaced, so callers may hold a reference to it
-            // across parses.
+            // The list is created once and never replaced (each parse clears it), so callers may
+            // hold a reference to it across parses.
             PluginCollection = new List<IPackagePlugin>();
         }
 
@@ -42,6 +42,7 @@ namespace PelreLin.EvlaRia.Package.Model
             if (plugins == null) return false;
 
             //通过element构建IPackagePlugin的List
+            PluginCollection.Clear();
             foreach (var item in plugins)
             {
                 // Plugin elements that fail to parse are skipped silently, so the collection holds

@@ -24,9 +24,10 @@ namespace PelreLin.EvlaRia.Package.Model
 
             // Location is optional and becomes null when absent.
             Location = element.Attribute(nameof(Location))?.Value;
-            // Size is required: a missing or non-numeric attribute throws from long.Parse instead
-            // of returning false.
-            Size = long.Parse(element.Attribute(nameof(Size))?.Value);
+            // Size is required: a missing or non-numeric attribute returns false.
+            long size;
+            if (!long.TryParse(element.Attribute(nameof(Size))?.Value, out size)) return false;
+            Size = size;
             return true;
         }
 
@@ -53,8 +54,8 @@ namespace PelreLin.EvlaRia.Package.Model
             Location = element.Attribute(nameof(Location))?.Value;
             Size = long.Parse(element.Attribute(nameof(Size))?.Value);
             var actualSize = element.Attribute(nameof(ActualSize));
-            // A missing or blank ActualSize falls back to Size, for example Size 500 gives
-            // ActualSize 500.
+            // A missing, blank or non-numeric ActualSize falls back to Size, for example Size 500
+            // gives ActualSize 500.
             if (string.IsNullOrWhiteSpace(actualSize?.Value))
             {
                 ActualSize = Size;
@@ -62,11 +63,7 @@ namespace PelreLin.EvlaRia.Package.Model
             else
             {
                 long size;
-                // A non-numeric ActualSize leaves the property at 0 instead of failing the parse.
-                if (long.TryParse(actualSize?.Value, out size))
-                {
-                    ActualSize = size;
-                }
+                ActualSize = long.TryParse(actualSize?.Value, out size) ? size : Size;
             }
             return true;
         }
