@@ -37,46 +37,36 @@ namespace PelreLin.EvlaRia.Package.Model
             // Process names are matched without the ".exe" extension, as
             // Process.GetProcessesByName expects.
             var targetProcess = Process.GetProcessesByName(ProcessName);
-            try
+            // With no version given, any running process of that name counts as a match.
+            if (string.IsNullOrWhiteSpace(ProcessFileVersion))
             {
-                // With no version given, any running process of that name counts as a match.
-                if (string.IsNullOrWhiteSpace(ProcessFileVersion))
-                {
-                    return targetProcess.Any();
-                }
-
-                foreach (var process in targetProcess)
-                {
-                    // MainModule throws for processes of another bitness or with higher rights;
-                    // those are skipped and the others still checked.
-                    FileVersionInfo versionInfo;
-                    try
-                    {
-                        versionInfo = process?.MainModule?.FileVersionInfo;
-                    }
-                    catch (Win32Exception)
-                    {
-                        continue;
-                    }
-
-                    if (versionInfo != null)
-                    {
-                        if (VersionExtension.IsCompatibleWith(versionInfo, ProcessFileVersion))
-                        {
-                            return true;
-                        }
-                    }
-                }
-
-                return false;
+                return targetProcess.Any();
             }
-            finally
+
+            foreach (var process in targetProcess)
             {
-                foreach (var process in targetProcess)
+                // MainModule throws for processes of another bitness or with higher rights;
+                // those are skipped and the others still checked.
+                FileVersionInfo versionInfo;
+                try
                 {
-                    process.Dispose();
+                    versionInfo = process?.MainModule?.FileVersionInfo;
+                }
+                catch (Win32Exception)
+                {
+                    continue;
+                }
+
+                if (versionInfo != null)
+                {
+                    if (VersionExtension.IsCompatibleWith(versionInfo, ProcessFileVersion))
+                    {
+                        return true;
+                    }
                 }
             }
+
+            return false;
         }
     }
 }
