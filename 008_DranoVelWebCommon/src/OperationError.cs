@@ -11,12 +11,11 @@ namespace DranoVel.Web.Common
     [DataContract]
     public class OperationError
     {
-        [DataMember]
         public virtual ErrorNumber ErrorCode
         {
             get { return errCode; }
             // Setting the code overwrites Description with the enum name, so set Description after
-            // ErrorCode to keep a custom text.
+            // ErrorCode to keep a custom text. Deserialization fills the field, not this setter.
             set { errCode = value; Description = errCode.ToString(); }
         }
 
@@ -45,6 +44,7 @@ namespace DranoVel.Web.Common
         /// Defaults to GenericError, so a new error with no code set still reports a generic
         /// failure.
         /// </summary>
+        [DataMember(Name = "ErrorCode")]
         private ErrorNumber errCode = ErrorNumber.GenericError;
 
         #endregion

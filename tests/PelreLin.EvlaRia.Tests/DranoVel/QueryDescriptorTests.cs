@@ -4,8 +4,11 @@ using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using DranoVel.Web.Common;
+using DranoVel.Web.Common.Helper;
 using DranoVel.Web.Common.Query.Descriptor;
 using Kendo.Mvc;
 using Kendo.Mvc.UI;
@@ -64,16 +67,27 @@ namespace PelreLin.EvlaRia.Tests.DranoVel
             Assert.Equal("select count(1) from Users" + where, count);
             Assert.Equal(new object[] { "paris", "rome", DBNull.Value, "%o'neil[_]%" },
                 command.Parameters.Cast<SqlParameter>().Select(p => p.Value).ToArray());
+
+            var both = new CompositeFilterDescriptor { LogicalOperator = FilterCompositionLogicalOperator.And };
+            both.FilterDescriptors.Add(either);
+            both.FilterDescriptors.Add(Filter("Age", FilterOperator.IsGreaterThan, 30));
+            var nested = new DataSourceRequest { PageSize = 10 };
+            nested.Filters.Add(both);
+            Assert.Throws<InvalidCastException>(() => new QueryDetailDescriptor<Row>().PopulateQueryDescriptorTables(nested));
         }
 
         [Fact]
-        public void RequestWithoutFiltersOrSortsOrdersByUserIdAndCountsAll()
+        public void RequestWithoutFiltersOrSortsOrdersByUserIdWhereTheModelHasItAndCountsAll()
         {
             var descriptor = new QueryDetailDescriptor<Row>();
             descriptor.PopulateQueryDescriptorTables(new DataSourceRequest { PageSize = 10 });
 
             Assert.Equal("SELECT * FROM Users  ORDER BY [UserId] OFFSET 0 ROWS FETCH NEXT 10 ROWS ONLY", Build(descriptor, new SqlCommand(), out var count));
             Assert.Equal("select count(1) from Users", count);
+            var regions = new QueryDetailDescriptor<Region>();
+            regions.PopulateQueryDescriptorTables(new DataSourceRequest { PageSize = 10 });
+            Assert.Equal("SELECT * FROM Regions  ORDER BY (SELECT NULL) OFFSET 0 ROWS FETCH NEXT 10 ROWS ONLY",
+                regions.BuildQueryOverSQL("Regions", "SELECT * FROM Regions", new SqlCommand(), out count));
         }
 
         [Fact]
@@ -94,7 +108,23 @@ namespace PelreLin.EvlaRia.Tests.DranoVel
             Assert.Equal(new[] { "Ann|41||0001", "Bob|7|3|0001" }, rows.Select(r => $"{r.Name}|{r.Age}|{r.Score}|{r.Joined:yyyy}").ToArray());
             Assert.All(rows, r => Assert.Equal(id, r.UserId));
             table.Rows.Add("Cy", id, long.MaxValue, 1, DateTime.Now);
-            Assert.Null(new ModelMapper().Map<Row>(table));
+            Assert.Throws<OverflowException>(() => new ModelMapper().Map<Row>(table));
+        }
+
+        [Fact]
+        public void OperationErrorKeepsItsDescriptionThroughDataContract()
+        {
+            var error = new OperationError { ErrorCode = ErrorNumber.ReadSeriesFailed, Description = "Series 7 is locked" };
+            var serializer = new DataContractSerializer(typeof(OperationError));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, error);
+                stream.Position = 0;
+                var read = (OperationError)serializer.ReadObject(stream);
+
+                Assert.Equal(ErrorNumber.ReadSeriesFailed, read.ErrorCode);
+                Assert.Equal("Series 7 is locked", read.Description);
+            }
         }
 
         [Fact]

@@ -63,9 +63,8 @@ namespace DranoVel.Web.Common.Query.Descriptor
                     }
                     catch (Exception e)
                     {
-                        // Any conversion failure discards all mapped rows and returns null, not a
-                        // partial list.
-                        return null;
+                        // Any conversion failure is passed on to the caller, not a partial list.
+                        throw;
                     }
                 }
                 responses.Add(model);

@@ -73,7 +73,8 @@ namespace DranoVel.Web.Common.Query.Descriptor
 
         /// <summary>
         /// Nested composites are flattened into one list; the filters of an OR composite are also
-        /// kept as a group so they are joined with or.
+        /// kept as a group so they are joined with or. A composite within a composite fails the
+        /// cast in GetFilterDescriptor, and that error is passed on.
         /// </summary>
         private void QueryDetailDescriptorFromGridCommand(DataSourceRequest request)
         {
@@ -122,6 +123,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
             catch (Exception ex)
             {
                 Trace.TraceError("Error in Controller, InnerException {0} Message: {1}  stack Trace {2}", ex.InnerException, ex.Message, ex.StackTrace);
+                throw;
             }
         }
 
@@ -309,8 +311,8 @@ namespace DranoVel.Web.Common.Query.Descriptor
                     else
                     {
                         // OFFSET/FETCH needs an ORDER BY, so without sorts the results default to
-                        // ordering by [UserId], which the query must contain.
-                        sqlQuerySortCondition = " ORDER BY [UserId]";
+                        // ordering by [UserId] when T has it, else to no set order.
+                        sqlQuerySortCondition = " ORDER BY " + (typeof(T).GetProperty("UserId") != null ? "[UserId]" : "(SELECT NULL)");
                         finalSqlQuery = spQuery + " " + sqlQueryWhereCondition + sqlQuerySortCondition +
                                           sqlQueryOfSetAndFetchCondition;
                     }
