@@ -128,10 +128,8 @@ namespace PelreLin.WebViewDetector.Plugin
                         if (Version.TryParse(pvValue, out var installedVersion))
                         {
                             var minVersion = new Version("92.0.902.67");
-                            // The first parseable version decides the result; a too-old
-                            // machine-wide install returns false without checking the per-user
-                            // key.
-                            return installedVersion.CompareTo(minVersion) >= 0;
+                            // A too-old machine-wide install goes on to the per-user key.
+                            if (installedVersion.CompareTo(minVersion) >= 0) return true;
                         }
                     }
                 }
