@@ -71,7 +71,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
         public static string GetProcessorName()
         {
-            RegistryKey rk = null;
+            RegistryKey rk = null, subKey = null;
             string valueStr = "";
 
             try
@@ -91,17 +91,17 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
                 // The escaped backslashes make doubled separators in the path passed to
                 // OpenSubKey.
-                RegistryKey subKey = rk.OpenSubKey("HARDWARE\\\\DESCRIPTION\\\\System\\\\CentralProcessor\\\\0", false);
+                subKey = rk.OpenSubKey("HARDWARE\\\\DESCRIPTION\\\\System\\\\CentralProcessor\\\\0", false);
 
                 if(subKey!=null)
                 {
-                    // Throws if the value is absent; only rk is closed in finally, and subKey is
-                    // not.
+                    // Throws if the value is absent; subKey and rk are closed in finally.
                     valueStr = subKey.GetValue("ProcessorNameString").ToString();
                 }
             }
             finally
             {
+                subKey?.Close();
                 rk?.Close();
             }
 
@@ -125,7 +125,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
         public static string GetDeviceId()
         {
-            RegistryKey rk = null;
+            RegistryKey rk = null, subKey = null;
 
             string machineId = string.Empty;
 
@@ -142,18 +142,19 @@ namespace PelreLin.DranoVel.Web.Wrapper
                     rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 }
 
-                RegistryKey subKey = rk.OpenSubKey("SOFTWARE\\\\Microsoft\\\\SQMClient", false);
+                subKey = rk.OpenSubKey("SOFTWARE\\\\Microsoft\\\\SQMClient", false);
 
                 if (subKey != null)
                 {
                     char[] trimValue = new char[] { '{', '}' };
                     // Removes any braces around the stored id, so "{ABC}" becomes "ABC". A missing
-                    // value throws rather than returning an empty id.
-                    machineId = subKey.GetValue("MachineId").ToString().Trim(trimValue);
+                    // value gives an empty id.
+                    machineId = Convert.ToString(subKey.GetValue("MachineId")).Trim(trimValue);
                 }
             }
             finally
             {
+                subKey?.Close();
                 rk?.Close();
             }
 
@@ -167,7 +168,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
         /// <returns></returns>
         public static string GetWinEdition()
         {
-            RegistryKey rk = null;
+            RegistryKey rk = null, subKey = null;
 
             string result = string.Empty;
 
@@ -184,7 +185,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
                     rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 }
 
-                RegistryKey subKey = rk.OpenSubKey("SOFTWARE\\\\Microsoft\\\\Windows NT\\\\CurrentVersion", false);
+                subKey = rk.OpenSubKey("SOFTWARE\\\\Microsoft\\\\Windows NT\\\\CurrentVersion", false);
 
                 if (subKey != null)
                 {
@@ -195,6 +196,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
             }
             finally
             {
+                subKey?.Close();
                 rk?.Close();
             }
 
@@ -203,7 +205,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
         public static string GetWinVersion()
         {
-            RegistryKey rk = null;
+            RegistryKey rk = null, subKey = null;
 
             string result = string.Empty;
 
@@ -220,7 +222,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
                     rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 }
 
-                RegistryKey subKey = rk.OpenSubKey("SOFTWARE\\\\Microsoft\\\\Windows NT\\\\CurrentVersion", false);
+                subKey = rk.OpenSubKey("SOFTWARE\\\\Microsoft\\\\Windows NT\\\\CurrentVersion", false);
 
                 if (subKey != null)
                 {
@@ -231,6 +233,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
             }
             finally
             {
+                subKey?.Close();
                 rk?.Dispose();
             }
 
@@ -239,7 +242,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
         public static string GetOSBuild()
         {
-            RegistryKey rk = null;
+            RegistryKey rk = null, subKey = null;
             string result = string.Empty;
 
             string subkeystr = "SOFTWARE\\\\Microsoft\\\\Windows NT\\\\CurrentVersion";
@@ -257,7 +260,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
                     rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32);
                 }
 
-                RegistryKey subKey = rk.OpenSubKey(subkeystr, false);
+                subKey = rk.OpenSubKey(subkeystr, false);
 
                 if (subKey != null)
                 {
@@ -270,6 +273,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
             }
             finally
             {
+                subKey?.Close();
                 rk?.Close();
             }
 
