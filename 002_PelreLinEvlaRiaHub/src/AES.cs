@@ -62,9 +62,11 @@ namespace PelreLin.EvlaRia.Hub
 
             rijndaelManaged.KeySize = 256;
             rijndaelManaged.BlockSize = 128;
-            var derivedBytes = new Rfc2898DeriveBytes(passwordBytes, passwordBytes, 1000);
-            rijndaelManaged.Key = derivedBytes.GetBytes(rijndaelManaged.KeySize / 8);
-            rijndaelManaged.IV = derivedBytes.GetBytes(rijndaelManaged.BlockSize / 8);
+            using (var derivedBytes = new Rfc2898DeriveBytes(passwordBytes, passwordBytes, 1000))
+            {
+                rijndaelManaged.Key = derivedBytes.GetBytes(rijndaelManaged.KeySize / 8);
+                rijndaelManaged.IV = derivedBytes.GetBytes(rijndaelManaged.BlockSize / 8);
+            }
 
             Type type = rijndaelManaged.GetType();
             while (type != typeof(SymmetricAlgorithm) && type != typeof(object))
