@@ -34,6 +34,13 @@ namespace PelreLin.EvlaRia.Hub
 
         private IInstallExecutor executor;
 
+        /// <summary>
+        /// True from a passed precondition until that run returns, so a second request meanwhile
+        /// (while the first waits for the sign-in or the event report, or prepares its process)
+        /// is refused instead of replacing the executor.
+        /// </summary>
+        private bool isExecuting;
+
         #endregion
 
         #region Constructors
@@ -111,28 +118,37 @@ namespace PelreLin.EvlaRia.Hub
                 return check;
             }
 
-            // Stored in the field before the run starts so that IsExecutorRunning, IsInstalling
-            // and ExecutingProductId can see the work in progress.
-            executor = await CreateInstallExecutorAsync(productId);
-            if (executor == null)
+            InstallActionResult installResult;
+            isExecuting = true;
+            try
             {
-                return new ActionResult() { Success = false};
+                // Stored in the field before the run starts so that IsExecutorRunning, IsInstalling
+                // and ExecutingProductId can see the work in progress.
+                executor = await CreateInstallExecutorAsync(productId);
+                if (executor == null)
+                {
+                    return new ActionResult() { Success = false};
+                }
+
+                // In contrast to ModifyAsync, the window is only minimized after the executor exists,
+                // so the null path above needs no restore.
+                OnBeforeInstall();
+
+                await RecordInstallAsync(executor);
+
+                installResult = await Task.Run(() =>
+                {
+                    // Exited calls Clear, which disposes the executor and resets the field.
+                    // IsInstalling and ExecutingProductId therefore go back to idle when the process
+                    // ends.
+                    executor.Exited += Executor_Exited;
+                    return executor.Install("");
+                });
             }
-
-            // In contrast to ModifyAsync, the window is only minimized after the executor exists,
-            // so the null path above needs no restore.
-            OnBeforeInstall();
-
-            await RecordInstallAsync(executor);
-
-            var installResult = await Task.Run(() =>
+            finally
             {
-                // Exited calls Clear, which disposes the executor and resets the field.
-                // IsInstalling and ExecutingProductId therefore go back to idle when the process
-                // ends.
-                executor.Exited += Executor_Exited;
-                return executor.Install("");
-            });
+                isExecuting = false;
+            }
 
             // Restores the window and refreshes the installed list before AfterInstall fires, so
             // handlers see the updated products.
@@ -159,22 +175,31 @@ namespace PelreLin.EvlaRia.Hub
                 return check;
             }
 
-            executor = await CreateInstallExecutorAsync(toProductId);
-            if (executor == null)
+            InstallActionResult installResult;
+            isExecuting = true;
+            try
             {
-                return new ActionResult() { Success = false };
+                executor = await CreateInstallExecutorAsync(toProductId);
+                if (executor == null)
+                {
+                    return new ActionResult() { Success = false };
+                }
+
+                OnBeforeInstall();
+
+                await RecordInstallAsync(executor);
+
+                installResult = await Task.Run(() =>
+                {
+                    executor.Exited += Executor_Exited;
+                    var command = $" -UpgradeFrom={fromProductId}";
+                    return executor.InstallUpgrade(command);
+                });
             }
-
-            OnBeforeInstall();
-
-            await RecordInstallAsync(executor);
-
-            var installResult = await Task.Run(() =>
+            finally
             {
-                executor.Exited += Executor_Exited;
-                var command = $" -UpgradeFrom={fromProductId}";
-                return executor.InstallUpgrade(command);
-            });
+                isExecuting = false;
+            }
 
             await OnAfterInstallAsync(installResult.ExitCode, toProductId);
 
@@ -199,12 +224,21 @@ namespace PelreLin.EvlaRia.Hub
             // OnAfterUnInstallNativeAsync matches this.
             OnBeforeUnInstallNative();
 
-            executor = new InstallNativeExecutor(productId, sp);
-            var uninstallResult = await Task.Run(() =>
+            InstallActionResult uninstallResult;
+            isExecuting = true;
+            try
             {
-                executor.Exited += Executor_Exited;
-                return executor.Uninstall($"-ProductCode={productCode}");
-            });
+                executor = new InstallNativeExecutor(productId, sp);
+                uninstallResult = await Task.Run(() =>
+                {
+                    executor.Exited += Executor_Exited;
+                    return executor.Uninstall($"-ProductCode={productCode}");
+                });
+            }
+            finally
+            {
+                isExecuting = false;
+            }
 
             await OnAfterUnInstallNativeAsync(uninstallResult.ExitCode);
 
@@ -234,12 +268,21 @@ namespace PelreLin.EvlaRia.Hub
 
             OnBeforeUnInstall();
 
-            executor = new InstallShellExecutor(productId, sp);
-            var uninstallResult = await Task.Run(() =>
+            InstallActionResult uninstallResult;
+            isExecuting = true;
+            try
             {
-                executor.Exited += Executor_Exited;
-                return executor.Uninstall("", isOnline);
-            });
+                executor = new InstallShellExecutor(productId, sp);
+                uninstallResult = await Task.Run(() =>
+                {
+                    executor.Exited += Executor_Exited;
+                    return executor.Uninstall("", isOnline);
+                });
+            }
+            finally
+            {
+                isExecuting = false;
+            }
 
             await OnAfterUnInstallAsync(uninstallResult.ExitCode);
 
@@ -265,18 +308,27 @@ namespace PelreLin.EvlaRia.Hub
             // restore it.
             OnBeforeUnInstall();
 
-            executor = await CreateInstallExecutorAsync(productId);
-            if (executor == null)
+            InstallActionResult uninstallResult;
+            isExecuting = true;
+            try
             {
-                System.Windows.Application.Current.Restore();
-                return new ActionResult() { Success = false };
-            }
+                executor = await CreateInstallExecutorAsync(productId);
+                if (executor == null)
+                {
+                    System.Windows.Application.Current.Restore();
+                    return new ActionResult() { Success = false };
+                }
 
-            var uninstallResult = await Task.Run(() =>
+                uninstallResult = await Task.Run(() =>
+                {
+                    executor.Exited += Executor_Exited;
+                    return executor.Modify("");
+                });
+            }
+            finally
             {
-                executor.Exited += Executor_Exited;
-                return executor.Modify("");
-            });
+                isExecuting = false;
+            }
 
             await OnAfterUnInstallAsync(uninstallResult.ExitCode);
 
@@ -368,7 +420,7 @@ namespace PelreLin.EvlaRia.Hub
 
         public bool IsExecutorRunning()
         {
-            return executor != null && executor.IsRunning;
+            return isExecuting || (executor != null && executor.IsRunning);
         }
 
         private bool IsMsiRunning()

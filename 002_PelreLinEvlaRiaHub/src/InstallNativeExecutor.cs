@@ -27,6 +27,11 @@ namespace PelreLin.EvlaRia.Hub
         private readonly int START_INDEX = 2;
 
         private readonly FileInfo installation;
+        /// <summary>
+        /// OnExternalUI as handed to msi.dll, held here so the collector cannot take the delegate
+        /// while the uninstall still calls it.
+        /// </summary>
+        private MsiInstallUIHandler externalUIHandler;
         private protected bool isForwardProgress { get; set; }
         private protected bool isBackwardProgress { get; set; }
         private protected bool isCancelInstall { get; set; }
@@ -134,7 +139,8 @@ namespace PelreLin.EvlaRia.Hub
                 string productCode = GetProductCode(arguments);
                 // Route installer messages to OnExternalUI so progress can be reported and
                 // cancellation honoured.
-                uiHandler = MsiInterop.MsiSetExternalUI(OnExternalUI,
+                externalUIHandler = OnExternalUI;
+                uiHandler = MsiInterop.MsiSetExternalUI(externalUIHandler,
                     MsiInstallLogModes.FatalExit | MsiInstallLogModes.Error | MsiInstallLogModes.Warning | MsiInstallLogModes.User |
                     MsiInstallLogModes.ActionStart | MsiInstallLogModes.ActionData | MsiInstallLogModes.Progress | MsiInstallLogModes.CommonData,
                     System.IntPtr.Zero);
@@ -173,9 +179,9 @@ namespace PelreLin.EvlaRia.Hub
             }
             finally
             {
-                // Reinstalling the previous handler with no log modes detaches OnExternalUI before
-                // the internal UI level is restored.
-                if (uiHandler != null)
+                // Reinstalling the previous handler (none, usually) with no log modes detaches
+                // OnExternalUI before the internal UI level is restored.
+                if (externalUIHandler != null)
                 {
                     MsiInterop.MsiSetExternalUI(uiHandler, MsiInstallLogModes.None, System.IntPtr.Zero);
                 }
