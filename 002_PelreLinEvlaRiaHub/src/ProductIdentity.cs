@@ -26,10 +26,11 @@ namespace PelreLin.EvlaRia.Hub
 
         public override int GetHashCode()
         {
-            // Throws NullReferenceException if Platform, Arch or Version is null. It also hashes
-            // case-sensitively while Equals ignores case, so equal identities differing only in
-            // case may hash differently.
-            return this.CategoryId.GetHashCode() ^ this.Platform.GetHashCode() ^ this.Arch.GetHashCode() ^ this.Version.GetHashCode();
+            // Ignores case as Equals does, so equal identities hash alike; a null field hashes as 0.
+            return this.CategoryId.GetHashCode()
+                ^ (this.Platform == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Platform))
+                ^ (this.Arch == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Arch))
+                ^ (this.Version == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(this.Version));
         }
 
         public override bool Equals(object obj)

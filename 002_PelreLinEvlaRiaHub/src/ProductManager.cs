@@ -79,8 +79,7 @@ namespace PelreLin.EvlaRia.Hub
         public event EventHandler<EventArgs> InstallerAvailableChanged;
 
         /// <summary>
-        /// The lock covers only the flag, so the check and set in Synchronize are not one atomic
-        /// step and two callers can both start.
+        /// Synchronize checks and sets the flag under the same lock, so only one caller starts.
         /// </summary>
         public bool IsSynchronizing
         {
@@ -141,16 +140,21 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         public async Task Synchronize()
         {
-            if (IsSynchronizing || (DateTime.UtcNow - lastSyncTime).TotalSeconds < minSyncTime)
+            lock (syncLockObj)
             {
-                return;
+                if (isSynchronizing || (DateTime.UtcNow - lastSyncTime).TotalSeconds < minSyncTime)
+                {
+                    return;
+                }
+
+                isSynchronizing = true;
             }
 
             try
             {
-                // The setter raises progress 0 on true and SynchronizeCompleted on false, and the
-                // false setter stamps lastSyncTime used by the throttle above.
-                IsSynchronizing = true;
+                // Progress 0 as the setter raises it on true; the false setter raises
+                // SynchronizeCompleted and stamps lastSyncTime used by the throttle above.
+                OnSynchronizeProgressChanged(0);
                 if (!HubEnv.IsNetworkConnected)
                 {
                     await OfflineSynchronizeAsync();
@@ -743,10 +747,9 @@ namespace PelreLin.EvlaRia.Hub
                 OnSynchronizeProgressChanged(UpdatePackagesProportion);
             }
 
-            // The database is cleared and refilled in the background without awaiting, so a
-            // following offline sync may read it partly written; the returned list does not depend
-            // on it.
-            _ = Task.Run(() =>
+            // The database is cleared and refilled before the sync goes on, so a following sync
+            // never meets it partly written, and a failure ends this sync with its log.
+            await Task.Run(() =>
             {
                 ResetProductionsInfoInLocalDB();
                 UpdateProductsInfoIntoLocalDB(productInfoEntities);
@@ -1006,7 +1009,9 @@ namespace PelreLin.EvlaRia.Hub
         {
             var package = PackageProvider.GetPackage(packageRef);
 
-            if (package.Manifest.Metadata.Type == PackageType.Package.ToString())
+            // A dependency whose package is not at hand goes to IsPackageInstalled, which counts
+            // it as not installed.
+            if (package?.Manifest.Metadata.Type == PackageType.Package.ToString())
             {
                 return package.Manifest.Dependencies
                     .Where(d => string.Equals(d.InstallType, "Compact", StringComparison.OrdinalIgnoreCase))

@@ -202,12 +202,12 @@ namespace PelreLin.EvlaRia.Tests.Hub
             File.WriteAllText(file, text);
         }
 
-        private static string Ref(Guid id, string version)
+        public static string Ref(Guid id, string version)
         {
             return $@"<Package ComponentId=""{id}"" Platform=""Windows"" Arch=""x64"" Version=""{version}"" InstallType=""Compact"" />";
         }
 
-        private string Package(string folder, string name, Guid id, string version, string type, string metadata, string dependencies, string installFile, byte[] content, string detections)
+        public string Package(string folder, string name, Guid id, string version, string type, string metadata, string dependencies, string installFile, byte[] content, string detections)
         {
             var package = Directory.CreateDirectory(Path.Combine(Folder, "packages", folder)).FullName;
             using (var zip = ZipFile.Open(Path.Combine(package, "Manifest.zip"), ZipArchiveMode.Create))

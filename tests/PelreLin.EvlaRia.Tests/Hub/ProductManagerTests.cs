@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -6,6 +7,7 @@ using PelreLin.EvlaRia.Hub;
 using PelreLin.EvlaRia.Hub.Interface;
 using PelreLin.EvlaRia.Package.Model;
 using PelreLin.EvlaRia.Storage;
+using PelreLin.EvlaRia.Web.Model;
 using Xunit;
 
 namespace PelreLin.EvlaRia.Tests.Hub
@@ -23,7 +25,9 @@ namespace PelreLin.EvlaRia.Tests.Hub
         /// <summary>
         /// The start-up synchronization fetched every Manifest.zip and the index into the package folder; each one
         /// lists the products, keeps the recorded products still detected, drops the others from the database and
-        /// raises the count of updatable products (Studio 2.1 over the installed 2.0).
+        /// raises the count of updatable products (Studio 2.1 over the installed 2.0). The products' identities find
+        /// each other in a set whatever the letter case. A product whose dependency is not at hand counts as not
+        /// installed and the synchronization still ends.
         /// </summary>
         [Fact]
         public async Task Synchronize_fetches_manifests_and_products_and_detects_installed_products()
@@ -50,6 +54,28 @@ namespace PelreLin.EvlaRia.Tests.Hub
             }
 
             Assert.Equal(4, db.ProductInfoRepo.LoadAllProductInfo().Count);
+
+            var identities = new HashSet<IProductIdentity>(products.Products.Select(p => p.Identity));
+            var studio = products.Products.Single(p => p.GetProductId() == hub.Studio21).Identity;
+            Assert.Contains(new ProductIdentity(new PackageIdentityDto { CategoryId = studio.CategoryId, Platform = "WINDOWS", Arch = "X64", Version = studio.Version }), identities);
+            Assert.True(identities.Add(new ProductIdentity(new PackageIdentityDto { CategoryId = studio.CategoryId })));
+
+            var orphan = hub.Package("orphan", "Orphan", Guid.NewGuid(), "1.0.0", "Product", "<UseShell>false</UseShell>", HubFixture.Ref(Guid.NewGuid(), "1.0.0"), null, null, "");
+            var local = InstallationUtility.GetPackagePath(orphan);
+            File.Copy(Path.Combine(hub.Folder, "packages", "orphan", "Manifest.zip"), local);
+            var completed = hub.Events.OfType<AvailableUpdatesEventArgs>().Count();
+            try
+            {
+                await hub.SynchronizeAsync();
+                Assert.Contains(orphan, products.Products.Select(p => p.GetProductId()));
+                Assert.DoesNotContain(products.InstalledProducts, p => p.ProductId == orphan);
+                Assert.True(hub.Events.OfType<AvailableUpdatesEventArgs>().Count() > completed);
+            }
+            finally
+            {
+                Directory.Delete(Path.Combine(hub.Folder, "packages", "orphan"), true);
+                File.Delete(local);
+            }
         }
     }
 }
