@@ -243,7 +243,12 @@ namespace PelreLin.EvlaRia.Hub
             }
 
 
-            var downloadLocation = new DirectoryInfo(this.settings?.DownloadLocation);
+            if (string.IsNullOrWhiteSpace(this.settings?.DownloadLocation))
+            {
+                return null;
+            }
+
+            var downloadLocation = new DirectoryInfo(this.settings.DownloadLocation);
             if (!downloadLocation.Exists)
             {
                 return null;
@@ -258,6 +263,10 @@ namespace PelreLin.EvlaRia.Hub
 
             var downloadDir = this.GetDownloadDirectoryPath(package);
             var installationFile = this.GetInstallationFile(package);
+            if (installationFile == null)
+            {
+                return null;
+            }
 
             if (!Path.IsPathRooted(downloadDir) || Path.IsPathRooted(installationFile))
             {
@@ -587,8 +596,9 @@ namespace PelreLin.EvlaRia.Hub
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void OnSettingsDownloadLocationChanged(object sender, EventArgs e)
         {
-            // close old watcher
+            // close old watcher and watch the new location
             this.CleanupFileWatcher();
+            this.GenerateFileWatcher();
         }
 
         /// <summary>
@@ -667,6 +677,7 @@ namespace PelreLin.EvlaRia.Hub
                 this.fileWatcher.Deleted -= this.OnDownloadFileDeleted;
                 this.fileWatcher.Renamed -= this.OnDownloadFileRenamed;
                 this.fileWatcher.Dispose();
+                this.fileWatcher = null;
             }
         }
 

@@ -157,7 +157,7 @@ namespace PelreLin.EvlaRia.Hub
         protected override void LoadIcon()
         {
             var product = PackageProvider.GetPackage(entity.ProductId);
-            if (product == null)
+            if (product == null || product.Manifest == null)
             {
                 return;
             }

@@ -66,10 +66,12 @@ namespace PelreLin.EvlaRia.Hub
             DirectoryInfo tempDownloadPathInfo = new DirectoryInfo(tempPath);
             if (!tempDownloadPathInfo.Exists) tempDownloadPathInfo.Create();
 
-            // If the same folder was handed out before, its old contents are deleted before reuse.
+            // If the same folder was handed out before, its old contents are deleted before reuse,
+            // and the folder is made again.
             if (tempDownloadDir != null && string.Equals(tempDownloadDir.FullName, tempDownloadPathInfo.FullName, StringComparison.Ordinal))
             {
                 ClearDownloadTempDir();
+                tempDownloadPathInfo.Create();
             }
             tempDownloadDir = tempDownloadPathInfo;
             // Hidden is set on every call, after the folder is known to exist.

@@ -48,9 +48,9 @@ namespace PelreLin.EvlaRia.Hub
         {
             get
             {
-                // Always resolves to the core component, even for the patch subclass, whose
-                // download target is the patch component.
-                var comp = this.Package.GetCoreComponent(this.PackageProvider);
+                // The component this task downloads: the core one, or the patch one for the patch
+                // subclass.
+                var comp = this.GetDownloadComponentPackage();
                 return new FileInfo(this.GetDownloadInstallationPath(comp));
             }
         }

@@ -1150,9 +1150,16 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         public void Clear()
         {
-            // Detaches shared manager events so the long-lived managers do not keep this item
-            // alive.
+            // Detaches shared manager events, and those of this package's running download task,
+            // so the long-lived managers do not keep this item alive.
             this.UnSubscribeEvents();
+
+            var task = this.DownloadManager.GetDownloadTask(this.package?.GetPackageId());
+            if (task != null)
+            {
+                task.DownloadCompleted -= OnDownloadTaskCompleted;
+                task.DownloadProgressChanged -= OnDownloadTaskProgressChanged;
+            }
         }
 
         private void UnSubscribeEvents()

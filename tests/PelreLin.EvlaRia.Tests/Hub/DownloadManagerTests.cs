@@ -25,14 +25,20 @@ namespace PelreLin.EvlaRia.Tests.Hub
             downloads = hub.Get<IDownloadManager2>();
         }
 
+        /// <summary>
+        /// The task the factory picks, and the file it leaves to run: the shell, or the install file it downloads.
+        /// </summary>
         [Theory]
-        [InlineData("Studio", typeof(ShellDownloadTask))]
-        [InlineData("Tool", typeof(SingleProductDownloadTask))]
-        [InlineData("ToolPatch", typeof(SinglePatchDownloadTask))]
-        public void Factory_picks_the_task_of_the_package(string product, Type expected)
+        [InlineData("Studio", typeof(ShellDownloadTask), "Setup.exe")]
+        [InlineData("Tool", typeof(SingleProductDownloadTask), "ToolSetup.exe")]
+        [InlineData("ToolPatch", typeof(SinglePatchDownloadTask), "ToolFix.msp")]
+        public void Factory_picks_the_task_of_the_package(string product, Type expected, string executionFile)
         {
             var id = product == "Studio" ? hub.Studio20 : product == "Tool" ? hub.Tool : hub.ToolPatch;
-            Assert.IsType(expected, DownloadTaskFactory.CreateDownloadTask(hub.Get<IPackageProvider>().GetPackage(id), hub.Services));
+            var task = DownloadTaskFactory.CreateDownloadTask(hub.Get<IPackageProvider>().GetPackage(id), hub.Services);
+            Assert.IsType(expected, task);
+            task.DownloadDirectory = new DirectoryInfo(hub.DownloadFolder);
+            Assert.Equal(Path.Combine(hub.DownloadFolder, executionFile), task.ExecutionFile.FullName);
         }
 
         /// <summary>
