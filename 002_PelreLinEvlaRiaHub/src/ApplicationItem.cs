@@ -71,10 +71,11 @@ namespace PelreLin.EvlaRia.Hub
                 }
 
                 // From here on, a package with the upgrade code installed shows Download until its
-                // files are local, and Open Folder after that.
+                // files are local (Install, as the main action does, when it cannot be downloaded),
+                // and Open Folder after that.
                 if (!this.DownloadManager.IsProductDownloaded(this.Product))
                 {
-                    return Resource.DownloadMenuCaption;
+                    return this.CanDownload ? Resource.DownloadMenuCaption : Resource.InstallButtonCaption;
                 }
 
                 return Resource.OpenFolderButtonMenuCaption;

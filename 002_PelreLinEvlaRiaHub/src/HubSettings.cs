@@ -243,6 +243,8 @@ namespace PelreLin.EvlaRia.Hub
         private void RefreshCurrentCulture()
         {
             this.selectedCulture = this.InitialCurrentCulture;
+            Thread.CurrentThread.CurrentCulture = this.selectedCulture;
+            SetResourcesCultureInfo(this.selectedCulture);
             this.CultureChanged?.Invoke(this, EventArgs.Empty);
         }
 
@@ -598,6 +600,8 @@ namespace PelreLin.EvlaRia.Hub
         public void ReloadSettings()
         {
             Settings.Default.Reload();
+            this.DownloadLocation = this.DownloadLocation_PropertySettingsFile;
+            this.ServerRegionIndex = this.ServerRegion_PropertySettingsFile;
         }
 
         /// <summary>
@@ -627,6 +631,8 @@ namespace PelreLin.EvlaRia.Hub
         public void ResetSettings()
         {
             Settings.Default.Reset();
+            this.DownloadLocation = this.DownloadLocation_PropertySettingsFile;
+            this.ServerRegionIndex = this.ServerRegion_PropertySettingsFile;
             this.RefreshCurrentCulture();
         }
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using PelreLin.EvlaRia.Hub.Assets;
 using PelreLin.EvlaRia.Hub.Interface;
+using PelreLin.EvlaRia.Logger;
 using PelreLin.EvlaRia.Package.Interface;
 using PelreLin.EvlaRia.Package.Model;
 using PelreLin.EvlaRia.Utility;
@@ -352,9 +353,16 @@ namespace PelreLin.EvlaRia.Hub
             }
 
             // The hub window is hidden while the external uninstaller runs and restored
-            // afterwards. An exception from UninstallAsync skips the restore.
+            // afterwards, also when UninstallAsync fails; the failure is logged.
             Application.Current.Hide();
-            await InstallManager.UninstallAsync(ProductId);
+            try
+            {
+                await InstallManager.UninstallAsync(ProductId);
+            }
+            catch (Exception ex)
+            {
+                LogService.Error(nameof(InstalledItemViewModel) + "." + nameof(DoUninstallAsync), ex.Message);
+            }
             Application.Current.Restore();
         }
 
@@ -367,10 +375,17 @@ namespace PelreLin.EvlaRia.Hub
                 return;
             }
 
-            // As with uninstall, a failure in ModifyAsync leaves the window hidden.
+            // As with uninstall, a failure in ModifyAsync is logged and the window restored.
             Application.Current.Hide();
 
-            await InstallManager.ModifyAsync(ProductId);
+            try
+            {
+                await InstallManager.ModifyAsync(ProductId);
+            }
+            catch (Exception ex)
+            {
+                LogService.Error(nameof(InstalledItemViewModel) + "." + nameof(DoModifyAsync), ex.Message);
+            }
 
             Application.Current.Restore();
         }
@@ -553,6 +568,11 @@ namespace PelreLin.EvlaRia.Hub
             foreach(IPackageRef p in packages)
             {
                 IPackage package = PackageProvider.GetPackage(p);
+                // A package that is not at hand names no dependencies.
+                if (package == null)
+                {
+                    continue;
+                }
 
                 if(package.Manifest.Dependencies.Any(d=>d.ComponentId.Equals(packageRef.ComponentId)))
                 {

@@ -173,11 +173,10 @@ namespace PelreLin.EvlaRia.Hub
                 IsBackgroundTransparent = true,
                 CloseButtonStyle = window.CloseButtonStyle,
             };
-            window.ShowDialog(setting);
-
-            // Set after ShowDialog returns, and ChildWindowClosed clears it; which of the two runs
-            // last decides the final value, and that depends on whether ShowDialog blocks.
+            // Set before ShowDialog, which may block until the guide closes; ChildWindowClosed
+            // clears it.
             this.isGuideWindowOpened = true;
+            window.ShowDialog(setting);
         }
 
         private void ImageGuideWindow_ChildWindowClosed(object sender, EventArgs e)

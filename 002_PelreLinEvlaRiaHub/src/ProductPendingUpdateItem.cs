@@ -65,9 +65,9 @@ namespace PelreLin.EvlaRia.Hub
         {
             get
             {
-                // Joins the versions with ';', e.g. 1.2 and 2.0 give "1.2;2.0". Aggregate without
-                // a seed throws when CurrentVersions is empty.
-                return this.CurrentVersions.Select(v => v.ToString()).Aggregate((a, b) => a + ";" + b);
+                // Joins the versions with ';', e.g. 1.2 and 2.0 give "1.2;2.0"; no versions give an
+                // empty text.
+                return string.Join(";", this.CurrentVersions);
             }
         }
 
@@ -136,13 +136,14 @@ namespace PelreLin.EvlaRia.Hub
         /// <summary>
         /// True when the selected version's major or minor number is higher than the installed one,
         /// e.g. 3.1 to 3.2 counts. The minor check ignores the major, so 4.0 over 3.5 is also true
-        /// through the major. SelectedVersion must not be null.
+        /// through the major. False while no version is selected.
         /// </summary>
         public bool IsMajorUpdate
         {
             get
             {
-                return this.SelectedVersion.Major > this.installedItem.Version.Major || this.SelectedVersion.Minor > this.installedItem.Version.Minor;
+                return this.SelectedVersion != null
+                    && (this.SelectedVersion.Major > this.installedItem.Version.Major || this.SelectedVersion.Minor > this.installedItem.Version.Minor);
             }
         }
 

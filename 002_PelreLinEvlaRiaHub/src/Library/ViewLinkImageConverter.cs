@@ -9,8 +9,13 @@ namespace PelreLin.EvlaRia.Hub.Library
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // A null value formats as an empty name and yields the folder URI itself; a name that
-            // is not in the resources fails when the image loads.
+            // No image name (null or not yet set) shows no image; a name that is not in the
+            // resources fails when the image loads.
+            if (string.IsNullOrEmpty(value?.ToString()))
+            {
+                return null;
+            }
+
             return new BitmapImage(new Uri(string.Format("pack://application:,,,/Assets/Images/{0}", value)));
         }
 
