@@ -26,6 +26,6 @@ namespace PelreLin.EvlaRia.Shell
             return arguments ?? "";
         }
 
-        public override void Cancel() => isCancelInstall = false;
+        public override void Cancel() => isCancelInstall = true;
     }
 }

@@ -198,11 +198,11 @@ namespace PelreLin.EvlaRia.Shell
 
             // for component, compute its size only at select or installed.
             if ((IsComponent(pkg) || this.IsPatch(pkg)) &&
-                this.IsComponentInstalled(pkg))
+                (this.IsSelected || this.IsComponentInstalled(pkg)))
             {
-                // Components and patches count only when detected as installed, using their actual
-                // installed size. A missing size counts as 0, and an undetected component adds
-                // nothing.
+                // Components and patches count when this item is selected or they are detected as
+                // installed, using their actual installed size. A missing size counts as 0, and an
+                // undetected component of an unselected item adds nothing.
                 return GetComponentRequiredSize(pkg)??0;
 
             }

@@ -147,7 +147,8 @@ namespace PelreLin.EvlaRia.Tests.Shell
 
         /// <summary>
         /// The uninstall string is unquoted and its path holds a space; the uninstaller removes what
-        /// the detection finds.
+        /// the detection finds. The preview's size adds the size of its base package (a component
+        /// with the same product code, not installed).
         /// </summary>
         [Fact]
         public void Uninstall_runs_the_uninstall_string_of_each_listed_component_and_marks_the_product_uninstalled()
@@ -158,13 +159,15 @@ namespace PelreLin.EvlaRia.Tests.Shell
                 string marker = Marker(true);
                 string uninstaller = Script(Path.Combine(TestEntry.MachineFolder, "Program Files", code, "unins.exe"), 0, $"rm '{marker}'");
                 Registry.SetValue(UninstallKey(code), "UninstallString", uninstaller + " /S /norestart");
-                string componentId = WriteProduct("Product.zip", Exe("setup.exe", detections: Detection("SoftwareCodeDetection", code) + Installed(marker)))[0];
+                string componentId = WriteProduct("Product.zip", Size(2048), Exe("setup.exe", detections: Detection("SoftwareCodeDetection", code) + Installed(marker)) + Size(1024))[1];
                 Assert.True(run.Start(Start + "UnInstall -OnlineMode=Offline").Success);
                 Record(run, componentId);
 
                 IResult result = Complete(run, () =>
                 {
-                    Assert.Equal(componentId, Assert.Single(new PreviewViewModel().Components).Package.GetPackageId());
+                    ConfigureComponent component = Assert.Single(new PreviewViewModel().Components);
+                    Assert.Equal(componentId, component.Package.GetPackageId());
+                    Assert.Equal("3 KB", component.Size);
                     return new UninstallingViewModel();
                 });
 
@@ -327,6 +330,7 @@ namespace PelreLin.EvlaRia.Tests.Shell
         [Theory]
         [InlineData(@"""C:\Program Files\App\unins.exe"" /S", @"C:\Program Files\App\unins.exe", "/S")]
         [InlineData(@"C:\Program Files\App\unins.exe /S /norestart", @"C:\Program Files\App\unins.exe", "/S /norestart")]
+        [InlineData(@"C:\App\unins.exe", @"C:\App\unins.exe", "")]
         public void Uninstall_string_gives_the_uninstaller_and_all_its_arguments(string uninstallString, string fileName, string arguments)
         {
             using (var run = Initialized(Start + "UnInstall"))
@@ -338,6 +342,20 @@ namespace PelreLin.EvlaRia.Tests.Shell
 
                 Assert.Equal(fileName, startInfo.FileName);
                 Assert.Equal(arguments, startInfo.Arguments.Trim());
+            }
+        }
+
+        [Fact]
+        public void Msi_uninstall_cancelled_before_it_starts_does_not_run_msiexec()
+        {
+            using (var run = Initialized(Start + "UnInstall"))
+            {
+                InstallExecutor executor = new ExecutorFactory(run.Services).CreateUninstallExecutor(Load("<ProductCode>{0}</ProductCode><InstallFile><FileName>a.msi</FileName></InstallFile>"));
+
+                executor.Cancel();
+
+                Assert.Equal(1602, Assert.IsType<InstallResult>(executor.Uninstall(string.Empty)).ExitCode);
+                Assert.Empty(Logged);
             }
         }
 
@@ -448,6 +466,11 @@ namespace PelreLin.EvlaRia.Tests.Shell
         private static string Exe(string fileName, string builder = "", string detections = "")
         {
             return $"<InstallFile><FileName>{fileName}</FileName><SilentCommandLine>/quiet</SilentCommandLine><Builder>{builder}</Builder></InstallFile><Detections>{detections}</Detections>";
+        }
+
+        private static string Size(long size)
+        {
+            return $@"<RequiredDiskSpace><Location Location=""C:\"" Size=""{size}"" /></RequiredDiskSpace>";
         }
 
         private static string Detection(string type, string value)

@@ -281,8 +281,9 @@ namespace PelreLin.EvlaRia.Shell.Core
 					return false;
 				}
 
-				var oldProductVersion = new Version(WindowsInstaller.GetProductInfo(oldProductCode, "VersionString"));
-				if (newVersion > oldProductVersion)
+				// A missing or unparsable installed version counts as no upgrade.
+				if (Version.TryParse(WindowsInstaller.GetProductInfo(oldProductCode, "VersionString"), out Version oldProductVersion)
+					&& newVersion > oldProductVersion)
 				{
 					return true;
 				}
