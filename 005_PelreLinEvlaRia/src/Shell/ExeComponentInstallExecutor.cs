@@ -34,6 +34,7 @@ namespace PelreLin.EvlaRia.Shell
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
             };
         }
 
@@ -41,19 +42,22 @@ namespace PelreLin.EvlaRia.Shell
         {
             var startInfo = GetStartInfo();
             startInfo.Arguments += " " + InstallArguments;
-            var process = Process.Start(startInfo);
-            // Handlers are attached before BeginOutputReadLine, so no line arrives before they
-            // exist.
-            process.OutputDataReceived += OnProcessOutputDataReceived;
-            process.ErrorDataReceived += OnProcessErrorDataReceived;
-            process.EnableRaisingEvents = true;
+            using (var process = Process.Start(startInfo))
+            {
+                // Handlers are attached before BeginOutputReadLine, so no line arrives before they
+                // exist.
+                process.OutputDataReceived += OnProcessOutputDataReceived;
+                process.ErrorDataReceived += OnProcessErrorDataReceived;
+                process.EnableRaisingEvents = true;
 
-            process.BeginOutputReadLine();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
 
-            // With async reading started, WaitForExit also waits for the output stream to close,
-            // so every message is handled before ExitCode is read.
-            process.WaitForExit();
-            return process.ExitCode;
+                // With async reading started, WaitForExit also waits for the output streams to
+                // close, so every message is handled before ExitCode is read.
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         private void OnProcessOutputDataReceived(object sender, DataReceivedEventArgs e)

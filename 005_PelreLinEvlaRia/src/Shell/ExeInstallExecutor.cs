@@ -110,9 +110,11 @@ namespace PelreLin.EvlaRia.Shell
         {
             var startInfo = GetStartInfo();
             startInfo.Arguments += " " + InstallArguments;
-            var process = Process.Start(startInfo);
-            process.WaitForExit();
-            return process.ExitCode;
+            using (var process = Process.Start(startInfo))
+            {
+                process.WaitForExit();
+                return process.ExitCode;
+            }
         }
 
         protected virtual IResult GetResult(int exitCode)

@@ -13,7 +13,7 @@ namespace PelreLin.EvlaRia.Shell
 
         public string InstallOptionCaption => Resources.HelpViewInstallOptionsCaption;
 
-        public string HelpCaption => Resources.HelpViewCaption;
+        public string HelpCaption => Resources.HelpViewHelpOptionsCaption;
 
         /// <summary>
         /// Each list getter builds a fresh list on every read; nothing is cached or shared.

@@ -302,9 +302,9 @@ namespace PelreLin.EvlaRia.Shell
             }
 
             FileInfo imageFileInfo = this.package.GetFile(InstallEnv.GetTempDirectory().FullName, imageFile);
-            if (imageFileInfo == null || imageFileInfo.Exists)
+            if (imageFileInfo != null && imageFileInfo.Exists)
             {
-                return ImageLoader.LoadImage(imageFileInfo?.FullName);
+                return ImageLoader.LoadImage(imageFileInfo.FullName);
             }
 
             return null;

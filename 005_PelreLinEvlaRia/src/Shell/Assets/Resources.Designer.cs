@@ -311,6 +311,12 @@ namespace PelreLin.EvlaRia.Shell.Assets {
             }
         }
         
+        public static string HelpViewHelpOptionsCaption {
+            get {
+                return ResourceManager.GetString("HelpViewHelpOptionsCaption", resourceCulture);
+            }
+        }
+        
         public static string HelpViewHelpCmdDescription {
             get {
                 return ResourceManager.GetString("HelpViewHelpCmdDescription", resourceCulture);

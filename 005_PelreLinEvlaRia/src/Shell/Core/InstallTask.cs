@@ -56,16 +56,23 @@ namespace PelreLin.EvlaRia.Shell.Core
 				return false;
 			}
 
-			using (FileStream fs = file.OpenRead())
+			try
 			{
-				using (ZipArchive zip = new ZipArchive(fs))
+				using (FileStream fs = file.OpenRead())
 				{
-					ZipArchiveEntry entry = zip.GetEntry("Manifest.xml");
-					if (entry != null && entry.Length > 0)
+					using (ZipArchive zip = new ZipArchive(fs))
 					{
-						return true;
+						ZipArchiveEntry entry = zip.GetEntry("Manifest.xml");
+						if (entry != null && entry.Length > 0)
+						{
+							return true;
+						}
 					}
 				}
+			}
+			catch (InvalidDataException)
+			{
+				// Not a valid archive, so not a package.
 			}
 			return false;
 		}
