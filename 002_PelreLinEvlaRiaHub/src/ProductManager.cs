@@ -748,11 +748,17 @@ namespace PelreLin.EvlaRia.Hub
             }
 
             // The database is cleared and refilled before the sync goes on, so a following sync
-            // never meets it partly written, and a failure ends this sync with its log.
+            // never meets it partly written; a failed write puts the stored products back and ends
+            // this sync with its log.
             await Task.Run(() =>
             {
+                var storedProductInfos = DbManager.ProductInfoRepo.LoadAllProductInfo().ToList();
                 ResetProductionsInfoInLocalDB();
-                UpdateProductsInfoIntoLocalDB(productInfoEntities);
+                if (!UpdateProductsInfoIntoLocalDB(productInfoEntities))
+                {
+                    UpdateProductsInfoIntoLocalDB(storedProductInfos);
+                    throw new InvalidOperationException("The products could not be saved to the local database.");
+                }
             });
 
             return productInfoEntities;
@@ -764,15 +770,15 @@ namespace PelreLin.EvlaRia.Hub
             DbManager.ProductInfoRepo.ClearAllProductInfo();
         }
 
-        private void UpdateProductsInfoIntoLocalDB(List<ProductInfoEntity> productEntities)
+        private bool UpdateProductsInfoIntoLocalDB(List<ProductInfoEntity> productEntities)
         {
             if (productEntities == null || productEntities.Count == 0)
             {
-                return;
+                return true;
             }
 
             // update product info
-            DbManager.ProductInfoRepo.AddProductInfos(productEntities);
+            return DbManager.ProductInfoRepo.AddProductInfos(productEntities);
         }
 
         /// <summary>

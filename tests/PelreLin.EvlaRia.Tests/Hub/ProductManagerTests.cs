@@ -27,7 +27,8 @@ namespace PelreLin.EvlaRia.Tests.Hub
         /// lists the products, keeps the recorded products still detected, drops the others from the database and
         /// raises the count of updatable products (Studio 2.1 over the installed 2.0). The products' identities find
         /// each other in a set whatever the letter case. A product whose dependency is not at hand counts as not
-        /// installed and the synchronization still ends.
+        /// installed and the synchronization still ends. A product list that cannot be written to the database leaves
+        /// the stored and the listed products as they were.
         /// </summary>
         [Fact]
         public async Task Synchronize_fetches_manifests_and_products_and_detects_installed_products()
@@ -64,16 +65,30 @@ namespace PelreLin.EvlaRia.Tests.Hub
             var local = InstallationUtility.GetPackagePath(orphan);
             File.Copy(Path.Combine(hub.Folder, "packages", "orphan", "Manifest.zip"), local);
             var completed = hub.Events.OfType<AvailableUpdatesEventArgs>().Count();
+            var sqlite = new SqliteService(InstallationUtility.DataBaseFullName);
             try
             {
                 await hub.SynchronizeAsync();
                 Assert.Contains(orphan, products.Products.Select(p => p.GetProductId()));
                 Assert.DoesNotContain(products.InstalledProducts, p => p.ProductId == orphan);
                 Assert.True(hub.Events.OfType<AvailableUpdatesEventArgs>().Count() > completed);
+
+                // The next write of the product list fails: the stored list and the listed products stay as they were.
+                Directory.Delete(Path.Combine(hub.Folder, "packages", "orphan"), true);
+                sqlite.ExecuteNonQuery($"CREATE TRIGGER FailNewInfo BEFORE INSERT ON ProductInfo WHEN NEW.CreatedDate > '{DateTime.UtcNow:s}' BEGIN SELECT RAISE(ABORT, 'disk full'); END;");
+                await hub.SynchronizeAsync();
+                Assert.Contains(orphan, products.Products.Select(p => p.GetProductId()));
+                Assert.Contains(orphan, db.ProductInfoRepo.LoadAllProductInfo().Select(p => p.ProductId));
+                Assert.Equal(5, db.ProductInfoRepo.LoadAllProductInfo().Count);
             }
             finally
             {
-                Directory.Delete(Path.Combine(hub.Folder, "packages", "orphan"), true);
+                sqlite.ExecuteNonQuery("DROP TRIGGER IF EXISTS FailNewInfo;");
+                if (Directory.Exists(Path.Combine(hub.Folder, "packages", "orphan")))
+                {
+                    Directory.Delete(Path.Combine(hub.Folder, "packages", "orphan"), true);
+                }
+
                 File.Delete(local);
             }
         }
