@@ -1,4 +1,4 @@
-// Stand-in for the DIASelector contract models (outside code, not served). 008 ModifyAMLModel only
+// Stand-in for the DIASelector contract models (outside code, not served). DranoVel.Web.Common ModifyAMLModel only
 // holds these as property types and reads no member of them.
 namespace DIASelector.Business.Contract.Model
 {

@@ -1,5 +1,5 @@
 // Stand-in for Telerik's Kendo.Mvc (commercial, not served): the grid request, sort and filter
-// descriptors that 008 QueryDetailDescriptor reads, with only the members it uses.
+// descriptors that DranoVel.Web.Common QueryDetailDescriptor reads, with only the members it uses.
 using System.Collections.Generic;
 using System.ComponentModel;
 
@@ -80,7 +80,7 @@ namespace Kendo.Mvc.UI
 namespace Kendo.Mvc.UI.Fluent
 {
     /// <summary>
-    /// 008 imports this namespace but uses none of its builders; this type only makes it exist.
+    /// DranoVel.Web.Common imports this namespace but uses none of its builders; this type only makes it exist.
     /// </summary>
     public class DataSourceFilterDescriptorFactory
     {

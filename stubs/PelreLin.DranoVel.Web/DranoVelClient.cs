@@ -1,9 +1,9 @@
 // Stand-in for the DranoVel web service client (outside code, absent from the tree): the members
-// 001 AppEventService and the Hub call, sent over HTTP as JSON to the DranoVel service at BaseUrl
+// PelreLin.DranoVel.Web.Wrapper AppEventService and the Hub call, sent over HTTP as JSON to the DranoVel service at BaseUrl
 // (appSettings "DranoVelServerUrl"; the stand-in server in stubs/StandInServer answers these paths):
 //   GET  {base}api/app/id?name=<app name>    the app's numeric id as text, 404 for an unknown name
-//   POST {base}api/app/heartbeat             008 Heartbeat {AppData, PlatformData}
-//   GET  {base}api/releasenotes              JSON array of 008 BouquetModel
+//   POST {base}api/app/heartbeat             DranoVel.Web.Common Heartbeat {AppData, PlatformData}
+//   GET  {base}api/releasenotes              JSON array of DranoVel.Web.Common BouquetModel
 using System;
 using System.Collections.Generic;
 using System.Configuration;

@@ -6,11 +6,11 @@ using System.Net;
 namespace EvlaRia.StandInServer
 {
     /// <summary>
-    /// Stand-in routes of the DranoVel web services (written with 008/001), answered from
+    /// Stand-in routes of the DranoVel web services (written with DranoVel.Web.Common/PelreLin.DranoVel.Web.Wrapper), answered from
     /// &lt;dataFolder&gt;/dranovel:
     ///   GET  api/app/id?name=          the id of that name in dranovel/apps.txt (lines "Name=Id", case ignored), as text; 404 when absent
-    ///   POST api/app/heartbeat         008 Heartbeat kept in memory; GET on the same path returns them as a JSON array
-    ///   GET  api/releasenotes          JSON array of 008 BouquetModel, one per file
+    ///   POST api/app/heartbeat         DranoVel.Web.Common Heartbeat kept in memory; GET on the same path returns them as a JSON array
+    ///   GET  api/releasenotes          JSON array of DranoVel.Web.Common BouquetModel, one per file
     ///                                  dranovel/releasenotes/&lt;ProductName&gt;/&lt;Version, e.g. V1.2.0&gt;/&lt;LanguageId&gt;/&lt;file&gt;,
     ///                                  FilePath = its blob/ URL
     /// </summary>

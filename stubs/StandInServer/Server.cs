@@ -8,7 +8,7 @@
 //   packages/<same folder>/<file>        the package's other files (the install file its manifest names)
 //   faq/<region number>/<file>           FAQ files (FAQ.zip, Menus.json) of a region
 //   knowledgebase/<culture name>.html    knowledge base page, e.g. knowledgebase/zh-Hans.html
-// Package ids follow 004's PackageIdGenerator; hashes are Base64 MD5 (012's ChecksumAlgorithmFactory).
+// Package ids follow PelreLin.EvlaRia.Package's PackageIdGenerator; hashes are Base64 MD5 (PelreLin.EvlaRia.Utility's ChecksumAlgorithmFactory).
 //
 // Routes (relative to the base URL, case ignored; API = api/v1/installer/):
 //   GET  health                                       "Healthy"

@@ -5,7 +5,7 @@ namespace EvlaRia.StandInServer
 {
     /// <summary>
     /// Stand-in sign-in route of the DranoVel account service (written with the Hub's LogonService):
-    ///   GET  api/user/signin    the user in &lt;dataFolder&gt;/dranovel/user.json (008 User as JSON);
+    ///   GET  api/user/signin    the user in &lt;dataFolder&gt;/dranovel/user.json (DranoVel.Web.Common User as JSON);
     ///                           401 {"error":"access_denied"} when there is none
     /// </summary>
     internal partial class Server

@@ -22,7 +22,7 @@ namespace PelreLin.EvlaRia.Tests.Shell
         public static readonly string TestDirectory = Path.GetDirectoryName(new Uri(typeof(ShellRun).Assembly.CodeBase).LocalPath);
 
         /// <summary>
-        /// The WebView2 detector (011) as a package ships it.
+        /// The WebView2 detector (PelreLin.WebViewDetector.Plugin) as a package ships it.
         /// </summary>
         public static readonly string WebViewPlugin = Path.Combine(TestDirectory, "PelreLin.WebViewDetector.Plugin.dll");
 
