@@ -201,8 +201,7 @@ namespace PelreLin.EvlaRia.Storage
                 }
 
                 var sqlParametersPart = parametersSql.ToString().TrimEnd(',');
-                var sqlText = "INSERT INTO " + Name + "(" + sqlColumnsPart + ") VALUES (" + sqlParametersPart + ");";
-                return sqlText;
+                return "INSERT INTO " + Name + "(" + sqlColumnsPart + ") VALUES (" + sqlParametersPart + ");";
             }
             catch
             {
@@ -242,8 +241,7 @@ namespace PelreLin.EvlaRia.Storage
                     sqlSegmentSql.Append("(" + parameterSql.ToString().TrimEnd(',') + "),");
                 }
 
-                var sqlText = "INSERT INTO " + Name + "(" + sqlColumnsPart + ") VALUES " + sqlSegmentSql.ToString().TrimEnd(',') + ";";
-                return sqlText;
+                return "INSERT INTO " + Name + "(" + sqlColumnsPart + ") VALUES " + sqlSegmentSql.ToString().TrimEnd(',') + ";";
             }
             catch
             {

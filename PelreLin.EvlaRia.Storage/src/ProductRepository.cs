@@ -80,8 +80,7 @@ namespace PelreLin.EvlaRia.Storage
         {
             // The :s format writes a sortable timestamp such as 2015-03-01T14:05:09 in UTC.
             // Returns false when no row has this ProductId.
-            int i = Set.ExecuteNonQuery(string.Format("UPDATE {0} SET InstallStatus = {1}, UpdatedDate = '{2:s}' WHERE ProductId = '{3}'", Set.Name, installStatus, DateTime.UtcNow, EscapeSql(productId)));
-            return i > 0;
+            return Set.ExecuteNonQuery(string.Format("UPDATE {0} SET InstallStatus = {1}, UpdatedDate = '{2:s}' WHERE ProductId = '{3}'", Set.Name, installStatus, DateTime.UtcNow, EscapeSql(productId))) > 0;
         }
 
         public ProductSet Set
@@ -104,8 +103,7 @@ namespace PelreLin.EvlaRia.Storage
             if (entity == null)
                 return false;
 
-            int i = Set.ExecuteNonQuery(string.Format("UPDATE {0} SET InstallStatus = {1}, UpdatedBy = '{2}', UpdatedDate = '{3:s}' WHERE ProductId = '{4}'", Set.Name, entity.InstallStatus, EscapeSql(entity.UpdatedBy), entity.UpdatedDate, EscapeSql(entity.ProductId)));
-            return i > 0;
+            return Set.ExecuteNonQuery(string.Format("UPDATE {0} SET InstallStatus = {1}, UpdatedBy = '{2}', UpdatedDate = '{3:s}' WHERE ProductId = '{4}'", Set.Name, entity.InstallStatus, EscapeSql(entity.UpdatedBy), entity.UpdatedDate, EscapeSql(entity.ProductId))) > 0;
         }
 
         private void SaveToDatabase(ProductEntity entity)
