@@ -28,18 +28,18 @@ namespace PelreLin.EvlaRia.Storage
             return Set.Add(entity);
         }
 
-        public bool TryAdd(DownloadEntity entity, out int Id)
+        public bool TryAdd(DownloadEntity entity, out int id)
         {
             var model = Set.All.FirstOrDefault(d => d.ProductId.Equals(entity.ProductId, StringComparison.OrdinalIgnoreCase) && d.FullName.Equals(entity.FullName, StringComparison.OrdinalIgnoreCase));
             if (model != null)
             {
                 entity.Id = model.Id;
-                Id = model.Id;
+                id = model.Id;
                 return Update(entity);
             }
 
             var result = Set.Add(entity);
-            Id = MaxId;
+            id = MaxId;
             return result;
         }
 
