@@ -83,13 +83,13 @@ namespace DranoVel.Web.Common.Query.Descriptor
                 if (request != null)
                 {
                     // Sorting descriptors
-                    foreach (var sv in request.Sorts.Select(sortDescriptor => new SortingDescriptor
+                    foreach (var sortingDescriptor in request.Sorts.Select(sortDescriptor => new SortingDescriptor
                      {
                          SortMember = sortDescriptor.Member,
                          SortDirection = sortDescriptor.SortDirection
                      }))
                     {
-                        this.SortingDescriptors.Add(sv);
+                        this.SortingDescriptors.Add(sortingDescriptor);
                     }
 
             
@@ -105,11 +105,11 @@ namespace DranoVel.Web.Common.Query.Descriptor
                             var descriptor = (CompositeFilterDescriptor)innerFilter;
                             var group = new List<FilterDescriptor>();
                             foreach (
-                                var result2 in
+                                var filterCopy in
                                 descriptor.FilterDescriptors.Select(filterInner => this.GetFilterDescriptor(filterInner)))
                             {
-                                this.FilterDescriptors.Add(result2);
-                                group.Add(result2);
+                                this.FilterDescriptors.Add(filterCopy);
+                                group.Add(filterCopy);
                             }
                             if (descriptor.LogicalOperator == FilterCompositionLogicalOperator.Or) this.orFilterGroups.Add(group);
                         }
@@ -266,18 +266,18 @@ namespace DranoVel.Web.Common.Query.Descriptor
 
         /// <summary>
         /// Builds the page query and the count query from this descriptor; the filter values are
-        /// added to sqlCmdVar as parameters.
+        /// added to sqlCommand as parameters.
         /// </summary>
-        internal string BuildQueryOverSQL(string tableName, string spQuery, SqlCommand sqlCmdVar, out string finalCountQuery)
+        internal string BuildQueryOverSQL(string tableName, string spQuery, SqlCommand sqlCommand, out string finalCountQuery)
         {
             try
             {
                 // Custom filters and grid filters are joined with AND; either part may be empty.
-                var sqlQueryWhereCondition = string.Join(" AND ", new[] { this.CustomFiltersToParameterizedQuery(), this.FiltersToParameterizedQuery(command: sqlCmdVar) }.Where(part => part.Length > 0));
+                var sqlQueryWhereCondition = string.Join(" AND ", new[] { this.CustomFiltersToParameterizedQuery(), this.FiltersToParameterizedQuery(command: sqlCommand) }.Where(part => part.Length > 0));
                 var sqlQuerySortCondition = "";
                 // Zero-based row offset, e.g. Page 3 with PageSize 20 skips 40 rows; Page 0 gives
                 // a negative offset, which SQL Server rejects.
-                var sqlQueryOfSetAndFetchCondition = " OFFSET " + ((this.Page - 1) * this.PageSize).ToString() + " ROWS FETCH NEXT " + this.PageSize.ToString() + " ROWS ONLY";
+                var sqlQueryOffsetAndFetchCondition = " OFFSET " + ((this.Page - 1) * this.PageSize).ToString() + " ROWS FETCH NEXT " + this.PageSize.ToString() + " ROWS ONLY";
                 var sortColumnList = new List<string>();
                 var separator = "";
 
@@ -306,7 +306,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
                     if (sqlQuerySortCondition.Length > 0)
                     {
                         finalSqlQuery = spQuery + " " + sqlQueryWhereCondition + " ORDER BY " + sqlQuerySortCondition +
-                                        " " + sqlQueryOfSetAndFetchCondition;
+                                        " " + sqlQueryOffsetAndFetchCondition;
                     }
                     else
                     {
@@ -314,7 +314,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
                         // ordering by [UserId] when T has it, else to no set order.
                         sqlQuerySortCondition = " ORDER BY " + (typeof(T).GetProperty("UserId") != null ? "[UserId]" : "(SELECT NULL)");
                         finalSqlQuery = spQuery + " " + sqlQueryWhereCondition + sqlQuerySortCondition +
-                                          sqlQueryOfSetAndFetchCondition;
+                                          sqlQueryOffsetAndFetchCondition;
                     }
 
                 // The total counts the rows of tableName that pass the same WHERE filters.
@@ -334,43 +334,43 @@ namespace DranoVel.Web.Common.Query.Descriptor
         /// </summary>
         public QueryDetailDescriptorResult ExecuteQueryOverSQLUsingQDD(string sqlConnectionString, string tableName, string spQuery)
         {
-                var sqlCmdVar = new SqlCommand();
+                var sqlCommand = new SqlCommand();
             try
             {
-                var finalSqlQuery = this.BuildQueryOverSQL(tableName, spQuery, sqlCmdVar, out var finalCountQuery);
+                var finalSqlQuery = this.BuildQueryOverSQL(tableName, spQuery, sqlCommand, out var finalCountQuery);
 
-                var dt = new System.Data.DataTable();
+                var dataTable = new System.Data.DataTable();
                 int totalCount = 0;
-                using (var sqlConnection1 = new SqlConnection(sqlConnectionString))
+                using (var sqlConnection = new SqlConnection(sqlConnectionString))
                 {
-                    sqlCmdVar.Connection = sqlConnection1;
-                    sqlCmdVar.CommandText = finalSqlQuery;
+                    sqlCommand.Connection = sqlConnection;
+                    sqlCommand.CommandText = finalSqlQuery;
                     // The adapter opens and closes the connection itself for the fill.
-                    using (var da = new System.Data.SqlClient.SqlDataAdapter(sqlCmdVar))
+                    using (var adapter = new System.Data.SqlClient.SqlDataAdapter(sqlCommand))
                     {
-                        da.FillSchema(dt, System.Data.SchemaType.Mapped);
+                        adapter.FillSchema(dataTable, System.Data.SchemaType.Mapped);
                         // Schema constraints are cleared so a page with rows that break key or
                         // unique rules from the schema still loads.
-                        dt.Constraints.Clear();
-                        da.Fill(dt);
+                        dataTable.Constraints.Clear();
+                        adapter.Fill(dataTable);
                     }
                     // ExecuteScalar needs an open connection, unlike the adapter fill above.
-                    sqlConnection1.Open();
+                    sqlConnection.Open();
 
-                    sqlCmdVar.CommandText = finalCountQuery;
+                    sqlCommand.CommandText = finalCountQuery;
                     // The command still holds the filter parameters, which the count query's WHERE
                     // uses; a count beyond int range would fail this cast.
-                    totalCount = (int)sqlCmdVar.ExecuteScalar();
+                    totalCount = (int)sqlCommand.ExecuteScalar();
                 }
 
                 var mapper = new ModelMapper();
-                var listView = mapper.Map<T>(dt);
+                var models = mapper.Map<T>(dataTable);
 
                 var result = new QueryDetailDescriptorResult
                 {
                     Page = this.Page,
                     Total = totalCount,
-                    SerializedData = JsonConvert.SerializeObject(listView).ToString()
+                    SerializedData = JsonConvert.SerializeObject(models).ToString()
                 };
 
                 return result;
