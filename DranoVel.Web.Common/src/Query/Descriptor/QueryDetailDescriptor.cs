@@ -273,7 +273,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
             try
             {
                 // Custom filters and grid filters are joined with AND; either part may be empty.
-                var sqlQueryWhereCondition = string.Join(" AND ", new[] { this.CustomFiltersToParameterizedQuery(), this.FiltersToParameterizedQuery(command: sqlCommand) }.Where(part => part.Length > 0));
+                var sqlQueryWhereCondition = string.Join(" AND ", new[] { this.CustomFiltersToInlinedQuery(), this.FiltersToParameterizedQuery(command: sqlCommand) }.Where(part => part.Length > 0));
                 var sqlQuerySortCondition = "";
                 // Zero-based row offset, e.g. Page 3 with PageSize 20 skips 40 rows; Page 0 gives
                 // a negative offset, which SQL Server rejects.
@@ -386,7 +386,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
         /// Builds IN and NOT IN predicates joined by AND with the values inlined as quoted
         /// literals, not parameters.
         /// </summary>
-        private string CustomFiltersToParameterizedQuery()
+        private string CustomFiltersToInlinedQuery()
         {
             string customFilteredQuery = string.Empty;
             try
@@ -427,7 +427,7 @@ namespace DranoVel.Web.Common.Query.Descriptor
             }
             catch (Exception ex)
             {
-                Trace.TraceError("Error in CustomFiltersToParameterizedQuery, Exception: " + ex.Message);
+                Trace.TraceError("Error in CustomFiltersToInlinedQuery, Exception: " + ex.Message);
                 throw;
             }
 
