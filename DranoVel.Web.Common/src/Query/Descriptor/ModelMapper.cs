@@ -16,11 +16,11 @@ namespace DranoVel.Web.Common.Query.Descriptor
         /// Copies DataTable rows into new T objects by matching column names to property names,
         /// ignoring case.
         /// </summary>
-        public IList<T> Map<T>(DataTable reader) where T : class, new()
+        public IList<T> Map<T>(DataTable table) where T : class, new()
         {
             // Only properties whose runtime type name is listed are filled; others such as
             // DateTime, bool, decimal and double keep their defaults.
-            var typeToReflectObjectWith = new List<string>
+            var typeNamesToFill = new List<string>
             {
             "String",
             "Guid",
@@ -32,9 +32,9 @@ namespace DranoVel.Web.Common.Query.Descriptor
             "Single"
             };
 
-        IList<T> responses = new List<T>();
-            var columns = Enumerable.Range(0, reader.Columns.Count).Select(i => reader.Columns[i].ColumnName).ToArray();
-            for (var i = 0; i < reader.Rows.Count; i++)
+        IList<T> models = new List<T>();
+            var columns = Enumerable.Range(0, table.Columns.Count).Select(i => table.Columns[i].ColumnName).ToArray();
+            for (var i = 0; i < table.Rows.Count; i++)
             {
                 var model = new T();
                 Type type = model.GetType();
@@ -45,19 +45,19 @@ namespace DranoVel.Web.Common.Query.Descriptor
                     var modelPropertyType = info.PropertyType;
                     // Every Nullable<T> passes this check because its type name is always
                     // Nullable`1, whatever the inner type.
-                    if (!typeToReflectObjectWith.Contains(modelPropertyType.Name)) continue;
+                    if (!typeNamesToFill.Contains(modelPropertyType.Name)) continue;
                     try
                     {
                         if (!columns.Contains(modelPropertyName, StringComparer.InvariantCultureIgnoreCase))
                             continue;
                         // DBNull leaves the property at its default rather than failing the
                         // conversion.
-                        if (!(reader.Rows[i][modelPropertyName] == DBNull.Value))
+                        if (!(table.Rows[i][modelPropertyName] == DBNull.Value))
                         {
                             // Convert.ChangeType cannot target Nullable<T>, so the underlying type
                             // is used instead, e.g. int for int?.
-                            var t = IsNullableType(info.PropertyType) ? Nullable.GetUnderlyingType(info.PropertyType) : info.PropertyType;
-                            var safeValue = Convert.ChangeType(reader.Rows[i][modelPropertyName], t);
+                            var targetType = IsNullableType(info.PropertyType) ? Nullable.GetUnderlyingType(info.PropertyType) : info.PropertyType;
+                            var safeValue = Convert.ChangeType(table.Rows[i][modelPropertyName], targetType);
                             info.SetValue(model, safeValue, null);
                         }
                     }
@@ -67,10 +67,10 @@ namespace DranoVel.Web.Common.Query.Descriptor
                         throw;
                     }
                 }
-                responses.Add(model);
+                models.Add(model);
             }
 
-            return responses; 
+            return models; 
         }
 
         // Utility function for nullable type
