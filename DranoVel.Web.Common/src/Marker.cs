@@ -15,12 +15,12 @@ namespace DranoVel.Web.Common
         /// <summary>
         /// Longitude comes before latitude here, so callers must pass (lon, lat).
         /// </summary>
-        public Marker(double longitude, double latitude, string sname, string userId, int val = 1)
+        public Marker(double longitude, double latitude, string description, string userId, int value = 1)
         {
             Latitiude = latitude;
             Longitude = longitude;
-            Description = sname;
-            Value = val;
+            Description = description;
+            Value = value;
             UserId = userId;
         }
     }
