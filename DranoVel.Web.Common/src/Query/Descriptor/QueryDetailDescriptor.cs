@@ -61,14 +61,13 @@ namespace DranoVel.Web.Common.Query.Descriptor
             // The cast throws if filter is not a plain FilterDescriptor, for example a nested
             // composite.
             var descriptor = (FilterDescriptor)filter;
-            var result = new FilterDescriptor()
+            return new FilterDescriptor()
             {
                 Operator = descriptor.Operator,
                 // Lower the search token for string
                 Value = descriptor.Value?.ToString().ToLower(),
                 Member = descriptor.Member?.Replace("]", "]]")
             };
-            return result;
         }
 
         /// <summary>
@@ -366,14 +365,12 @@ namespace DranoVel.Web.Common.Query.Descriptor
                 var mapper = new ModelMapper();
                 var models = mapper.Map<T>(dataTable);
 
-                var result = new QueryDetailDescriptorResult
+                return new QueryDetailDescriptorResult
                 {
                     Page = this.Page,
                     Total = totalCount,
-                    SerializedData = JsonConvert.SerializeObject(models).ToString()
+                    SerializedData = JsonConvert.SerializeObject(models)
                 };
-
-                return result;
             }
             catch (Exception ex)
             {
