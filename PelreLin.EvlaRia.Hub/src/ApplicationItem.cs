@@ -154,8 +154,7 @@ namespace PelreLin.EvlaRia.Hub
         {
             get
             {
-                IPackage package = this.Package;
-                return package?.GetProductUpgradeCode(this.PackageProvider);
+                return this.Package?.GetProductUpgradeCode(this.PackageProvider);
             }
         }
 
@@ -250,8 +249,7 @@ namespace PelreLin.EvlaRia.Hub
         {
             get
             {
-                IPackage package = this.Package;
-                return package?.GetDisplayVersion();
+                return this.Package?.GetDisplayVersion();
             }
         }
 
@@ -625,7 +623,7 @@ namespace PelreLin.EvlaRia.Hub
             this.AppendDownloadMenuItem();
             this.AppendCancelMenuItem();
             this.AppendOpenDownloadMenuItem();
-            this.AppendViewProductMenuItem();
+            this.AppendViewReleaseInfoMenuItem();
 
             this.IsMenuOpen = true;
         }
@@ -944,8 +942,8 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         public void OpenDownloadFolder()
         {
-            string cahcedDirectoryPath = this.DownloadManager.GetDownloadDirectoryPath(this.package);
-            DirectoryInfo directory = new DirectoryInfo(cahcedDirectoryPath);
+            string downloadDirectoryPath = this.DownloadManager.GetDownloadDirectoryPath(this.package);
+            DirectoryInfo directory = new DirectoryInfo(downloadDirectoryPath);
             if (directory.Exists)
             {
                 Task.Run(() =>
@@ -1056,7 +1054,7 @@ namespace PelreLin.EvlaRia.Hub
                 return;
             }
 
-            var cancelMenu = new ContextMenuItem()
+            var openFolderMenu = new ContextMenuItem()
             {
                 Name = ApplicationContextMenuNames.OpenFolderMenu,
                 DisplayName = Resource.OpenFolderButtonMenuCaption,
@@ -1067,17 +1065,17 @@ namespace PelreLin.EvlaRia.Hub
                 IsEnabled = true,
             };
 
-            this.ContextMenus.Add(cancelMenu);
+            this.ContextMenus.Add(openFolderMenu);
         }
 
-        private void AppendViewProductMenuItem()
+        private void AppendViewReleaseInfoMenuItem()
         {
             if (string.IsNullOrWhiteSpace(this.ReleaseNotesFilePath))
             {
                 return;
             }
 
-            var cancelMenu = new ContextMenuItem()
+            var viewReleaseInfoMenu = new ContextMenuItem()
             {
                 Name = ApplicationContextMenuNames.ViewReleaseInfoMenu,
                 DisplayName = Resource.ViewReleaseInfoMenuCaption,
@@ -1088,7 +1086,7 @@ namespace PelreLin.EvlaRia.Hub
                 IsEnabled = true,
             };
 
-            this.ContextMenus.Add(cancelMenu);
+            this.ContextMenus.Add(viewReleaseInfoMenu);
         }
 
         /// <summary>
@@ -1100,9 +1098,9 @@ namespace PelreLin.EvlaRia.Hub
         private bool CheckIsPackageDefRevCompatible()
         {
 
-            Version cloudPDReq = new Version(PackageDefVerRequirment.MaxSupportPackageDefVer);
+            Version maxSupportVersion = new Version(PackageDefVerRequirment.MaxSupportPackageDefVer);
             Version productPdVersion = new Version(this.Package.GetPackageDefVer());
-            bool isCompatible = cloudPDReq.Coerce() >= productPdVersion.Coerce();
+            bool isCompatible = maxSupportVersion.Coerce() >= productPdVersion.Coerce();
 
             if (!isCompatible)
             {
@@ -1142,7 +1140,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private bool IsCanLaunch()
         {
-            if(!IsProductVerionMatch())
+            if(!IsProductVersionMatch())
             {
                 return false;
             }
@@ -1155,7 +1153,7 @@ namespace PelreLin.EvlaRia.Hub
         /// unofficial version, that version must equal the installed version. A product that is not
         /// installed never matches.
         /// </summary>
-        private bool IsProductVerionMatch()
+        private bool IsProductVersionMatch()
         {
             foreach (var item in this.ProductManager.InstalledProducts)
             {
