@@ -138,10 +138,10 @@ namespace PelreLin.EvlaRia.Hub
 
             // Assigning through the setter triggers Refresh, which depends on Applications being
             // filled first.
-            this.SelectedApplication = this.GetDefatulSeletedApplicationItem();
+            this.SelectedApplication = this.GetDefaultSelectedApplicationItem();
         }
 
-        private ApplicationItem GetDefatulSeletedApplicationItem()
+        private ApplicationItem GetDefaultSelectedApplicationItem()
         {
             // Defaults to the newest installed version, or the newest overall when nothing is
             // installed.

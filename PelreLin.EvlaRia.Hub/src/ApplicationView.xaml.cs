@@ -20,7 +20,7 @@ namespace PelreLin.EvlaRia.Hub
         const string ExpanderImageName = "imgExpander";
         const int LabelPadding = 20;
         const int RotateAngle = 90;
-        const double ExpanderAnimationDuring = 240;
+        const double ExpanderAnimationDuration = 240;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ApplicationView"/> class.
@@ -142,7 +142,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private void ExpandCard(ListBoxItem listItem)
         {
-            var storyboard = new Storyboard() { Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuring)), };
+            var storyboard = new Storyboard() { Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuration)), };
 
             // Without the description label or its text there is no target height, so neither the
             // label nor the arrow is animated.
@@ -172,7 +172,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private void CollapseCard(ListBoxItem listItem)
         {
-            var storyboard = new Storyboard() { Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuring)), };
+            var storyboard = new Storyboard() { Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuration)), };
 
             this.CreateDescriptionAnimation(storyboard, listItem?.FindChild<Label>(DescriptionName), 0);
             this.CreateExpanderAnimation(storyboard, listItem?.FindChild<Image>(ExpanderImageName), 0);
@@ -184,7 +184,7 @@ namespace PelreLin.EvlaRia.Hub
             var animation = new DoubleAnimation()
             {
                 To = to,
-                Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuring)),
+                Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuration)),
                 EasingFunction = new CircleEase() { EasingMode = EasingMode.EaseOut },
             };
 
@@ -200,7 +200,7 @@ namespace PelreLin.EvlaRia.Hub
             var animation = new DoubleAnimation()
             {
                 To = to,
-                Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuring)),
+                Duration = new Duration(TimeSpan.FromMilliseconds(ExpanderAnimationDuration)),
             };
 
             Storyboard.SetTarget(animation, image);

@@ -35,7 +35,7 @@ namespace PelreLin.EvlaRia.Hub
         public ApplicationViewModel()
         {
             this.ApplicationCategories = new ObservableCollection<ApplicationCategory>();
-            this.ApplicationCategories.CollectionChanged += this.ProductCategories_CollectionChanged;
+            this.ApplicationCategories.CollectionChanged += this.ApplicationCategories_CollectionChanged;
 
             // These subscriptions outlive the view unless Clear is called, which removes each one.
             this.InstallManager.AfterInstall += this.InstallManager_AfterInstall;
@@ -249,8 +249,8 @@ namespace PelreLin.EvlaRia.Hub
                 // Categories are sorted by name into a new collection, and the HasItem handler is
                 // moved to it so HasItem notifications keep following the live collection.
                 var orderedCategories = new ObservableCollection<ApplicationCategory>(this.ApplicationCategories.OrderBy(item => item.Name));
-                this.ApplicationCategories.CollectionChanged -= this.ProductCategories_CollectionChanged;
-                orderedCategories.CollectionChanged += this.ProductCategories_CollectionChanged;
+                this.ApplicationCategories.CollectionChanged -= this.ApplicationCategories_CollectionChanged;
+                orderedCategories.CollectionChanged += this.ApplicationCategories_CollectionChanged;
                 this.ApplicationCategories = orderedCategories;
                 this.OnPropertyChanged(nameof(this.ApplicationCategories));
             }
@@ -284,7 +284,7 @@ namespace PelreLin.EvlaRia.Hub
             return false;
         }
 
-        private int AddPatchForCatgory(IProductCategory category, IProduct product, IEnumerable<IProduct> products, int patchCount)
+        private int AddPatchForCategory(IProductCategory category, IProduct product, IEnumerable<IProduct> products, int patchCount)
         {
             // Zero or less means no patch limit; every patch is listed even without its base
             // release.
@@ -339,7 +339,7 @@ namespace PelreLin.EvlaRia.Hub
                 var version = new Version(item.Identity.Version);
                 if (version.Coerce().Build != 0)
                 {
-                    patchItemCount = this.AddPatchForCatgory(category, item, orderedItems, patchItemCount);
+                    patchItemCount = this.AddPatchForCategory(category, item, orderedItems, patchItemCount);
                 }
                 else if (version.Coerce().Build == 0)
                 {
@@ -351,11 +351,11 @@ namespace PelreLin.EvlaRia.Hub
         }
 
         /// <summary>
-        /// Handles the CollectionChanged event of the ProductCategories control.
+        /// Handles the CollectionChanged event of the ApplicationCategories collection.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="NotifyCollectionChangedEventArgs" /> instance containing the event data.</param>
-        private void ProductCategories_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        private void ApplicationCategories_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             this.OnPropertyChanged(nameof(this.HasItem));
         }
@@ -409,7 +409,7 @@ namespace PelreLin.EvlaRia.Hub
 
         public void Clear()
         {
-            ApplicationCategories.CollectionChanged -= this.ProductCategories_CollectionChanged;
+            ApplicationCategories.CollectionChanged -= this.ApplicationCategories_CollectionChanged;
 
             this.InstallManager.AfterInstall -= this.InstallManager_AfterInstall;
             this.InstallManager.AfterUnInstall -= this.InstallManager_AfterUnInstall;
