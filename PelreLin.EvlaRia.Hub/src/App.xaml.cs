@@ -88,13 +88,13 @@ namespace PelreLin.EvlaRia.Hub
             }
             catch (ConfigurationErrorsException confException)
             {
-                // Filename can be null or empty; DeteleUserConfigFile ignores those.
+                // Filename can be null or empty; DeleteUserConfigFile ignores those.
                 string filename = confException.Filename;
                 ModernMessageBox.ShowError(Assets.Resource.ApplicationUserConfigLaunchFailedCaption, Assets.Resource.ApplicationUserConfigLaunchFailedMsg);
                 // Deleting the corrupt user config lets the next launch start from defaults.
                 // Nothing is registered on this path, so settings stays null and the application
                 // ends instead of opening a window without services.
-                DeteleUserConfigFile(filename);
+                DeleteUserConfigFile(filename);
                 LogService.Error(confException);
                 Shutdown();
                 return;
@@ -198,8 +198,8 @@ namespace PelreLin.EvlaRia.Hub
             else
             {
                 //EvlaRia.Hub main exe already running, wake it to top; exit current one.
-                Process current = Process.GetProcessesByName(GetType().Assembly.GetName().Name).OrderBy(p => p.Id).FirstOrDefault(p => p.Id != Process.GetCurrentProcess().Id);
-                if (current != null)
+                Process runningInstance = Process.GetProcessesByName(GetType().Assembly.GetName().Name).OrderBy(p => p.Id).FirstOrDefault(p => p.Id != Process.GetCurrentProcess().Id);
+                if (runningInstance != null)
                     WindowsOperation.ShowActiveWindow(HubConsts.EvlaRiaTitle);
                 Shutdown();
                 return false;
@@ -218,12 +218,12 @@ namespace PelreLin.EvlaRia.Hub
                 {
                     // Only the first two parts count: "a=b=c" gives key "a", value "b". Arguments
                     // without '=' are skipped.
-                    string[] temp = arg.Split(new char[] { '=' });
-                    if (temp.Length > 1)
+                    string[] parts = arg.Split(new char[] { '=' });
+                    if (parts.Length > 1)
                     {
                         // A duplicate key throws here; the first value is kept and the duplicate
                         // is logged.
-                        arguments.Add(temp[0], temp[1]);
+                        arguments.Add(parts[0], parts[1]);
                     }
 
                 }
@@ -234,7 +234,7 @@ namespace PelreLin.EvlaRia.Hub
             }
         }
 
-        void DeteleUserConfigFile(string configPath)
+        void DeleteUserConfigFile(string configPath)
         {
             if (string.IsNullOrWhiteSpace(configPath) == true)
             {
