@@ -6,11 +6,9 @@ using System.Text;
 
 namespace PelreLin.EvlaRia.Hub
 {
-    using System.Windows.Media.Animation;
-
     public static class AES
     {
-        public static byte[] Encrypt(byte[] dataBytes, byte[] pBytes)
+        public static byte[] Encrypt(byte[] dataBytes, byte[] passwordBytes)
         {
             if (dataBytes == null)
             {
@@ -19,8 +17,8 @@ namespace PelreLin.EvlaRia.Hub
 
             using (var sha256 = SHA256.Create())
             {
-                pBytes = sha256.ComputeHash(pBytes);
-                var saltBytes = GetRandomBytes(GetSaltSize(pBytes));
+                passwordBytes = sha256.ComputeHash(passwordBytes);
+                var saltBytes = GetRandomBytes(GetSaltSize(passwordBytes));
                 var bytes = new byte[saltBytes.Length + dataBytes.Length];
                 for (int i = 0; i < saltBytes.Length; i++)
                 {
@@ -30,45 +28,43 @@ namespace PelreLin.EvlaRia.Hub
                 {
                     bytes[i + saltBytes.Length] = dataBytes[i];
                 }
-                byte[] bytesEncrypted = AES_Encrypt(bytes, pBytes);
-
-                return bytesEncrypted;
+                return AES_Encrypt(bytes, passwordBytes);
             }
         }
 
-        public static byte[] Decrypt(byte[] decryptBytes, byte[] pBytes)
+        public static byte[] Decrypt(byte[] encryptedBytes, byte[] passwordBytes)
         {
             using (var sha256 = SHA256.Create())
             {
-                pBytes = sha256.ComputeHash(pBytes);
-                byte[] decrypBytes = AES_Decrypt(decryptBytes, pBytes);
-                int saltSize = GetSaltSize(pBytes);
-                byte[] bytes1 = new byte[decrypBytes.Length - saltSize];
-                for (int i = saltSize; i < decrypBytes.Length; i++)
+                passwordBytes = sha256.ComputeHash(passwordBytes);
+                byte[] decryptedBytes = AES_Decrypt(encryptedBytes, passwordBytes);
+                int saltSize = GetSaltSize(passwordBytes);
+                byte[] dataBytes = new byte[decryptedBytes.Length - saltSize];
+                for (int i = saltSize; i < decryptedBytes.Length; i++)
                 {
-                    bytes1[i - saltSize] = decrypBytes[i];
+                    dataBytes[i - saltSize] = decryptedBytes[i];
                 }
 
-                return bytes1;
+                return dataBytes;
             }
         }
 
-        private static bool InitializeSymmetricAlgorithm(SymmetricAlgorithm rijndaelManaged, byte[] passwordBytes)
+        private static bool InitializeSymmetricAlgorithm(SymmetricAlgorithm algorithm, byte[] passwordBytes)
         {
-            if (passwordBytes == null || rijndaelManaged == null)
+            if (passwordBytes == null || algorithm == null)
             {
                 return false;
             }
 
-            rijndaelManaged.KeySize = 256;
-            rijndaelManaged.BlockSize = 128;
+            algorithm.KeySize = 256;
+            algorithm.BlockSize = 128;
             using (var derivedBytes = new Rfc2898DeriveBytes(passwordBytes, passwordBytes, 1000))
             {
-                rijndaelManaged.Key = derivedBytes.GetBytes(rijndaelManaged.KeySize / 8);
-                rijndaelManaged.IV = derivedBytes.GetBytes(rijndaelManaged.BlockSize / 8);
+                algorithm.Key = derivedBytes.GetBytes(algorithm.KeySize / 8);
+                algorithm.IV = derivedBytes.GetBytes(algorithm.BlockSize / 8);
             }
 
-            Type type = rijndaelManaged.GetType();
+            Type type = algorithm.GetType();
             while (type != typeof(SymmetricAlgorithm) && type != typeof(object))
             {
                 type = type.BaseType;
@@ -77,7 +73,7 @@ namespace PelreLin.EvlaRia.Hub
             if (type == typeof(SymmetricAlgorithm))
             {
                 FieldInfo modeValue = type.GetField("ModeValue", BindingFlags.NonPublic | BindingFlags.Instance);
-                modeValue.SetValue(rijndaelManaged, CipherMode.CBC);
+                modeValue.SetValue(algorithm, CipherMode.CBC);
             }
 
             return true;
@@ -105,20 +101,20 @@ namespace PelreLin.EvlaRia.Hub
             return encryptedBytes;
         }
 
-        private static int GetSaltSize(byte[] pBytes)
+        private static int GetSaltSize(byte[] passwordBytes)
         {
-            using (var derivedBytes = new Rfc2898DeriveBytes(pBytes, pBytes, 1000))
+            using (var derivedBytes = new Rfc2898DeriveBytes(passwordBytes, passwordBytes, 1000))
             {
                 var sb = new StringBuilder();
-                var derivedBys = derivedBytes.GetBytes(2);
-                for (int i = 0; i < derivedBys.Length; i++)
+                var derivedSaltBytes = derivedBytes.GetBytes(2);
+                for (int i = 0; i < derivedSaltBytes.Length; i++)
                 {
-                    sb.Append(Convert.ToInt32(derivedBys[i]).ToString());
+                    sb.Append(Convert.ToInt32(derivedSaltBytes[i]).ToString());
                 }
-                var salt_size = CalcSaltSize(sb);
+                var saltSize = CalcSaltSize(sb);
                 sb.Clear();
 
-                return salt_size;
+                return saltSize;
             }
         }
 
@@ -144,14 +140,14 @@ namespace PelreLin.EvlaRia.Hub
             return bytes;
         }
 
-        private static byte[] AES_Decrypt(byte[] bytesToBeDecrypted, byte[] pBytes)
+        private static byte[] AES_Decrypt(byte[] bytesToBeDecrypted, byte[] passwordBytes)
         {
             byte[] decryptedBytes = null;
             using (var memoryStream = new MemoryStream())
             {
                 using (var rijndaelManaged = new RijndaelManaged())
                 {
-                    if (InitializeSymmetricAlgorithm(rijndaelManaged, pBytes))
+                    if (InitializeSymmetricAlgorithm(rijndaelManaged, passwordBytes))
                     {
                         using (var cryptoStream = new CryptoStream(memoryStream, rijndaelManaged.CreateDecryptor(), CryptoStreamMode.Write))
                         {
