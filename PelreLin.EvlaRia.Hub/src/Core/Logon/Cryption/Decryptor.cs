@@ -25,10 +25,10 @@ namespace PelreLin.EvlaRia.Hub.Core.Logon.Cryption
             using (Aes aes = Aes.Create())
             {
                 var salt = LoadSalt(SaltLength, 2);
-                var pdb = new Rfc2898DeriveBytes(LoadDecriptionKey(3), salt);
+                var pdb = new Rfc2898DeriveBytes(LoadDecryptionKey(3), salt);
 
-                aes.Key = pdb.GetBytes(Key);
-                aes.IV = pdb.GetBytes(IV);
+                aes.Key = pdb.GetBytes(KeySize);
+                aes.IV = pdb.GetBytes(IVSize);
 
                 using (MemoryStream ms = new MemoryStream())
                 {
@@ -45,15 +45,15 @@ namespace PelreLin.EvlaRia.Hub.Core.Logon.Cryption
             return cipherText;
         }
 
-        const int Key = 32;       // 256 bits key length;
-        const int IV = 16;        // 128 bits IV Length;
+        const int KeySize = 32;       // 256 bits key length;
+        const int IVSize = 16;        // 128 bits IV Length;
 
         const int SaltLength = 13;
 
         /// <summary>
-        /// Load Decription Key
+        /// Load Decryption Key
         /// </summary>
-        private static string LoadDecriptionKey(int count)
+        private static string LoadDecryptionKey(int count)
         {
             char[] charArr = new char[count * 2];
             for (byte i = 0; i < count; i++)
