@@ -211,13 +211,13 @@ namespace PelreLin.EvlaRia.Hub
                 throw new NotSupportedException();
             }
 
-            IntPtr pathPtr6 = IntPtr.Zero;
+            IntPtr pathPtr = IntPtr.Zero;
             try
             {
-                int result = SHGetKnownFolderPath(FolderDownloads, 0, IntPtr.Zero, out pathPtr6);
+                int result = SHGetKnownFolderPath(FolderDownloads, 0, IntPtr.Zero, out pathPtr);
                 if (result == 0)
                 {
-                    return Marshal.PtrToStringUni(pathPtr6);
+                    return Marshal.PtrToStringUni(pathPtr);
                 }
                 else
                 {
@@ -233,7 +233,7 @@ namespace PelreLin.EvlaRia.Hub
             }
             finally
             {
-                Marshal.FreeCoTaskMem(pathPtr6);
+                Marshal.FreeCoTaskMem(pathPtr);
             }
         }
 
