@@ -28,7 +28,7 @@ namespace PelreLin.EvlaRia.Hub
         internal DownloadManager(ServiceProvider serviceProvider, IHubSettings settings)
         {
             this.serviceProvider = serviceProvider;
-            this.settings = settings;
+            this.Settings = settings;
             Tasks = new List<IDownloadTask>();
             this.InitializeEvents();
             this.GenerateFileWatcher();
@@ -62,12 +62,12 @@ namespace PelreLin.EvlaRia.Hub
             this.serviceProvider.GetService<InstallationManager>();
 
         /// <summary>
-        /// Gets the studio web service.
+        /// Gets the DranoVel web service.
         /// </summary>
         /// <value>
-        /// The studio web service.
+        /// The DranoVel web service.
         /// </value>
-        private IDranoVelWebService StudioWebService =>
+        private IDranoVelWebService DranoVelWebService =>
             serviceProvider.GetService<IDranoVelWebService>();
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace PelreLin.EvlaRia.Hub
         /// <value>
         /// The settings.
         /// </value>
-        private IHubSettings settings { get; }
+        private IHubSettings Settings { get; }
 
         /// <summary>
         /// Gets the size of the downloading record.
@@ -142,12 +142,12 @@ namespace PelreLin.EvlaRia.Hub
             task.DownloadCompleted += this.OnTaskDownloadCompleted;
             task.DownloadDirectory = downloadDir;
             this.SaveToDatabase(task);
-            var msg = task.Start();
+            var downloading = task.Start();
             this.AddTask(task);
 
-            await msg;
+            await downloading;
 
-            await this.StudioWebService.SendDownloadEventAsync(task.Package).ConfigureAwait(false);
+            await this.DranoVelWebService.SendDownloadEventAsync(task.Package).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -243,12 +243,12 @@ namespace PelreLin.EvlaRia.Hub
             }
 
 
-            if (string.IsNullOrWhiteSpace(this.settings?.DownloadLocation))
+            if (string.IsNullOrWhiteSpace(this.Settings?.DownloadLocation))
             {
                 return null;
             }
 
-            var downloadLocation = new DirectoryInfo(this.settings.DownloadLocation);
+            var downloadLocation = new DirectoryInfo(this.Settings.DownloadLocation);
             if (!downloadLocation.Exists)
             {
                 return null;
@@ -306,7 +306,7 @@ namespace PelreLin.EvlaRia.Hub
                 throw new FileNotFoundException(nameof(package));
             }
 
-            var downloadLocation = this.settings?.DownloadLocation;
+            var downloadLocation = this.Settings?.DownloadLocation;
             if (string.IsNullOrWhiteSpace(downloadLocation) ||
                 !downloadLocation.ValidatePath().Pass)
             {
@@ -386,7 +386,7 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private void InitializeEvents()
         {
-            this.settings.DownloadLocationChanged += this.OnSettingsDownloadLocationChanged;
+            this.Settings.DownloadLocationChanged += this.OnSettingsDownloadLocationChanged;
         }
 
         /// <summary>
@@ -535,26 +535,26 @@ namespace PelreLin.EvlaRia.Hub
         /// <summary>
         /// Gets the installation file.
         /// </summary>
-        /// <param name="product">The product.</param>
+        /// <param name="package">The package.</param>
         /// <returns></returns>
         /// <exception cref="System.IO.FileNotFoundException"></exception>
-        private string GetInstallationFile(IPackage product)
+        private string GetInstallationFile(IPackage package)
         {
-            if (product == null)
+            if (package == null)
             {
                 throw new FileNotFoundException();
             }
 
-            if (this.UseShell(product))
+            if (this.UseShell(package))
             {
                 return HubConsts.JalteRioShellProcessName;
             }
 
-            if (product.IsProductPatch(this.PackageProvider))
+            if (package.IsProductPatch(this.PackageProvider))
             {
-                return product.GetPatchComponent(this.PackageProvider)?.Manifest?.InstallInfo?.InstallFile?.FileName;
+                return package.GetPatchComponent(this.PackageProvider)?.Manifest?.InstallInfo?.InstallFile?.FileName;
             }
-            return product.GetCoreComponent(this.PackageProvider)?.Manifest?.InstallInfo?.InstallFile?.FileName;
+            return package.GetCoreComponent(this.PackageProvider)?.Manifest?.InstallInfo?.InstallFile?.FileName;
         }
 
         /// <summary>
@@ -606,14 +606,14 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private void GenerateFileWatcher()
         {
-            if (string.IsNullOrWhiteSpace(this.settings?.DownloadLocation))
+            if (string.IsNullOrWhiteSpace(this.Settings?.DownloadLocation))
             {
                 return;
             }
 
             if (fileWatcher != null)
             {
-                if (string.Equals(fileWatcher.Path, this.settings.DownloadLocation, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(fileWatcher.Path, this.Settings.DownloadLocation, StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
@@ -623,7 +623,7 @@ namespace PelreLin.EvlaRia.Hub
 
             try
             {
-                this.fileWatcher = new FileSystemWatcher(this.settings.DownloadLocation, "*.exe")
+                this.fileWatcher = new FileSystemWatcher(this.Settings.DownloadLocation, "*.exe")
                 {
                     EnableRaisingEvents = true,
                     IncludeSubdirectories = true,

@@ -66,7 +66,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private IPackageProvider PackageProvider => sp.GetService<IPackageProvider>();
 
-        private IDranoVelWebService StudioService => sp.GetService<IDranoVelWebService>();
+        private IDranoVelWebService DranoVelWebService => sp.GetService<IDranoVelWebService>();
 
         #endregion
 
@@ -594,17 +594,17 @@ namespace PelreLin.EvlaRia.Hub
                 var downloadedInstallation = DownloadManager.GetDownloadedInstallation(executor.ProductId);
                 if (downloadedInstallation != null && File.Exists(downloadedInstallation.FullName))
                 {
-                    await StudioService.SendInstallEventAsync(package);
+                    await DranoVelWebService.SendInstallEventAsync(package);
                 }
                 else
                 {
-                    await StudioService.SendDownloadAndInstallEventAsync(package);
+                    await DranoVelWebService.SendDownloadAndInstallEventAsync(package);
                 }
             }
 
             if (executor is InstallNativeExecutor)
             {
-                await StudioService.SendInstallEventAsync(package);
+                await DranoVelWebService.SendInstallEventAsync(package);
             }
         }
 
