@@ -308,7 +308,7 @@ namespace PelreLin.EvlaRia.Hub
             // restore it.
             OnBeforeUnInstall();
 
-            InstallActionResult uninstallResult;
+            InstallActionResult modifyResult;
             isExecuting = true;
             try
             {
@@ -319,7 +319,7 @@ namespace PelreLin.EvlaRia.Hub
                     return new ActionResult() { Success = false };
                 }
 
-                uninstallResult = await Task.Run(() =>
+                modifyResult = await Task.Run(() =>
                 {
                     executor.Exited += Executor_Exited;
                     return executor.Modify("");
@@ -330,9 +330,9 @@ namespace PelreLin.EvlaRia.Hub
                 isExecuting = false;
             }
 
-            await OnAfterUnInstallAsync(uninstallResult.ExitCode);
+            await OnAfterUnInstallAsync(modifyResult.ExitCode);
 
-            return uninstallResult;
+            return modifyResult;
         }
 
         /// <summary>
@@ -549,10 +549,10 @@ namespace PelreLin.EvlaRia.Hub
             if (package.IsProductPatch(PackageProvider))
             {
                 var parentPackage = package.GetPatchFor(PackageProvider);
-                var patchInstalled = parentPackage.IsProductInstalled(PackageProvider);
+                var isParentInstalled = parentPackage.IsProductInstalled(PackageProvider);
 
                 // the parent product is not be installed.
-                if (!patchInstalled)
+                if (!isParentInstalled)
                 {
                     var parentDownloadedInstallation = DownloadManager.GetDownloadedInstallation(parentPackage.GetPackageId());
                     if (parentDownloadedInstallation == null || !File.Exists(parentDownloadedInstallation.FullName))
