@@ -44,7 +44,7 @@ namespace PelreLin.EvlaRia.Hub
         /// A record in state 2 counts as interrupted only while its install file is missing; once
         /// the file exists it is shown as finished.
         /// </summary>
-        public override bool IsDownloading => Entity.State == 2
+        public override bool IsDownloading => Entity.State == (int)Interface.DownloadState.Downloading
             && !IsDownloadFileExists;
 
         public override bool IsShowProgressBar => false;
@@ -57,7 +57,7 @@ namespace PelreLin.EvlaRia.Hub
         {
             get
             {
-                if (Entity.State == 0)
+                if (Entity.State == (int)Interface.DownloadState.Remove)
                 {
                     return false;
                 }
@@ -145,25 +145,25 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         protected bool DetectInstallationExistence()
         {
-            var product = PackageProvider.GetPackage(entity.ProductId);
-            if (product == null || product.Manifest == null)
+            var package = PackageProvider.GetPackage(entity.ProductId);
+            if (package == null || package.Manifest == null)
             {
                 return false;
             }
 
-            return File.Exists(GetInstallationFullName(product));
+            return File.Exists(GetInstallationFullName(package));
         }
 
         protected override void LoadIcon()
         {
-            var product = PackageProvider.GetPackage(entity.ProductId);
-            if (product == null || product.Manifest == null)
+            var package = PackageProvider.GetPackage(entity.ProductId);
+            if (package == null || package.Manifest == null)
             {
                 return;
             }
 
-            string imagePath = product.Manifest.Metadata.ComponentImage;
-            Icon = product.GetImage(imagePath);
+            string imagePath = package.Manifest.Metadata.ComponentImage;
+            Icon = package.GetImage(imagePath);
         }
 
         /// <summary>
@@ -189,26 +189,26 @@ namespace PelreLin.EvlaRia.Hub
         /// file of the patch or core component. Returns null when that file name is unknown, and
         /// File.Exists then reports false.
         /// </summary>
-        private string GetInstallationFullName(IPackage product)
+        private string GetInstallationFullName(IPackage package)
         {
-            if (product == null)
+            if (package == null)
             {
-                throw new ArgumentNullException(nameof(product));
+                throw new ArgumentNullException(nameof(package));
             }
 
-            if (product.Manifest.Metadata.UseShell)
+            if (package.Manifest.Metadata.UseShell)
             {
                 return Path.Combine(entity.FullName, HubConsts.JalteRioShellProcessName);
             }
 
             IPackage fileProvider = null;
-            if (product.IsProductPatch(PackageProvider))
+            if (package.IsProductPatch(PackageProvider))
             {
-                fileProvider = product.GetPatchComponent(PackageProvider);
+                fileProvider = package.GetPatchComponent(PackageProvider);
             }
             else
             {
-                fileProvider = product.GetCoreComponent(PackageProvider);
+                fileProvider = package.GetCoreComponent(PackageProvider);
             }
 
             string fileName = fileProvider?.Manifest?.InstallInfo?.InstallFile?.FileName;

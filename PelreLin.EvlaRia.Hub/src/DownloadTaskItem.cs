@@ -132,14 +132,14 @@ namespace PelreLin.EvlaRia.Hub
 
         protected override void LoadIcon()
         {
-            var product = task.Package;
-            if (product == null)
+            var package = task.Package;
+            if (package == null)
             {
                 return;
             }
 
-            string imagePath = product.Manifest.Metadata.ComponentImage;
-            Icon = product.GetImage(imagePath);
+            string imagePath = package.Manifest.Metadata.ComponentImage;
+            Icon = package.GetImage(imagePath);
         }
     }
 }

@@ -25,13 +25,13 @@ namespace PelreLin.EvlaRia.Hub
         public DownloadViewModel() : base()
         {
             DownloadItems = new ObservableCollection<DownloadItem>();
-            InInitialize();
+            Initialize();
         }
 
         public string EmptyDownloadItemCaption =>
             Assets.Resource.DownloadNoItemFoundCaption;
 
-        private void InInitialize()
+        private void Initialize()
         {
             DownloadManager.DownloadingTasksChanged += OnDownloadingTasksChanged;
             DownloadManager.OnDownloadTaskCompleted += DownloadManager_OnDownloadTaskCompleted;
@@ -89,8 +89,8 @@ namespace PelreLin.EvlaRia.Hub
                 if (!taskDirectory.Exists)
                 {
                     // The task many be aborted and then delete unexpectly.
-                    InstallationManager.DownloadRepo.UpdateState(record.Id, 0);
-                    record.State = 0;
+                    InstallationManager.DownloadRepo.UpdateState(record.Id, (int)Interface.DownloadState.Remove);
+                    record.State = (int)Interface.DownloadState.Remove;
                 }
 
                 items.Add(CreateDownloadItem<DownloadRecordItem>(record));
