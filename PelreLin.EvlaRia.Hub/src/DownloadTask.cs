@@ -126,7 +126,7 @@ namespace PelreLin.EvlaRia.Hub
 
     protected IPackageProvider PackageProvider { get => GetService<IPackageProvider>(); }
 
-    protected INotificationService notificationService { get => GetService<INotificationService>(); }
+    protected INotificationService NotificationService { get => GetService<INotificationService>(); }
 
     protected ILogonService LogonService { get => GetService<ILogonService>(); }
 
@@ -300,24 +300,24 @@ namespace PelreLin.EvlaRia.Hub
           DownloadCompleted?.Invoke(this, e);
         });
 
-        if (notificationService == null)
+        if (NotificationService == null)
           return;
 
         // A cancelled task shows no balloon, whether or not it also faulted.
         if (IsSuccess)
-          notificationService.ShowBalloonTip(string.Format(Assets.Resource.DownloadCompleteBalloonTip, Package.GetPackageName()));
+          NotificationService.ShowBalloonTip(string.Format(Assets.Resource.DownloadCompleteBalloonTip, Package.GetPackageName()));
         else if (IsFault && !IsCancelled)
         {
           if (e.Error is PathUnauthorizedException)
           {
             string notifyText = string.Format(Assets.Resource.DownloadErrorBalloonTip, Package.GetPackageName()) +
                Environment.NewLine + e.Error.Message;
-            notificationService.ShowBallonError(notifyText);
+            NotificationService.ShowBallonError(notifyText);
           }
           else
           {
             string notifyText = string.Format(Assets.Resource.DownloadErrorBalloonTip, Package.GetPackageName());
-            notificationService.ShowBallonError(notifyText);
+            NotificationService.ShowBallonError(notifyText);
 
           }
         }
