@@ -22,7 +22,7 @@ namespace PelreLin.EvlaRia.Hub
         private readonly string ARG_PRODUCTCODE = "-ProductCode";
 
         private readonly int FIELD_LENGTH = 4;
-        private readonly int FIELD_SECOND = 2;
+        private readonly int FIELD_DIRECTION = 2;
         private readonly int PROGRESS_COMPLETED = 100;
         private readonly int START_INDEX = 2;
 
@@ -32,11 +32,11 @@ namespace PelreLin.EvlaRia.Hub
         /// while the uninstall still calls it.
         /// </summary>
         private MsiInstallUIHandler externalUIHandler;
-        private protected bool isForwardProgress { get; set; }
-        private protected bool isBackwardProgress { get; set; }
-        private protected bool isCancelInstall { get; set; }
-        private protected int totalProgress { get; set; } = 100;
-        private protected int progressValue { get; set; }
+        private protected bool IsForwardProgress { get; set; }
+        private protected bool IsBackwardProgress { get; set; }
+        private protected bool IsCancelInstall { get; set; }
+        private protected int TotalProgress { get; set; } = 100;
+        private protected int ProgressValue { get; set; }
 
         public InstallNativeExecutor(string productId, IServiceProvider sp) : base(productId, sp)
         {
@@ -128,11 +128,11 @@ namespace PelreLin.EvlaRia.Hub
 
         public override InstallActionResult Uninstall(string arguments, bool isOnline)
         {
-            MsiInstallUIHandler uiHandler = null;
+            MsiInstallUIHandler previousUIHandler = null;
             System.IntPtr previousUI = System.IntPtr.Zero;
             // Set the internal UI to Default and keep the previous level, so the finally block can
             // put the process-wide setting back.
-            MsiInstallUILevel uiLevel = MsiInterop.MsiSetInternalUI(MsiInstallUILevel.Default, ref previousUI);
+            MsiInstallUILevel previousUILevel = MsiInterop.MsiSetInternalUI(MsiInstallUILevel.Default, ref previousUI);
 
             try
             {
@@ -140,7 +140,7 @@ namespace PelreLin.EvlaRia.Hub
                 // Route installer messages to OnExternalUI so progress can be reported and
                 // cancellation honoured.
                 externalUIHandler = OnExternalUI;
-                uiHandler = MsiInterop.MsiSetExternalUI(externalUIHandler,
+                previousUIHandler = MsiInterop.MsiSetExternalUI(externalUIHandler,
                     MsiInstallLogModes.FatalExit | MsiInstallLogModes.Error | MsiInstallLogModes.Warning | MsiInstallLogModes.User |
                     MsiInstallLogModes.ActionStart | MsiInstallLogModes.ActionData | MsiInstallLogModes.Progress | MsiInstallLogModes.CommonData,
                     System.IntPtr.Zero);
@@ -183,9 +183,9 @@ namespace PelreLin.EvlaRia.Hub
                 // OnExternalUI before the internal UI level is restored.
                 if (externalUIHandler != null)
                 {
-                    MsiInterop.MsiSetExternalUI(uiHandler, MsiInstallLogModes.None, System.IntPtr.Zero);
+                    MsiInterop.MsiSetExternalUI(previousUIHandler, MsiInstallLogModes.None, System.IntPtr.Zero);
                 }
-                MsiInterop.MsiSetInternalUI(uiLevel, ref previousUI);
+                MsiInterop.MsiSetInternalUI(previousUILevel, ref previousUI);
                 ExecutorExit();
             }
         }
@@ -399,9 +399,9 @@ namespace PelreLin.EvlaRia.Hub
                     }
 
                     HandleProgressFields(progressMessages);
-                    // isCancelInstall is checked after each progress message, so a cancel request
+                    // IsCancelInstall is checked after each progress message, so a cancel request
                     // takes effect on the next progress tick.
-                    if (!isCancelInstall)
+                    if (!IsCancelInstall)
                     {
                         return IDOK;
                     }
@@ -418,29 +418,29 @@ namespace PelreLin.EvlaRia.Hub
             switch (fields[0])
             {
                 case "0":
-                    totalProgress = int.Parse(fields[1], CultureInfo.InvariantCulture);
-                    isForwardProgress = fields[FIELD_SECOND] == "0";
-                    isBackwardProgress = fields[FIELD_SECOND] == "1";
+                    TotalProgress = int.Parse(fields[1], CultureInfo.InvariantCulture);
+                    IsForwardProgress = fields[FIELD_DIRECTION] == "0";
+                    IsBackwardProgress = fields[FIELD_DIRECTION] == "1";
                     // A backward bar starts full and counts down. For example, a total of 1000
                     // reported backward starts at 1000 (100%), and an advance of 250 drops it to
                     // 750 (75%).
-                    progressValue = isForwardProgress ? 0 : totalProgress;
+                    ProgressValue = IsForwardProgress ? 0 : TotalProgress;
                     // A total of zero would divide by zero, so no percentage is raised until a
                     // non-zero total arrives.
-                    if (totalProgress != 0)
+                    if (TotalProgress != 0)
                     {
                         // Integer math gives a whole percentage. For example, 333 of 1000 ticks
                         // becomes 33.
-                        OnProgressChanged(progressValue * PROGRESS_COMPLETED / totalProgress);
+                        OnProgressChanged(ProgressValue * PROGRESS_COMPLETED / TotalProgress);
                     }
                     break;
                 case "1":
-                    if (totalProgress != 0)
+                    if (TotalProgress != 0)
                     {
                         int advancedValue = int.Parse(fields[1], CultureInfo.InvariantCulture);
-                        int advancedValueDir = isForwardProgress ? advancedValue : (-1) * advancedValue;
-                        progressValue = progressValue + advancedValueDir;
-                        OnProgressChanged(progressValue * PROGRESS_COMPLETED / totalProgress);
+                        int advancedValueDir = IsForwardProgress ? advancedValue : (-1) * advancedValue;
+                        ProgressValue = ProgressValue + advancedValueDir;
+                        OnProgressChanged(ProgressValue * PROGRESS_COMPLETED / TotalProgress);
                     }
                     break;
             }
