@@ -30,7 +30,7 @@ namespace PelreLin.EvlaRia.Hub
         #region Field
 
         private readonly IInstalledProduct product;
-        private bool isDedpentProduct;
+        private bool isDependentProduct;
         private bool isUnofficialProduct;
         private Version unofficialVersion;
         private string unOfficialProductCode;
@@ -74,7 +74,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private IPackageManifest Manifest => Package.Manifest;
 
-        private bool isUseShell
+        private bool IsUseShell
         {
             get
             {
@@ -132,7 +132,7 @@ namespace PelreLin.EvlaRia.Hub
             {
                 // Dependent products show the version recorded on the installed entry rather than
                 // the package's own display version.
-                if (isDedpentProduct)
+                if (isDependentProduct)
                 {
                     return new DisplayVersion(unofficialVersion).ToString();
                 }
@@ -292,14 +292,14 @@ namespace PelreLin.EvlaRia.Hub
             // flags and leaves the unofficial version and code unset.
             if (product is InstalledProduct2 v2)
             {
-                isDedpentProduct = true;
+                isDependentProduct = true;
                 isUnofficialProduct = v2.IsUnOfficialProduct;
                 unofficialVersion = v2.UnOfficialVersion;
                 unOfficialProductCode = v2.UnOfficialProductCode;
             }
             else
             {
-                isDedpentProduct = false;
+                isDependentProduct = false;
                 isUnofficialProduct = false;
             }
         }
@@ -319,7 +319,7 @@ namespace PelreLin.EvlaRia.Hub
         {
             // Shell-managed unofficial products cannot be removed from here; the user only gets an
             // information message.
-            if (isUseShell)
+            if (IsUseShell)
             {
                 if (isUnofficialProduct)
                 {
@@ -339,7 +339,7 @@ namespace PelreLin.EvlaRia.Hub
 
             // Dependent products without a shell are removed by product code after an explicit
             // Yes; any other answer does nothing.
-            if (isDedpentProduct && !isUseShell)
+            if (isDependentProduct && !IsUseShell)
             {
                 var res = ModernMessageBox.ShowWarning(Resource.ModernMessageBoxWarningCaption,
                     string.Format(Resource.InstalledViewConfirmUnInstallMsg, Name + " " + this.DisplayVersion),
@@ -470,7 +470,7 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private bool CanModify()
         {
-            if (!this.isUseShell || this.isDedpentProduct)
+            if (!this.IsUseShell || this.isDependentProduct)
             {
                 return false;
             }

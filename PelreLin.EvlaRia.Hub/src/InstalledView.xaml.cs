@@ -100,9 +100,9 @@ namespace PelreLin.EvlaRia.Hub
 
             // The installer itself is left out. Sorted by name, then newest install first, so two
             // installs of one name list the latest first.
-            foreach (var printer in ProductManager.InstalledProducts.Where(p=> !p.IsEvlaRia()).OrderBy(p => p.ProductName).ThenByDescending(p => p.InstallDate))
+            foreach (var installedProduct in ProductManager.InstalledProducts.Where(p=> !p.IsEvlaRia()).OrderBy(p => p.ProductName).ThenByDescending(p => p.InstallDate))
             {
-                InstalledProducts.Add(new InstalledItemViewModel(printer));
+                InstalledProducts.Add(new InstalledItemViewModel(installedProduct));
             }
 
             OnPropertyChanged(nameof(this.InstalledProducts));
