@@ -108,13 +108,13 @@ namespace PelreLin.EvlaRia.Hub
                 var shellFile = new FileInfo(zipFilePath);
                 // The shell zip itself is also copied beneath the extracted shell, into its redist
                 // directory.
-                var des = new FileInfo(Path.Combine(target.FullName, HubConsts.InstallShellRedistDir, shellFile.Name));
-                if (!des.Directory.Exists)
+                var redistCopy = new FileInfo(Path.Combine(target.FullName, HubConsts.InstallShellRedistDir, shellFile.Name));
+                if (!redistCopy.Directory.Exists)
                 {
-                    des.Directory.Create();
+                    redistCopy.Directory.Create();
                 }
 
-                File.Copy(zipFilePath, des.FullName);
+                File.Copy(zipFilePath, redistCopy.FullName);
             }
             catch (Exception e)
             {
@@ -171,12 +171,12 @@ namespace PelreLin.EvlaRia.Hub
         private InstallActionResult RunShell(string arguments, bool isOnline)
         {
             var tempTargetFolder = CreateTempInstallDir();
-            var fileInfo = PackageProvider.GetPackageFile(productId);
+            var packageFile = PackageProvider.GetPackageFile(productId);
 
             try
             {
                 CopyInstallShell(tempTargetFolder);
-                CopyProductEntryFile(tempTargetFolder, fileInfo);
+                CopyProductEntryFile(tempTargetFolder, packageFile);
                 // The lock file is written last, after all content is in place, just before the
                 // shell starts.
                 GenerateTempLockFile(tempTargetFolder);
@@ -208,7 +208,7 @@ namespace PelreLin.EvlaRia.Hub
         private InstallActionResult RunUpgradeShell(string arguments)
         {
             var tempTargetFolder = CreateTempInstallDir();
-            var fileInfo = PackageProvider.GetPackageFile(productId);
+            var packageFile = PackageProvider.GetPackageFile(productId);
             // A missing -UpgradeFrom switch gives a null id, which is passed on to GetPackageFile.
             var upgradeProductId = GetArgument("-UpgradeFrom", arguments);
             var upgradeFileInfo = PackageProvider.GetPackageFile(upgradeProductId);
@@ -216,7 +216,7 @@ namespace PelreLin.EvlaRia.Hub
             try
             {
                 CopyInstallShell(tempTargetFolder);
-                CopyProductEntryFile(tempTargetFolder, fileInfo);
+                CopyProductEntryFile(tempTargetFolder, packageFile);
                 CopyUpgradeFromProductEntryFile(tempTargetFolder, upgradeFileInfo);
                 GenerateTempLockFile(tempTargetFolder);
                 return StartShell(tempTargetFolder, arguments);
