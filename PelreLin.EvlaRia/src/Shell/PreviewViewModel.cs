@@ -67,7 +67,7 @@ namespace PelreLin.EvlaRia.Shell
             // Only rows with status 2 are read. Each one is then kept only if its package can be
             // found and reports itself installed locally, so a row for another installed version
             // of a product is dropped.
-            IEnumerable<ProductEntity> productEntitys = ((InstallationManager)this.InstallationManager).ProductRepo.GetProducts().Where(p => p.InstallStatus == 2);
+            IEnumerable<ProductEntity> productEntitys = this.InstallationManager.ProductRepo.GetProducts().Where(p => p.InstallStatus == (int)ProductInstallState.Installed);
             if (productEntitys.Any())
             {
                 foreach (var product in productEntitys)
@@ -113,10 +113,9 @@ namespace PelreLin.EvlaRia.Shell
         {
             // Every entry reaching here passed CheckProductLocalInstallState, so its package was
             // found.
-            var UpgradePackage = PackageProvider.GetPackage(product.ProductId);
-            var co = UpgradePackage.GetCoreComponent(PackageProvider);
-            var coreUpgradeCode = co?.GetPackageUpgradeCode();
-            return coreUpgradeCode;
+            var productPackage = PackageProvider.GetPackage(product.ProductId);
+            var coreComponent = productPackage.GetCoreComponent(PackageProvider);
+            return coreComponent?.GetPackageUpgradeCode();
         }
 
 
@@ -363,8 +362,8 @@ namespace PelreLin.EvlaRia.Shell
 
             // Components that any other installed product depends on are not offered for removal.
             // This is why packagesInfoList must be filled before components are built.
-            bool otherInstalledProductsIBasPackage = this.IsNeededByOtherInstalledProducts(package);
-            if (otherInstalledProductsIBasPackage)
+            bool isNeededByOtherProducts = this.IsNeededByOtherInstalledProducts(package);
+            if (isNeededByOtherProducts)
             {
                 return;
             }
@@ -400,13 +399,13 @@ namespace PelreLin.EvlaRia.Shell
 
         private bool IsBasePkgInComponentsList(IPackage package)
         {
-          var basentPackagecode = package.GetPackageProductCode();
+          var packageProductCode = package.GetPackageProductCode();
             foreach (ConfigureComponent configureComponent in this.Components)
             {
-                var productcodebase = configureComponent.Package.GetPackageProductCode();
+                var componentProductCode = configureComponent.Package.GetPackageProductCode();
                 // The comparison is ordinal and case-sensitive, and two packages without a product
                 // code compare equal.
-                if (basentPackagecode == productcodebase)
+                if (packageProductCode == componentProductCode)
                 {
                     PreviewComponent previewComponent = configureComponent as PreviewComponent;
                     if (previewComponent != null)
@@ -430,8 +429,7 @@ namespace PelreLin.EvlaRia.Shell
 
             // Matching uses the exact PackageId only. Product name and version play no part.
             string packageId = package.GetPackageId();
-            bool isNeeded = this.packagesInfoList.Exists(p => p.PackageId == packageId);
-            return isNeeded;
+            return this.packagesInfoList.Exists(p => p.PackageId == packageId);
         }
 
         /// <summary>
