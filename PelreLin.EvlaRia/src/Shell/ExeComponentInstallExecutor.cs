@@ -99,7 +99,7 @@ namespace PelreLin.EvlaRia.Shell
 
         private void OnProcessErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            LogService.Info("ExeComponentInstallExecutor.InstallError", e?.Data?.ToString());
+            LogService.Info("ExeComponentInstallExecutor.InstallError", e?.Data);
         }
 
         private void HandleInstallProgress(InstallMessageData data)

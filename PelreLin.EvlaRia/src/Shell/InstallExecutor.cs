@@ -135,9 +135,9 @@ namespace PelreLin.EvlaRia.Shell
             return serviceProvider.GetService(typeof(T)) as T;
         }
 
-        private int GetExecutorCultureId(string CultureName)
+        private int GetExecutorCultureId(string cultureName)
         {
-            var culture = CultureConvertor.NeutralToSpecific(CultureName, package.Manifest.PackageStrings.SupportCultureNames());
+            var culture = CultureConvertor.NeutralToSpecific(cultureName, package.Manifest.PackageStrings.SupportCultureNames());
 
             // With no supported culture matched, the manifest's DefaultLang is used; e.g.
             // DefaultLang en-US gives 1033.
@@ -318,8 +318,7 @@ namespace PelreLin.EvlaRia.Shell
             var name = InstallContext.ProductPackage.Manifest.Metadata.Name;
             var version = InstallContext.ProductPackage.Manifest.Identity.Version;
             var dateTime = InstallationUtility.InstallLogsDateTimeName;
-            var path = Path.Combine(InstallationUtility.InstallLogsFolder, $"{name}_{version}_{dateTime}");
-            return path;
+            return Path.Combine(InstallationUtility.InstallLogsFolder, $"{name}_{version}_{dateTime}");
         }
 
         /// <summary>

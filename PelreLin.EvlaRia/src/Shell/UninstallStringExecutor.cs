@@ -163,28 +163,25 @@ namespace PelreLin.EvlaRia.Shell
                         RemoveUselessRegistry();
                         return WarningResult();
                     }
-                    var result2 = new InstallResult
+                    return new InstallResult
                     {
                         Success = false,
                         ExitCode = exitCode
                     };
-                    return result2;
                 }
                 return this.GetResult(exitCode);
             }
-            catch (Exception ex) when (ex != null)
+            catch (Exception ex)
             {
                 // Any exception is logged and reported as a failure carrying only the message,
                 // with no exit code.
                 LogService.Error("UninstallStringExecutor.Uninstall", ex.ToString());
 
-                var result = new InstallResult
+                return new InstallResult
                 {
                     Success = false,
                     Message = ex.Message
                 };
-
-                return result;
             }
         }
 
@@ -241,13 +238,13 @@ namespace PelreLin.EvlaRia.Shell
         {
             // The silent command is preferred; the plain UninstallString is the fallback. Empty
             // values come back as null.
-            var ret = GetUninstallString(SilentUninstallName);
-            if (!string.IsNullOrEmpty(ret))
+            var silentUninstallString = GetUninstallString(SilentUninstallName);
+            if (!string.IsNullOrEmpty(silentUninstallString))
             {
-                return ret;
+                return silentUninstallString;
             }
-            var ret1 = GetUninstallString(UninstallName);
-            return string.IsNullOrEmpty(ret1) ? null : ret1;
+            var uninstallString = GetUninstallString(UninstallName);
+            return string.IsNullOrEmpty(uninstallString) ? null : uninstallString;
         }
         #endregion
     }
