@@ -33,16 +33,16 @@ namespace PelreLin.EvlaRia.Shell
             isLoaded = true;
 
             // Get contenxt
-            var ctx = ShellServiceProvider.Instance.GetService<IInstallContext>();
+            var context = ShellServiceProvider.Instance.GetService<IInstallContext>();
             // With no install context the view keeps its inherited DataContext and the flag stays
             // set, so a later Loaded does not retry.
-            if (ctx == null)
+            if (context == null)
             {
                 return;
             }
 
             // The cast to the base type gives both branches of the conditional one common type.
-            this.DataContext = ctx.IsOfflineInstall ?
+            this.DataContext = context.IsOfflineInstall ?
                 (ModifyingViewModelBase)new OfflineModifyingViewModel() :
                 new OnlineModifyingViewModel();
         }

@@ -106,9 +106,9 @@ namespace PelreLin.EvlaRia.Shell.Core
 				}
 			}
 
-			foreach (IPackageRef prerequisit in manifest.Prerequisites)
+			foreach (IPackageRef prerequisite in manifest.Prerequisites)
 			{
-				ActionResult result = await FetchPackageAsync(prerequisit, checkInstallationExistence);
+				ActionResult result = await FetchPackageAsync(prerequisite, checkInstallationExistence);
 				if (!result.Success)
 				{
 					return result;
@@ -321,11 +321,7 @@ namespace PelreLin.EvlaRia.Shell.Core
             if (string.IsNullOrWhiteSpace(context.Configuration.InstallPath)
                 && context.ShellInstallType == ShellInstallType.UpdateRequirePatch)
             {
-                InstallContext2 installContext = context;
-                if (installContext != null)
-                {
-                    installContext.Configuration.InstallPath = installContext.GetInitInstallPath();
-                }
+                context.Configuration.InstallPath = context.GetInitInstallPath();
             }
         }
 	}
