@@ -202,13 +202,13 @@ namespace PelreLin.EvlaRia.Shell.Core
 		{
 			// The patched package is looked up in the IPackageCollection service, not
 			// PackageCache. A missing package or path yields an empty string.
-			IPackageCollection packageCache = serviceProvider.GetService(typeof(IPackageCollection)) as IPackageCollection;
-			IPackage coreComponent = this.ProductPackage.GetPatchFor(packageCache);
-			if (coreComponent == null || string.IsNullOrWhiteSpace(coreComponent.Manifest?.InstallInfo?.InstallFile?.InstallPath))
+			IPackageCollection packageProvider = serviceProvider.GetService(typeof(IPackageCollection)) as IPackageCollection;
+			IPackage patchedPackage = this.ProductPackage.GetPatchFor(packageProvider);
+			if (patchedPackage == null || string.IsNullOrWhiteSpace(patchedPackage.Manifest?.InstallInfo?.InstallFile?.InstallPath))
 			{
 				return string.Empty;
 			}
-			return (coreComponent.Manifest?.InstallInfo?.InstallFile?.InstallPath);
+			return patchedPackage.Manifest?.InstallInfo?.InstallFile?.InstallPath;
 		}
 	}
 

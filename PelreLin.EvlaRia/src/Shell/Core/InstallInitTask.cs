@@ -274,8 +274,8 @@ namespace PelreLin.EvlaRia.Shell.Core
             // EvlaRia perform upgrade.
             if (string.Equals(categoryId.ToString(), EvlaRiaConsts.EvlaRiaCategoryId, StringComparison.OrdinalIgnoreCase))
 			{
-				IPackage compactPackage = package.GetCoreComponent(context.PackageCache);
-				string oldProductCode = WindowsInstaller.GetRelatedProducts(compactPackage.Manifest.InstallInfo.UpgradeCode).FirstOrDefault();
+				IPackage coreComponent = package.GetCoreComponent(context.PackageCache);
+				string oldProductCode = WindowsInstaller.GetRelatedProducts(coreComponent.Manifest.InstallInfo.UpgradeCode).FirstOrDefault();
 				if (string.IsNullOrEmpty(oldProductCode))
 				{
 					return false;
