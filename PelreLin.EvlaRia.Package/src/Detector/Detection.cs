@@ -101,10 +101,9 @@ namespace PelreLin.EvlaRia.Package.Detector
     {
         private readonly string productCode;
         /// <summary>
-        /// Despite the field name, the value looked up is UninstallString: its presence alone
-        /// counts as installed.
+        /// The value looked up is UninstallString: its presence alone counts as installed.
         /// </summary>
-        private readonly string DISPLAYVERSION_VALUENAME = "UninstallString";
+        private readonly string UNINSTALLSTRING_VALUENAME = "UninstallString";
         private readonly string HKLM_UNINSTALL = "HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\";
 
         public RegistryUninstallStringDetector(IPackageDetection detection)
@@ -132,7 +131,7 @@ namespace PelreLin.EvlaRia.Package.Detector
 
             try
             {
-                if (Registry.GetValue(key, DISPLAYVERSION_VALUENAME, null) != null)
+                if (Registry.GetValue(key, UNINSTALLSTRING_VALUENAME, null) != null)
                 {
                     return true;
                 }
@@ -145,7 +144,7 @@ namespace PelreLin.EvlaRia.Package.Detector
                     var parentKey = key.Split('\\')[0];
                     var subKey = key.Replace(parentKey + "\\", "");
                     var registryHive = RegistryHelper.GetRegistryHive(parentKey);
-                    return RegistryHelper.GetRegistry64Value(subKey, DISPLAYVERSION_VALUENAME, registryHive) != null;
+                    return RegistryHelper.GetRegistry64Value(subKey, UNINSTALLSTRING_VALUENAME, registryHive) != null;
                 }
             }
             catch
