@@ -206,11 +206,11 @@ namespace PelreLin.EvlaRia.Package.Detector
         
         public override bool Detect()
         {
-            var value = GetRegistryValue(key, name);
-            if (value == null)
+            var registryValue = GetRegistryValue(key, name);
+            if (registryValue == null)
                 return false;
 
-            var currentVersion = value.ToString();
+            var currentVersion = registryValue.ToString();
             Version cv;
             Version tv;
             // Version comparison is used only when both strings parse as versions, so "1.10" ranks
@@ -231,9 +231,9 @@ namespace PelreLin.EvlaRia.Package.Detector
         /// <summary>
         /// Comparison is a flag set: Equal | Greater means "at least the target".
         /// </summary>
-        private bool Compare(Version currentVersion, Version targetVertion)
+        private bool Compare(Version currentVersion, Version targetVersion)
         {
-            var v = currentVersion.CompareTo(targetVertion);
+            var v = currentVersion.CompareTo(targetVersion);
             if (v == 0 && detection.Comparison.HasFlag(DetectionComparisons.Equal))
             {
                 return true;

@@ -15,7 +15,7 @@ namespace PelreLin.EvlaRia.Package.Detector
     {
         private readonly string filePath;
         private readonly Version fileVersion;
-        private readonly DetectionComparisons comparsion;
+        private readonly DetectionComparisons comparison;
 
         public FileVersionDetector(IPackageDetection detection) : base(detection)
         {
@@ -23,7 +23,7 @@ namespace PelreLin.EvlaRia.Package.Detector
             if (detection != null)
             {
                 filePath = detection.Path;
-                comparsion = detection.Comparison;
+                comparison = detection.Comparison;
                 // Detection.Value must be a valid version string, or construction throws; with a
                 // null detection every field stays default and Detect throws on the null path.
                 fileVersion = Version.Parse(detection.Value);
@@ -45,9 +45,9 @@ namespace PelreLin.EvlaRia.Package.Detector
             int compareResult = currentFileVersion.CompareTo(fileVersion);
             LogService.Debug(nameof(Detect), $"Compare Result : {compareResult}");
             //根据比较结果与detection指定的比较方式判断
-            return compareResult == 0 && comparsion.HasFlag(DetectionComparisons.Equal)
-                   || compareResult > 0 && comparsion.HasFlag(DetectionComparisons.GreaterThan)
-                   || compareResult < 0 && comparsion.HasFlag(DetectionComparisons.LessThan);
+            return compareResult == 0 && comparison.HasFlag(DetectionComparisons.Equal)
+                   || compareResult > 0 && comparison.HasFlag(DetectionComparisons.GreaterThan)
+                   || compareResult < 0 && comparison.HasFlag(DetectionComparisons.LessThan);
         }
         /// <summary>
         /// 根据xml配置得到filePath

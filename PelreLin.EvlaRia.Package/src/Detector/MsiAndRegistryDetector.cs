@@ -79,7 +79,7 @@ namespace PelreLin.EvlaRia.Package.Detector
         /// <returns>DisplayVersion</returns>
         private string GetProductDisplayVersion(string code)
         {
-            string displayVersion = string.Empty;
+            string productDisplayVersion = string.Empty;
             var hklmUninstallProductKey = $"{HKLM_UNINSTALL}{{{code}}}";
             //hklmUninstallProductKey:注册表中的$NodeName、DISPLAYVERSION_VALUENAME：$ValueName、null:defaultValue
             object registryDisplayVersion = Registry.GetValue(hklmUninstallProductKey, DISPLAYVERSION_VALUENAME, null);
@@ -94,20 +94,20 @@ namespace PelreLin.EvlaRia.Package.Detector
                     var key = hklmUninstallProductKey.Replace(hiveString + @"\", "");
                     RegistryHive registryHive = RegistryHelper.GetRegistryHive(hiveString);
                     registryDisplayVersion = RegistryHelper.GetRegistry64Value(key, DISPLAYVERSION_VALUENAME, registryHive);
-                    displayVersion = registryDisplayVersion?.ToString();
+                    productDisplayVersion = registryDisplayVersion?.ToString();
                 }
                 else if (registryDisplayVersion != null)
                 {
-                    displayVersion = registryDisplayVersion.ToString();
+                    productDisplayVersion = registryDisplayVersion.ToString();
                 }
             }
             catch
             {
                 // Any registry error is treated as no version, which makes the detection fail.
-                displayVersion = string.Empty;
+                productDisplayVersion = string.Empty;
             }
 
-            return displayVersion;
+            return productDisplayVersion;
         }
     }
 }
