@@ -34,8 +34,7 @@ namespace PelreLin.EvlaRia.Package.Model
             // computed but not used.
             var defVer = Version.Parse(xManifest.Attribute("PackageDefVer").Value).Major;
             var packageManifest = new PackageManifest();
-            var manifestV2 = packageManifest as IPackageManifest;
-            manifestV2?.TryParse(xManifest);
+            packageManifest.TryParse(xManifest);
 
             return packageManifest;
         }
