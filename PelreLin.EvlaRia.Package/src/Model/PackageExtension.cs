@@ -499,10 +499,10 @@ namespace PelreLin.EvlaRia.Package.Model
                 return productCode;
             }
 
-            IPackageDetection prodCode = package.Manifest.InstallInfo.Detections?.FirstOrDefault(i => i.Type == DetectionType.MsiProductCode);
-            if (prodCode != null)
+            IPackageDetection productCodeDetection = package.Manifest.InstallInfo.Detections?.FirstOrDefault(i => i.Type == DetectionType.MsiProductCode);
+            if (productCodeDetection != null)
             {
-                return prodCode.Value;
+                return productCodeDetection.Value;
             }
 
             return string.Empty;
@@ -547,8 +547,8 @@ namespace PelreLin.EvlaRia.Package.Model
                 var http = new HttpClient();
                 try
                 {
-                    var test = await http.GetAsync(localUrl).ConfigureAwait(false);
-                    if (test.IsSuccessStatusCode)
+                    var response = await http.GetAsync(localUrl).ConfigureAwait(false);
+                    if (response.IsSuccessStatusCode)
                     {
                         Process.Start(localUrl);
                     }

@@ -37,11 +37,11 @@ namespace PelreLin.EvlaRia.Package.Model
 
 			// Only direct Package children are read; nested Package elements further down are
 			// ignored.
-			foreach (var prerequisite in element.Elements(ELEMENT_PACKAGE))
+			foreach (var packageElement in element.Elements(ELEMENT_PACKAGE))
 			{
 				var reference = new PackageReference();
 				// Parsing a second element appends to the existing list rather than replacing it.
-				if (reference.TryParse(prerequisite))
+				if (reference.TryParse(packageElement))
                     PackageReferences.Add(reference);
 			}
 

@@ -95,9 +95,9 @@ namespace PelreLin.EvlaRia.Package.Model
             // looks up "Title".
             if (!name.StartsWith("$", System.StringComparison.Ordinal)) return name;
 
-            var defaultString = name.Substring(1);
+            var key = name.Substring(1);
             // Throws if the instance was built with null strings.
-            return strings.GetString(defaultString, cultureName);
+            return strings.GetString(key, cultureName);
         }
     }
 }
