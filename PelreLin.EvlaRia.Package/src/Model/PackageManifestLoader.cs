@@ -30,9 +30,8 @@ namespace PelreLin.EvlaRia.Package.Model
             }
 
             var xManifest = document.Root;
-            // Throws when the attribute is missing or not a valid version. The major number is
-            // computed but not used.
-            var defVer = Version.Parse(xManifest.Attribute("PackageDefVer").Value).Major;
+            // Throws when the attribute is missing or not a valid version.
+            Version.Parse(xManifest.Attribute("PackageDefVer").Value);
             var packageManifest = new PackageManifest();
             packageManifest.TryParse(xManifest);
 
