@@ -27,10 +27,10 @@ namespace PelreLin.EvlaRia.Hub
                 var cultureTag = string.Empty;
                 switch (LanguageId)
                 {
-                    case 2052: //Chinese (PRC)
+                    case ReleaseNotesConsts.ZH_HANS_ID: //Chinese (PRC)
                         cultureTag = "SC";
                         break;
-                    case 1028: //Chinese (Taiwan)
+                    case ReleaseNotesConsts.ZH_HANT_ID: //Chinese (Taiwan)
                         cultureTag = "TC";
                         break;
                     default:

@@ -221,11 +221,11 @@ namespace PelreLin.EvlaRia.Hub
             switch (cultureName.ToUpperInvariant())
             {
                 case "ZH-HANS":
-                    return 2052;
+                    return ReleaseNotesConsts.ZH_HANS_ID;
                 case "ZH-HANT":
-                    return 1028;
+                    return ReleaseNotesConsts.ZH_HANT_ID;
                 default:
-                    return 1033;
+                    return ReleaseNotesConsts.EN_ID;
             }
         }
     }
