@@ -168,7 +168,7 @@ namespace PelreLin.EvlaRia.Hub
             if (isNetworkConnected) // fire Threadpool task
             {
                 // Started without being awaited, so release notes errors are not observed here.
-                System.Threading.Tasks.Task.Run(async () => await ReleaseNotesProvider.ReleaseNotesInfoDataAsync());
+                System.Threading.Tasks.Task.Run(async () => await ReleaseNotesProvider.LoadReleaseNotesInfoAsync());
             }
         }
 

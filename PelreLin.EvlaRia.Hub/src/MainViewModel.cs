@@ -524,11 +524,11 @@ namespace PelreLin.EvlaRia.Hub
             Task releaseNoteTask = null;
             try
             {
-                releaseNoteTask = ReleaseNotesProvider.ReleaseNotesInfoDataAsync();
+                releaseNoteTask = ReleaseNotesProvider.LoadReleaseNotesInfoAsync();
             }
             catch(Exception ex)
             {
-                LogService.Error("ReleaseNotesProvider.ReleaseNotesInfoDataAsync", ex.Message);
+                LogService.Error("ReleaseNotesProvider.LoadReleaseNotesInfoAsync", ex.Message);
             }
             try
             {

@@ -54,7 +54,7 @@ namespace PelreLin.EvlaRia.Hub
         /// <summary>
         /// Async load data of release notes information.
         /// </summary>
-        public async Task ReleaseNotesInfoDataAsync()
+        public async Task LoadReleaseNotesInfoAsync()
         {
             // A call made while a refresh is running returns at once without waiting for it; the
             // check and the set share one lock, so only one caller passes.
@@ -74,7 +74,7 @@ namespace PelreLin.EvlaRia.Hub
                 // the new list; readers see an empty list until the fetch completes.
                 releaseNoteInfos.Clear();
 
-                await GetBouquetModelListAsync();
+                await LoadReleaseNoteInfosAsync();
             }
             finally
             {
@@ -184,14 +184,14 @@ namespace PelreLin.EvlaRia.Hub
         /// <summary>
         /// Get release note list from web service.
         /// </summary>
-        private async Task GetBouquetModelListAsync()
+        private async Task LoadReleaseNoteInfosAsync()
         {
             try
             {
                 // Any failure, including an unreachable service, is logged and leaves the list
                 // empty rather than propagating.
                 var releaseNotes = await new UserService().GetReleaseNotes();
-                LogService.Debug("ReleaseNotesProvider.GetBouquetModelListAsync", $"{releaseNotes.Count != 0}");
+                LogService.Debug("ReleaseNotesProvider.LoadReleaseNoteInfosAsync", $"{releaseNotes.Count != 0}");
 
                 foreach (var releaseNote in releaseNotes)
                 {
@@ -207,7 +207,7 @@ namespace PelreLin.EvlaRia.Hub
             }
             catch (Exception e)
             {
-                LogService.Error("ReleaseNotesProvider.GetBouquetModelListAsync", "Exception:  " + e.Message);
+                LogService.Error("ReleaseNotesProvider.LoadReleaseNoteInfosAsync", "Exception:  " + e.Message);
             }
         }
 

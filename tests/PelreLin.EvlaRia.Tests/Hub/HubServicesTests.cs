@@ -68,7 +68,7 @@ namespace PelreLin.EvlaRia.Tests.Hub
         public async Task Release_notes_are_found_and_fetched()
         {
             var notes = hub.Get<ReleaseNotesProvider>();
-            await notes.ReleaseNotesInfoDataAsync();
+            await notes.LoadReleaseNotesInfoAsync();
             Assert.EndsWith("/Studio/V2.0.0/1033/notes.pdf", notes.GetReleaseNotesFilePath("Studio", "en", "2.0.0"));
             Assert.Null(notes.GetReleaseNotesFilePath("Studio", "zh-Hans", "2.0.0"));
 
