@@ -31,7 +31,7 @@ namespace PelreLin.EvlaRia.Hub
         private readonly IList<IInstalledProgram> installedPrograms;
         private bool isSynchronizing;
         private bool isLoaded;
-        private bool IsSyncManifests;
+        private bool isSyncingManifests;
         private DateTime lastSyncTime = DateTime.MinValue;
         private readonly double syncTimerInterval = 60000;
         private readonly int minSyncTime = 2;
@@ -182,14 +182,14 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private async Task SyncManifestsAsync()
         {
-            if (IsSyncManifests || !HubEnv.IsNetworkConnected)
+            if (isSyncingManifests || !HubEnv.IsNetworkConnected)
             {
                 return;
             }
 
             try
             {
-                IsSyncManifests = true;
+                isSyncingManifests = true;
                 var localJsonFile = InstallationUtility.ManifestDataPath;
                 var serverString = await WebService.GetManifestDataAsync();
                 JObject serverData = GetJObject(serverString);
@@ -211,7 +211,7 @@ namespace PelreLin.EvlaRia.Hub
             }
             finally
             {
-                IsSyncManifests = false;
+                isSyncingManifests = false;
             }
         }
 
@@ -535,10 +535,10 @@ namespace PelreLin.EvlaRia.Hub
                 {
                     return;
                 }
-                var task = CheckManifestChangedAsync(packageId).ConfigureAwait(false).GetAwaiter();
-                task.OnCompleted(() =>
+                var awaiter = CheckManifestChangedAsync(packageId).ConfigureAwait(false).GetAwaiter();
+                awaiter.OnCompleted(() =>
                 {
-                    if (task.IsCompleted && task.GetResult())
+                    if (awaiter.IsCompleted && awaiter.GetResult())
                     {
                         var file = PackageProvider.GetPackageFile(packageId);
                         pendingUpdateManifests.TryAdd(packageId, file);
@@ -753,7 +753,7 @@ namespace PelreLin.EvlaRia.Hub
             await Task.Run(() =>
             {
                 var storedProductInfos = DbManager.ProductInfoRepo.LoadAllProductInfo().ToList();
-                ResetProductionsInfoInLocalDB();
+                ResetProductsInfoInLocalDB();
                 if (!UpdateProductsInfoIntoLocalDB(productInfoEntities))
                 {
                     UpdateProductsInfoIntoLocalDB(storedProductInfos);
@@ -764,7 +764,7 @@ namespace PelreLin.EvlaRia.Hub
             return productInfoEntities;
         }
 
-        private void ResetProductionsInfoInLocalDB()
+        private void ResetProductsInfoInLocalDB()
         {
             // reset 
             DbManager.ProductInfoRepo.ClearAllProductInfo();
@@ -848,9 +848,9 @@ namespace PelreLin.EvlaRia.Hub
         /// Builds, per non-patch product, the upgrade codes used for MSI detection: all core
         /// components for current installs, or the single product upgrade code for legacy installs.
         /// </summary>
-        private Dictionary<string, List<string>> GetProductCoreComponentUpgardeCodes()
+        private Dictionary<string, List<string>> GetProductCoreComponentUpgradeCodes()
         {
-            var coreComponentUpgardeCodes = new Dictionary<string, List<string>>();
+            var coreComponentUpgradeCodes = new Dictionary<string, List<string>>();
             foreach (var p in Products)
             {
                 var productId = p.GetProductId();
@@ -867,26 +867,26 @@ namespace PelreLin.EvlaRia.Hub
                 {
                     var packages = package.GetCoreComponents(PackageProvider);
                     var upgradeCodes = packages.Select(c => c.GetPackageUpgradeCode()).ToList();
-                    coreComponentUpgardeCodes.Add(productId, upgradeCodes);
+                    coreComponentUpgradeCodes.Add(productId, upgradeCodes);
                 }
                 else
                 {
                     var upgradeCode = package.GetProductUpgradeCode(PackageProvider);
-                    if (!string.IsNullOrWhiteSpace(upgradeCode) && !coreComponentUpgardeCodes.Keys.Contains(p.GetProductId()))
+                    if (!string.IsNullOrWhiteSpace(upgradeCode) && !coreComponentUpgradeCodes.Keys.Contains(p.GetProductId()))
                     {
-                        coreComponentUpgardeCodes.Add(p.GetProductId(), new List<string> { upgradeCode });
+                        coreComponentUpgradeCodes.Add(p.GetProductId(), new List<string> { upgradeCode });
                     }
                 }
             }
 
-            return coreComponentUpgardeCodes;
+            return coreComponentUpgradeCodes;
         }
 
         private async Task GetInstalledProgramsByUpgradeCodes()
         {
             await Task.Run(() =>
             {
-                foreach (var p in GetProductCoreComponentUpgardeCodes())
+                foreach (var p in GetProductCoreComponentUpgradeCodes())
                 {
                     if (IsRelatedProductInstalled(p.Value))
                     {
@@ -894,8 +894,8 @@ namespace PelreLin.EvlaRia.Hub
                         // so with several related products the one the installer lists first
                         // decides name and version.
                         var upgradeCode = p.Value.FirstOrDefault();
-                        var upgradeCodes = WindowsInstaller.GetRelatedProducts(upgradeCode);
-                        var productCode = upgradeCodes?.FirstOrDefault();
+                        var relatedProductCodes = WindowsInstaller.GetRelatedProducts(upgradeCode);
+                        var productCode = relatedProductCodes?.FirstOrDefault();
                         if (!string.IsNullOrEmpty(productCode))
                         {
                             var productName = WindowsInstaller.GetProductInfo(productCode, "InstalledProductName");
@@ -1092,14 +1092,14 @@ namespace PelreLin.EvlaRia.Hub
             return record;
         }
 
-        private DateTime? GetProductInstallTime(IPackage product)
+        private DateTime? GetProductInstallTime(IPackage package)
         {
-            if (product == null)
+            if (package == null)
             {
                 return null;
             }
 
-            var productCode = product.GetProductCode(PackageProvider);
+            var productCode = package.GetProductCode(PackageProvider);
             // Windows Installer expects the product code in braces, so they are added here.
             var productTime = WindowsInstaller.GetProductInstallDate("{" + productCode + "}");
             if (productTime.HasValue)
@@ -1151,14 +1151,14 @@ namespace PelreLin.EvlaRia.Hub
             var currentUpgradeCode = PackageProvider.GetPackage(currentProduct.ProductId).GetProductUpgradeCode(PackageProvider);
             var newUpgradeCode = PackageProvider.GetPackage(newProduct.GetProductId()).GetProductUpgradeCode(PackageProvider);
 
-            var newVersionString = new Version(newProduct.Identity.Version);
-            var currentVersionString = currentProduct.Version;
+            var newVersion = new Version(newProduct.Identity.Version);
+            var currentVersion = currentProduct.Version;
 
             // Throws if the new package has no upgrade code, since Equals is called on it
             // directly; the exception ends the whole online sync.
             if (newUpgradeCode.Equals(currentUpgradeCode, StringComparison.OrdinalIgnoreCase))
             {
-                return IsNewVersionHigher(newVersionString, currentVersionString);
+                return IsNewVersionHigher(newVersion, currentVersion);
             }
             else
             {
@@ -1174,7 +1174,7 @@ namespace PelreLin.EvlaRia.Hub
                         }
                     }
 
-                    return IsNewVersionHigher(newVersionString, currentVersionString);
+                    return IsNewVersionHigher(newVersion, currentVersion);
                 }
                 else
                 {
@@ -1302,7 +1302,7 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         private async Task<bool> CheckIsOfficialVersionByUpgradeCodeAsync(IInstalledProgram program)
         {
-            bool isOfficailVersion = false;
+            bool isOfficialVersion = false;
             foreach (var product in Products)
             {
                 var package = PackageProvider.GetPackage(product.GetProductId());
@@ -1314,13 +1314,13 @@ namespace PelreLin.EvlaRia.Hub
                 }
 
                 var packageName = package.GetPackageName();
-                isOfficailVersion = await WebService
+                isOfficialVersion = await WebService
                     .CheckIfOfficialProductAsync(packageName, program.Version.ToString());
 
                 break;
             }
 
-            return isOfficailVersion;
+            return isOfficialVersion;
         }
 
         /// <summary>
