@@ -120,7 +120,7 @@ namespace PelreLin.EvlaRia.Hub
         }
         #endregion
 
-        #region Initialize SettingsVewModel
+        #region Initialize SettingsViewModel
         /// <summary>
         /// Writes the backing fields directly so no property change or save-button update fires
         /// while loading; only the final tooltip update goes through a property setter.
@@ -141,7 +141,7 @@ namespace PelreLin.EvlaRia.Hub
 
             this.isAutoUpdate = Settings.IsAutoUpdate;
 
-            this.autoUpdateFreqItems = GetIntialUpdateFrequencyItems();
+            this.autoUpdateFreqItems = GetInitialUpdateFrequencyItems();
 
             // The item list has to be built first because the lookup searches autoUpdateFreqItems.
             this.currentAutoUpdateFreqItem = GetInitialCurrentUpdateFreqItem(Settings.AutoUpdateFrequencyIndex);
@@ -160,11 +160,11 @@ namespace PelreLin.EvlaRia.Hub
             // browser, stored false means the same thing.
             this.useWebBrowser = !Settings.UseEmbeddedBrowser;
 
-            this.serverRegionItems = GetIntialServerRegoinItems();
+            this.serverRegionItems = GetInitialServerRegionItems();
 
             // Same ordering rule as the update frequency: serverRegionItems must exist before the
             // current item is looked up.
-            this.currentServerRegion = GetInitialCurrentServerRegoinItem(Settings.ServerRegionIndex);
+            this.currentServerRegion = GetInitialCurrentServerRegionItem(Settings.ServerRegionIndex);
 
             this.serverProxyValue = Settings.ServerProxy;
 
@@ -180,7 +180,7 @@ namespace PelreLin.EvlaRia.Hub
             UpdateDownloadLocationErrorTooltip(displayDownloadLocation);
         }
 
-        private IList<UpdateFrequencyItem> GetIntialUpdateFrequencyItems()
+        private IList<UpdateFrequencyItem> GetInitialUpdateFrequencyItems()
         {
             return new List<UpdateFrequencyItem>
             {
@@ -229,7 +229,7 @@ namespace PelreLin.EvlaRia.Hub
             return autoUpdateFreqItems.FirstOrDefault();
         }
 
-        private IList<ServerRegionItem> GetIntialServerRegoinItems()
+        private IList<ServerRegionItem> GetInitialServerRegionItems()
         {
             return new List<ServerRegionItem>
             {
@@ -255,7 +255,7 @@ namespace PelreLin.EvlaRia.Hub
         /// Same lookup as the update frequency. An unknown stored index falls back to the first
         /// item, Auto.
         /// </summary>
-        private ServerRegionItem GetInitialCurrentServerRegoinItem(int serverRegionIndex)
+        private ServerRegionItem GetInitialCurrentServerRegionItem(int serverRegionIndex)
         {
             if (Enum.IsDefined(typeof(ServerRegionType), serverRegionIndex))
             {
@@ -460,12 +460,11 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         public bool IsEnableSaveButton
         {
-            // Also requires both version counts to be in range; IsMaxDisplayNumChanged checks
-            // validity, not change.
+            // Also requires both version counts to be in range.
             get
             {
                 // when the settings changed, meanwhile, the download path is valid, then enabled the save button.
-                return isSettingsChanged && isDownloadPathValid && isMinSpaceRequirementValid && IsMaxDisplayNumChanged();
+                return isSettingsChanged && isDownloadPathValid && isMinSpaceRequirementValid && IsMaxDisplayNumValid();
             }
         }
 
@@ -496,7 +495,7 @@ namespace PelreLin.EvlaRia.Hub
                 // gets a different instance.
                 return new RelayCommand((o) =>
                 {
-                    this.SetDownloadPathCommand();
+                    this.SelectDownloadPath();
                 });
             }
         }
@@ -1081,7 +1080,7 @@ namespace PelreLin.EvlaRia.Hub
         /// Seeds the folder browser with the current path only when it is known valid, so
         /// GetFullPath never sees text that was rejected as a path.
         /// </summary>
-        private void SetDownloadPathCommand()
+        private void SelectDownloadPath()
         {
             using (FolderBrowserDialog dialog = new FolderBrowserDialog())
             {
@@ -1107,8 +1106,8 @@ namespace PelreLin.EvlaRia.Hub
         {
             // Throws on a null location because the extension method is called on it before any
             // null check.
-            ValidateResult download = downloadLocation.ValidatePath();
-            DownloadLocationErrorTooltip = download.Pass ? string.Empty : StringTooltip.StringTooltipValue(download, Settings.SelectedCulture);
+            ValidateResult validateResult = downloadLocation.ValidatePath();
+            DownloadLocationErrorTooltip = validateResult.Pass ? string.Empty : StringTooltip.StringTooltipValue(validateResult, Settings.SelectedCulture);
         }
 
         private void UpdateSaveButtonStatus()
@@ -1119,7 +1118,7 @@ namespace PelreLin.EvlaRia.Hub
             OnPropertyChanged(nameof(IsEnableSaveButton));
         }
 
-        private bool IsMaxDisplayNumChanged()
+        private bool IsMaxDisplayNumValid()
         {
             return isMaxMajorVersionValueValid && isMaxPatchVersionValueValid;
         }
