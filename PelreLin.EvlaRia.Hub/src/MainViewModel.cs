@@ -485,7 +485,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private void OnInstallerAvailableChanged(object sender, EventArgs e)
         {
-            ShowUpgradeBoalloonTip();
+            ShowUpgradeBalloonTip();
         }
 
         private void DownloadManager_DownloadProgressChanged(object sender, DownloadProgressEventArgs e)
@@ -868,7 +868,7 @@ namespace PelreLin.EvlaRia.Hub
             });
         }
 
-        private void ShowUpgradeBoalloonTip()
+        private void ShowUpgradeBalloonTip()
         {
             notificationService.ShowBalloonTip(Resource.NotifyBalloonTipNewVersionAvailableTitle,
                Resource.NotifyBalloonTipNewVersionAvailableMsg,

@@ -47,17 +47,17 @@ namespace PelreLin.EvlaRia.Hub
             this.popupFAQ.CustomPopupPlacementCallback += (size, targetSize, offset) =>
             {
                 // Calculate the vertical offset, if the popup height is greater than 120
-                var fAQPopVerticalOffset = 0d;
+                var verticalOffset = 0d;
                 if (size.Height > 120)
                 {
-                    fAQPopVerticalOffset = 120 - size.Height;
+                    verticalOffset = 120 - size.Height;
                 }
 
                 // Try to show the popup on the right, if there is not enough space there use the left
                 return new[]
                 {
-                    new CustomPopupPlacement(new Point(targetSize.Width, fAQPopVerticalOffset), PopupPrimaryAxis.Horizontal),
-                    new CustomPopupPlacement(new Point( -size.Width, fAQPopVerticalOffset ), PopupPrimaryAxis.Horizontal),
+                    new CustomPopupPlacement(new Point(targetSize.Width, verticalOffset), PopupPrimaryAxis.Horizontal),
+                    new CustomPopupPlacement(new Point( -size.Width, verticalOffset ), PopupPrimaryAxis.Horizontal),
                 };
             };
         }
@@ -95,7 +95,7 @@ namespace PelreLin.EvlaRia.Hub
             // the captured context.
             viewModel.Refresh();
 
-            this.SetWindowWindowState();
+            this.ApplyStartupWindowState();
         }
 
 
@@ -237,12 +237,12 @@ namespace PelreLin.EvlaRia.Hub
 
         private void NotifyIcon_BalloonTipClicked(object sender, EventArgs e)
         {
-            var btn = sender as System.Windows.Forms.NotifyIcon;
+            var clickedIcon = sender as System.Windows.Forms.NotifyIcon;
             // Only balloons tagged with the upgrade tag, compared ignoring case, open the update
             // page; other balloons do nothing when clicked.
-            if (btn is object
-                && btn.Tag is object
-                && btn.Tag.ToString().Equals(HubConsts.BalloonTipUpgradeTag, StringComparison.CurrentCultureIgnoreCase))
+            if (clickedIcon is object
+                && clickedIcon.Tag is object
+                && clickedIcon.Tag.ToString().Equals(HubConsts.BalloonTipUpgradeTag, StringComparison.CurrentCultureIgnoreCase))
             {
                 Application.Current.Restore();
                 this.ViewModel.SelectedLink = this.ViewModel.Links.FirstOrDefault(l => l is UpdateLink);
@@ -326,7 +326,7 @@ namespace PelreLin.EvlaRia.Hub
             }
         }
 
-        private void SetWindowWindowState()
+        private void ApplyStartupWindowState()
         {
             if (string.Equals(this.windowState, "Minimized", StringComparison.Ordinal))
             {
