@@ -663,7 +663,7 @@ namespace PelreLin.EvlaRia.Hub
             AppendDownloadMenuItem();
             AppendCancelMenuItem();
             AppendOpenDownloadMenuItem();
-            AppendViewProductMenuItem();
+            AppendViewReleaseInfoMenuItem();
 
             IsMenuOpen = true;
         }
@@ -875,8 +875,8 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         public void OpenDownloadFolder()
         {
-            var relativeFilePath = this.DownloadManager.GetDownloadDirectoryPath(package);
-            var workingDirectory = new DirectoryInfo(relativeFilePath);
+            var downloadDirectoryPath = this.DownloadManager.GetDownloadDirectoryPath(package);
+            var workingDirectory = new DirectoryInfo(downloadDirectoryPath);
 
             if (workingDirectory.Exists)
             {
@@ -978,7 +978,7 @@ namespace PelreLin.EvlaRia.Hub
             ContextMenus.Add(item);
         }
 
-        private void AppendViewProductMenuItem()
+        private void AppendViewReleaseInfoMenuItem()
         {
             if (string.IsNullOrWhiteSpace(ReleaseNotesFilePath))
             {
