@@ -114,7 +114,7 @@ namespace PelreLin.EvlaRia.Hub
 
             this.InstalledVersions = new ObservableCollection<string>();
 
-            this.InitialInstalledVersionItems();
+            this.InitializeInstalledVersionItems();
 
             if (this.DownloadManager != null)
             {
@@ -124,15 +124,11 @@ namespace PelreLin.EvlaRia.Hub
         }
 
        
-        private void InitialInstalledVersionItems()
+        private void InitializeInstalledVersionItems()
         {
             // Newest first, so the first installed version listed comes from the newest product.
             // Identity.Version must parse as a Version, or this throws.
-            var sortedProducts = category.Products.OrderByDescending(product =>
-            {
-                var version = new Version(product.Identity.Version);
-                return version;
-            });
+            var sortedProducts = category.Products.OrderByDescending(product => new Version(product.Identity.Version));
 
             foreach(var product in sortedProducts)
             {
@@ -163,11 +159,7 @@ namespace PelreLin.EvlaRia.Hub
         private void RefreshAvailableUpdateItems()
         {
             this.Updates.Clear();
-            var sortedProducts = category.Products.OrderByDescending(product =>
-            {
-                var version = new Version(product.Identity.Version);
-                return version;
-            });
+            var sortedProducts = category.Products.OrderByDescending(product => new Version(product.Identity.Version));
 
             foreach (var product in sortedProducts)
             {
@@ -212,9 +204,9 @@ namespace PelreLin.EvlaRia.Hub
         {
             base.Refresh();
 
-            foreach (var uprereq in Updates)
+            foreach (var update in Updates)
             {
-                uprereq.Refresh();
+                update.Refresh();
             }
 
             RefreshUI();
@@ -245,9 +237,9 @@ namespace PelreLin.EvlaRia.Hub
         /// </summary>
         public void Clear()
         {
-            foreach (var upreq in this.Updates)
+            foreach (var update in this.Updates)
             {
-                upreq.Clear();
+                update.Clear();
             }
         }
 
