@@ -157,7 +157,7 @@ namespace PelreLin.EvlaRia.Hub
                 string packageType = manifest.Metadata.Type;
                 // This flag decides whether the dependencies of this manifest also add their
                 // installers to the queue.
-                var isOtherType = isAddBlob;
+                var isAddDependencyBlobs = isAddBlob;
 
                 if (isAddBlob)
                 {
@@ -171,12 +171,11 @@ namespace PelreLin.EvlaRia.Hub
                     // applies to it.
                     if (string.IsNullOrWhiteSpace(fileName) && string.Equals(packageType, "Product", StringComparison.OrdinalIgnoreCase))
                     {
-                        isOtherType = false;
+                        isAddDependencyBlobs = false;
                     }                                             
                 }
 
-                isAddBlob = isOtherType;
-                return await DownloadDependencyManifests(isAddBlob, manifest);
+                return await DownloadDependencyManifests(isAddDependencyBlobs, manifest);
 
             }
             catch (Exception e)
@@ -356,9 +355,7 @@ namespace PelreLin.EvlaRia.Hub
             // Stores the absolute bytes for the current blob; the queue sums all blobs. Example:
             // blobs of 100 and 300 bytes, first done and second at 100, gives 200 of 400.
             this.downloadingBlob.BytesReceived = e.BytesReceived;
-            int progress = this.downloadQueue.CalculateProgressPercentage();
-
-            this.Progress = progress;
+            this.Progress = this.downloadQueue.CalculateProgressPercentage();
             this.UpdateDownloadState(this.downloadQueue.GetTotalLength(), this.downloadQueue.GetTotalBytesReceived());
 
             base.OnDownloadProgressChanged(sender, e);
