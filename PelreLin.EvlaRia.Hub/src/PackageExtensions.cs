@@ -25,8 +25,7 @@ namespace PelreLin.EvlaRia.Hub
             }
 
             var packageIdentity = package.Manifest.Identity;
-            var packageId = PackageIdGenerator.Generate(packageIdentity.CategoryId, packageIdentity.Platform, packageIdentity.Arch, packageIdentity.Version);
-            return packageId;
+            return PackageIdGenerator.Generate(packageIdentity.CategoryId, packageIdentity.Platform, packageIdentity.Arch, packageIdentity.Version);
         }
 
         /// <summary>
@@ -42,8 +41,7 @@ namespace PelreLin.EvlaRia.Hub
                 throw new ArgumentNullException(nameof(packageRef));
             }
 
-            var packageId = PackageIdGenerator.Generate(packageRef.ComponentId, packageRef.Platform, packageRef.Arch, new Version(packageRef.Version));
-            return packageId;
+            return PackageIdGenerator.Generate(packageRef.ComponentId, packageRef.Platform, packageRef.Arch, new Version(packageRef.Version));
         }
     }
 }

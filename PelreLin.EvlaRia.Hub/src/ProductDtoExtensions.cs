@@ -22,8 +22,7 @@ namespace PelreLin.EvlaRia.Hub
                 throw new ArgumentException(nameof(product));
             }
 
-            string productId = PackageIdGenerator.Generate(identity.CategoryId, identity.Platform, identity.Arch, new Version(identity.Version));
-            return productId;
+            return PackageIdGenerator.Generate(identity.CategoryId, identity.Platform, identity.Arch, new Version(identity.Version));
         }
 
         public static bool AreSame(this IProduct product, ProductEntity entity)
