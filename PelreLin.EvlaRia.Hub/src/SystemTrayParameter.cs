@@ -5,11 +5,11 @@ namespace PelreLin.EvlaRia.Hub
 {
     public class SystemTrayParameter
     {
-        public SystemTrayParameter(Icon icon, string minText, MouseEventHandler dbClick)
+        public SystemTrayParameter(Icon icon, string minText, MouseEventHandler doubleClick)
         {
             this.Icon = icon;
             this.MinText = minText;
-            this.DoubleClick = dbClick;
+            this.DoubleClick = doubleClick;
         }
 
         public Icon Icon { get; set; }

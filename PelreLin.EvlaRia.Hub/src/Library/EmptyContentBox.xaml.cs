@@ -14,7 +14,7 @@ namespace PelreLin.EvlaRia.Hub.Library
 
         // Using a DependencyProperty as the backing store for PlaceHolderContent.  This enables animation, styling, binding, etc... 
         public static readonly DependencyProperty PlaceHolderContentProperty =
-            DependencyProperty.Register("PlaceHolderContent", typeof(object), typeof(EmptyContentBox), new PropertyMetadata(null, new PropertyChangedCallback(OnOverviewContentCallback)));
+            DependencyProperty.Register("PlaceHolderContent", typeof(object), typeof(EmptyContentBox), new PropertyMetadata(null, new PropertyChangedCallback(OnPlaceHolderContentChangedCallback)));
 
         public EmptyContentBox()
         {
@@ -32,7 +32,7 @@ namespace PelreLin.EvlaRia.Hub.Library
         /// Content is pushed into the control here rather than bound, so only changes reach it. The
         /// default null leaves the placeholder area empty.
         /// </summary>
-        public static void OnOverviewContentCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        public static void OnPlaceHolderContentChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if (!(d is EmptyContentBox ctl))
             {

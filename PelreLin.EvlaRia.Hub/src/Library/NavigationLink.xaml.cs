@@ -98,9 +98,9 @@ namespace PelreLin.EvlaRia.Hub.Library
         /// </summary>
         private static void RefreshIconStates(DependencyObject d)
         {
-            if (d is NavigationLink nl)
+            if (d is NavigationLink navigationLink)
             {
-                nl.UpdateIconStates();
+                navigationLink.UpdateIconStates();
             }
         }
 

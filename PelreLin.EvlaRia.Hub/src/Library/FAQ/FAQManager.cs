@@ -80,8 +80,8 @@ namespace PelreLin.EvlaRia.Hub.Library.FAQ
 
         private BaseFAQOpener GetOpener()
         {
-            FAQType fAQType = GetFAQType();
-            switch (fAQType)
+            FAQType faqType = GetFAQType();
+            switch (faqType)
             {
                 case FAQType.Web:
                     return new WebOpener(FAQFolder);

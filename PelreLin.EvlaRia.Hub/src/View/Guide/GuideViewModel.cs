@@ -94,8 +94,8 @@ namespace PelreLin.EvlaRia.Hub.View.Guide
 
             // order by filename so the images are sorted in the viewer
             // the first part of the filename coresponds to the image order
-            var orderedDirectory = sourceFiles.OrderBy(fileName => fileName);
-            foreach (var image in orderedDirectory)
+            var orderedFiles = sourceFiles.OrderBy(fileName => fileName);
+            foreach (var image in orderedFiles)
             {
                 this.GuideImageList.Add(new ImageItem
                 {
