@@ -14,7 +14,7 @@ namespace PelreLin.EvlaRia.Hub.Interface
         /// <summary>
         /// Shows an error balloon with text only; the two-argument form adds a title.
         /// </summary>
-        void ShowBallonError(string text);
+        void ShowBalloonError(string text);
 
         void ShowBalloonError(string title, string text);
     }

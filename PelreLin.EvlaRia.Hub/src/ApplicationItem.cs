@@ -1098,7 +1098,7 @@ namespace PelreLin.EvlaRia.Hub
         private bool CheckIsPackageDefRevCompatible()
         {
 
-            Version maxSupportVersion = new Version(PackageDefVerRequirment.MaxSupportPackageDefVer);
+            Version maxSupportVersion = new Version(PackageDefVerRequirement.MaxSupportPackageDefVer);
             Version productPdVersion = new Version(this.Package.GetPackageDefVer());
             bool isCompatible = maxSupportVersion.Coerce() >= productPdVersion.Coerce();
 

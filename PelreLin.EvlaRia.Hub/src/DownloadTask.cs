@@ -312,12 +312,12 @@ namespace PelreLin.EvlaRia.Hub
           {
             string notifyText = string.Format(Assets.Resource.DownloadErrorBalloonTip, Package.GetPackageName()) +
                Environment.NewLine + e.Error.Message;
-            NotificationService.ShowBallonError(notifyText);
+            NotificationService.ShowBalloonError(notifyText);
           }
           else
           {
             string notifyText = string.Format(Assets.Resource.DownloadErrorBalloonTip, Package.GetPackageName());
-            NotificationService.ShowBallonError(notifyText);
+            NotificationService.ShowBalloonError(notifyText);
 
           }
         }

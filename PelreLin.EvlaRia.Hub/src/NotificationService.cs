@@ -51,7 +51,7 @@ namespace PelreLin.EvlaRia.Hub
             notifyIcon.ShowBalloonTip(timeout);
         }
 
-        public void ShowBallonError(string text)
+        public void ShowBalloonError(string text)
         {
             this.ShowBalloonTip(10, string.Empty, text, ToolTipIcon.Error);
         }

@@ -1049,7 +1049,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private bool CheckIsPackageDefRevCompatible()
         {
-            Version maxSupportVersion = new Version(PackageDefVerRequirment.MaxSupportPackageDefVer);
+            Version maxSupportVersion = new Version(PackageDefVerRequirement.MaxSupportPackageDefVer);
             Version packageDefVersion = new Version(Package.GetPackageDefVer());
             // Both versions are coerced before comparing; a package definition newer than the
             // supported maximum blocks the update or download and warns the user.

@@ -1,6 +1,6 @@
 namespace PelreLin.EvlaRia
 {
-    public static class PackageDefVerRequirment
+    public static class PackageDefVerRequirement
     {
         /// <summary>
         /// Highest package definition version this hub accepts, written as three dot-separated
