@@ -10,7 +10,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
         string DisplayName { get; set; }
 
-        string UnistallString { get; set; }
+        string UninstallString { get; set; }
 
         string DisplayVersion { get; set; }
         string Publisher { get; set; }
@@ -81,7 +81,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
             {
                 RegisterProductName = subkeyName,
                 DisplayName = Convert.ToString(subkey.GetValue("DisplayName")),
-                UnistallString = Convert.ToString(subkey.GetValue("UninstallString")),
+                UninstallString = Convert.ToString(subkey.GetValue("UninstallString")),
                 DisplayVersion = Convert.ToString(subkey.GetValue("DisplayVersion")),
                 Publisher = Convert.ToString(subkey.GetValue("Publisher")),
                 InstallDate = Convert.ToString(subkey.GetValue("InstallDate")),
@@ -96,7 +96,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
 
         public string DisplayName { get; set; }
 
-        public string UnistallString { get; set; }
+        public string UninstallString { get; set; }
 
         public string DisplayVersion { get; set; }
         public string Publisher { get; set; }

@@ -12,7 +12,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
     /// </summary>
     public static class PlatformDataCollector
     {
-        public static readonly string DeivceIdKey = "DeviceId";
+        public static readonly string DeviceIdKey = "DeviceId";
 
         public static readonly string FullDeviceNameKey = "FullDeviceName";
 
@@ -32,7 +32,7 @@ namespace PelreLin.DranoVel.Web.Wrapper
             // would stop every send.
             return new Dictionary<string, string>()
             {
-                {DeivceIdKey, GetDeviceId() },
+                {DeviceIdKey, GetDeviceId() },
                 {FullDeviceNameKey, GetHostName() },
                 {ProcessorKey, GetProcessorName() },
                 {InstalledRAMKey,GetPhysicalMemory() },
