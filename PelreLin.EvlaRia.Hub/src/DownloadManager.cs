@@ -62,12 +62,12 @@ namespace PelreLin.EvlaRia.Hub
             this.serviceProvider.GetService<InstallationManager>();
 
         /// <summary>
-        /// Gets the DranoVel web service.
+        /// Gets the studio web service.
         /// </summary>
         /// <value>
-        /// The DranoVel web service.
+        /// The studio web service.
         /// </value>
-        private IDranoVelWebService DranoVelWebService =>
+        private IDranoVelWebService StudioWebService =>
             serviceProvider.GetService<IDranoVelWebService>();
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace PelreLin.EvlaRia.Hub
 
             await downloading;
 
-            await this.DranoVelWebService.SendDownloadEventAsync(task.Package).ConfigureAwait(false);
+            await this.StudioWebService.SendDownloadEventAsync(task.Package).ConfigureAwait(false);
         }
 
         /// <summary>

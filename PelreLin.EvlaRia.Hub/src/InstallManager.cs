@@ -66,7 +66,7 @@ namespace PelreLin.EvlaRia.Hub
 
         private IPackageProvider PackageProvider => sp.GetService<IPackageProvider>();
 
-        private IDranoVelWebService DranoVelWebService => sp.GetService<IDranoVelWebService>();
+        private IDranoVelWebService StudioService => sp.GetService<IDranoVelWebService>();
 
         #endregion
 
@@ -594,17 +594,17 @@ namespace PelreLin.EvlaRia.Hub
                 var downloadedInstallation = DownloadManager.GetDownloadedInstallation(executor.ProductId);
                 if (downloadedInstallation != null && File.Exists(downloadedInstallation.FullName))
                 {
-                    await DranoVelWebService.SendInstallEventAsync(package);
+                    await StudioService.SendInstallEventAsync(package);
                 }
                 else
                 {
-                    await DranoVelWebService.SendDownloadAndInstallEventAsync(package);
+                    await StudioService.SendDownloadAndInstallEventAsync(package);
                 }
             }
 
             if (executor is InstallNativeExecutor)
             {
-                await DranoVelWebService.SendInstallEventAsync(package);
+                await StudioService.SendInstallEventAsync(package);
             }
         }
 
